@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to _PanelBase.
+/// </summary>
+public class PanelObjectiveResults : _PanelBase
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Text tied to a segment index.
+/// </summary>
+public struct TerrainInfo
+{
+    public int infoSegment;
+    public string infoText;
+}
