@@ -72,11 +72,11 @@ public class CaveObject : LevelObject
 
 		yield return 0;
 
-		ObjectManager.Instance.SpawnTerrainObjects(verts, null, AllowHazard : false);
+		ObjectManager.Instance.SpawnTerrainObjects(verts, null, foliage : false);
 
 		yield return 0;
 
-		ObjectManager.Instance.SpawnNextTerrainObjects(caveTopVerts,AboveTerrain:true);
+		ObjectManager.Instance.SpawnNextTerrainObjects(caveTopVerts,foliage:true);
 	}
 	
 	/// <summary>

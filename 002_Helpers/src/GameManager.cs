@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Helpers;
 using MiniJSON;
-using PlayerPhysics;
-using Welderix.Analytics;
+using ItemFlags = PlayerPhysics.ItemFlags;
 using Welderix.Social;
 using UnityEngine;
 
@@ -428,7 +427,7 @@ public class GameManager : MonoBehaviour
 				continue;
 			}
 			// Any level without an objective keeps the enum default.
-			result[i] = jsonObjective.ContainsKey("challengeType") ? (ObjectiveManager.ChallengeType)Enum.Parse (typeof(ObjectiveManager.ChallengeType), Convert.ToString (jsonObjective["challengeType"])) : ObjectiveManager.ChallengeType.None;
+			result[i] = jsonObjective.ContainsKey("challengeType") ? (ObjectiveManager.ChallengeType)Enum.Parse (typeof(ObjectiveManager.ChallengeType), Convert.ToString (jsonObjective["challengeType"])) : ObjectiveManager.ChallengeType.NONE;
 		}
 		
 		return result;

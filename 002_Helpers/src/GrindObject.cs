@@ -86,7 +86,7 @@ public class GrindObject : LevelObject
 		for (int i=1; i<grindVerts.Count; i++)
 			Debug.DrawLine(grindVerts[i-1], grindVerts[i],(i%2==0)?Color.red:Color.blue);
 		
-		ObjectManager.Instance.SpawnNextTerrainObjects(grindVerts,InGrind:true);
+		ObjectManager.Instance.SpawnNextTerrainObjects(grindVerts,grind:true);
 	}
 	
 	/// <summary>

@@ -174,7 +174,7 @@ public class LavaController : MonoBehaviour
 			// Hard cheat pins two bonks each call instead of stacking.
 			_bonkCount = 2;
 			_bonkTimer = LAVA_TIME_BONK;
-		} else if(UIManager.Instance.StateTutorial > UIManager.TUTORIAL_TYPE.LEARN_CHARGE && (Time.time - _bonkLast) >= LAVA_TIME_BONK_DIFF) { // Let tutorial do some things without adjusting lava
+		} else if(UIManager.Instance.StateTutorial > UIManager.TutorialState.CONTROLS_BASIC && (Time.time - _bonkLast) >= LAVA_TIME_BONK_DIFF) { // Let tutorial do some things without adjusting lava
 			// Capped at 3 stacks; stumbles within 2 seconds of the last counted one are ignored.
 			_bonkCount = Mathf.Clamp(_bonkCount + 1, 0, 3);
 			_bonkTimer = LAVA_TIME_BONK;
@@ -196,7 +196,7 @@ public class LavaController : MonoBehaviour
 		StartLava(false);
 
 		if(!withinRangeSFX) {
-			AudioManager.Instance.PlayAudioQueued(AudioManager.SourceType.LAVA, "LavaLoop", true, 1.0f, 0.5f);
+			AudioManager.Instance.PlayAudioQueued(AudioManager.SourceType.LAVA, "LavaLoop", true, 1.0f, 0.5f, 0.0f, 0.0f, 0.0f);
 			withinRangeSFX = true;
 		} else {
 			// Pushing _diff past the sound radius drives distFactor below zero while the loop
@@ -247,7 +247,7 @@ public class LavaController : MonoBehaviour
 			withinRangeSFX = false;
 		}
 		StopCoroutine("DelayedRestart");
-		StartCoroutine("DelayedRestart", player);
+		StartCoroutine("DelayedRestart");
 	}
 
 	IEnumerator DelayedRestart()

@@ -8,6 +8,7 @@ using UnityEngine;
 using MiniJSON;
 
 using Welderix.Util;
+using Debug = UnityEngine.Debug;
 
 using Helpers;
 
@@ -53,12 +54,12 @@ public class LevelManager : MonoBehaviour
 	}
 	
     /// <summary>
-    /// Waits until GameManager reports LOADED, then one more frame, before loading the level,
+    /// Waits until GameManager reports GAME, then one more frame, before loading the level,
     /// because LevelLoad reads GameManager.PersistentData.
     /// </summary>
     private IEnumerator DelayedStart()
     {
-        while (GameManager.State < GameManager.GameState.LOADED)
+        while (GameManager.State < GameManager.GameState.GAME)
             yield return 0;
         
         yield return 0;
@@ -188,9 +189,9 @@ public class LevelManager : MonoBehaviour
         // Other level stuff
         BackgroundManager.Instance.ResetScroll();
         _canRevive = true;
-        // A quick reset, or a StateTutorial value of 3 or less, skips the pregame and goes
+        // A quick reset, or a StateTutorial of NO_GADGET or earlier, skips the pregame and goes
         // straight to GAME_START; otherwise the pregame is shown again.
-        AttemptStateChange((quickReset || UIManager.Instance.StateTutorial <= 3) ? LevelState.GAME_START : LevelState.PREGAME);
+        AttemptStateChange((quickReset || UIManager.Instance.StateTutorial <= UIManager.TutorialState.NO_GADGET) ? LevelState.GAME_START : LevelState.PREGAME);
 
         _canReset = true;
 	}
@@ -255,7 +256,7 @@ public class LevelManager : MonoBehaviour
 		AudioManager.Instance.PlayMusic(2f);
         // The state switches before the level video and info popup are handled. CanStart becomes
         // true only after both are done.
-        AttemptStateChange(UIManager.Instance.StateTutorial > 3 ? LevelState.PREGAME : LevelState.GAME_START);
+        AttemptStateChange(UIManager.Instance.StateTutorial > UIManager.TutorialState.NO_GADGET ? LevelState.PREGAME : LevelState.GAME_START);
 		
 		// Check if we should load a level video
 		if (_levelVideo != string.Empty && !UIManager.AtlasSD)
@@ -447,9 +448,9 @@ public class LevelManager : MonoBehaviour
 		if (quit)
 		{
 			_canRevive = false;
-			// When StateTutorial is above 3, quitting resets the level instead of leaving.
+			// When StateTutorial is past NO_GADGET, quitting resets the level instead of leaving.
 			// Otherwise audio is unpaused before the "Main" scene loads.
-			if (UIManager.Instance.StateTutorial > 3)
+			if (UIManager.Instance.StateTutorial > UIManager.TutorialState.NO_GADGET)
 				AttemptLevelReset(false);
 			else
 			{

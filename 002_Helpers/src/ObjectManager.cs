@@ -544,7 +544,7 @@ public class ObjectManager : MonoBehaviour {
         }
 
         string infoKey = data.ContainsKey("tutorialInfo") ? Convert.ToString(data["tutorialInfo"]) : string.Empty;
-        PanelPopup.PopupType infoType = (PanelPopup.PopupType)(data.ContainsKey("tutorialInfoType") ? (int)Enum.Parse(typeof(PanelPopup.PopupType), Convert.ToString(data["tutorialInfoType"])) : (int)PanelPopup.PopupType.INFO_LEVEL_TUTORIAL);
+        PanelPopup.PopupType infoType = (PanelPopup.PopupType)(data.ContainsKey("tutorialInfoType") ? (int)Enum.Parse(typeof(PanelPopup.PopupType), Convert.ToString(data["tutorialInfoType"])) : (int)PanelPopup.PopupType.INFO_LEVEL);
         string infoVideoKey = data.ContainsKey("tutorialVideo") ? Convert.ToString(data["tutorialVideo"]) : string.Empty;
 
         LevelManager.Instance.SetLevelInfo(infoKey, infoType, infoVideoKey);
@@ -589,7 +589,7 @@ public class ObjectManager : MonoBehaviour {
             }
         }
 
-        UIManager.Instance.StateTutorial = (UIManager.TutorialState)(data.ContainsKey("tutorialState") ? (int)Enum.Parse(typeof(UIManager.TutorialState), Convert.ToString(data["tutorialState"])) : (int)UIManager.TutorialState.ALL);
+        UIManager.Instance.StateTutorial = (UIManager.TutorialState)(data.ContainsKey("tutorialState") ? (int)Enum.Parse(typeof(UIManager.TutorialState), Convert.ToString(data["tutorialState"])) : (int)UIManager.TutorialState.NONE);
 
         var animData = data.ContainsKey("tutorialAnim") ? data["tutorialAnim"] as List<object> : null;
         var tutData = data.ContainsKey("tutorialObjectives") ? data["tutorialObjectives"] as List<object> : null;
@@ -1045,18 +1045,18 @@ public class ObjectManager : MonoBehaviour {
         {
             pos = verts[start + ii];
             pos.y += offY;
-            // Only the last slot of the run can hold a collection item (FILE or BYTE), and only
+            // Only the last slot of the run can hold a collection item (COLLECTION2 or COLLECTION), and only
             // when the collectionChance roll passed. Every other slot, and the last one when that
-            // roll failed, takes a coin (GEM or BIT).
+            // roll failed, takes a coin (COIN2 or COIN).
             if(i == coinNum - 1 && spawnCoins) {
                 // Pools never grow: the first inactive object is reused, and if every one is
                 // active the slot is left empty without any warning.
                 for(int j = 0; j < objCollections.objs.Count; j ++) {
                     if(!objCollections.objs[j].Active) {
-                        // The FILE/GEM choice uses UnityEngine.Random rather than RoboRandom, so
+                        // The COLLECTION2/COIN2 choice uses UnityEngine.Random rather than RoboRandom, so
                         // it does not follow the level seed set in LoadObjectiveData.
                         objCollections.objs[j].GetComponent<Collectible>().Spawn(pos, Vector3.zero, UnityEngine.Random.Range(0.0f, 1.0f) < file_pct ? 
-								global::Collectible.CollectibleType.FILE : global::Collectible.CollectibleType.BYTE);
+								global::Collectible.CollectibleType.COLLECTION2 : global::Collectible.CollectibleType.COLLECTION);
                         break;
                     }
                 }
@@ -1065,7 +1065,7 @@ public class ObjectManager : MonoBehaviour {
                     if(!objCoins.objs[j].Active) {
                         objCoins.objs[j].GetComponent<Collectible>().Spawn(pos, Vector3.zero, 
 								UnityEngine.Random.Range(0.0f, 1.0f) < gem_pct ? 
-								global::Collectible.CollectibleType.GEM : global::Collectible.CollectibleType.BIT);
+								global::Collectible.CollectibleType.COIN2 : global::Collectible.CollectibleType.COIN);
                         break;
                     }
                 }

@@ -569,11 +569,11 @@ public class PanelGadget : _PanelBase {
 				break;
 			}
 			case UIManager.TutorialState.GADGET_PURCHASE: {
-				yield return StartCoroutine("TutorialPurchase");
+				yield return StartCoroutine("TutorialUpgrade", (int)PlayerPhysics.ItemFlags.Magnet);
 				break;
 			}
 			case UIManager.TutorialState.GADGET_UPGRADE: {
-				yield return StartCoroutine("TutorialUpgrade");
+				yield return StartCoroutine("TutorialUpgrade", 0);
 				break;
 			}
 		}
@@ -695,8 +695,8 @@ public class PanelGadget : _PanelBase {
 		LevelManager.Instance.AttemptStateChange(LevelManager.LevelState.GAME_START);
 	}
 
-	private IEnumerator TutorialUpgrade() {
-		int gadgetToUpgrade = 0;
+	// The purchase tutorial buys the Magnet the same way the upgrade tutorial upgrades gadget 0.
+	private IEnumerator TutorialUpgrade(int gadgetToUpgrade) {
 		BoxCollider box = tutorialCollider.GetComponent<BoxCollider>();
 		TweenScale scaleTween = null;
 

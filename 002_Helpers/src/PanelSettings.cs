@@ -1,5 +1,4 @@
 using UnityEngine;
-using Welderix.Unity.Util;
 using System.Collections.Generic;
 
 /// <summary>
@@ -252,8 +251,8 @@ public class PanelSettings : _PanelBase
     {
         SettingsObject setObj = go.transform.parent.GetComponent<SettingsObject>();
 
-        // Reselecting the current entry or clicking a NULL entry does nothing.
-        if (setObj == selectedSetting || setObj.type == SettingsObject.SettingsType.NULL)
+        // Reselecting the current entry or clicking a NONE entry does nothing.
+        if (setObj == selectedSetting || setObj.type == SettingsObject.SettingsType.NONE)
             return;
 
         SelectSetting(setObj);

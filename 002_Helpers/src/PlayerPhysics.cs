@@ -171,9 +171,10 @@ public class PlayerPhysics : MonoBehaviour
 		{
 			MessageRouter.Instance.SendMessage( new StateChangeMessage( Owner, States.PhysicsState_Idle, Owner._previousState ) );
 		}
+		// A rider put back on the ground in play (respawn, continue, tutorial's end) rides on.
 		public override void Execute()
 		{
-
+			if( LevelManager.State == LevelManager.LevelState.GAME ) Owner.StartSession();
 		}
 		public override void Exit ()
 		{
@@ -516,7 +517,7 @@ public class PlayerPhysics : MonoBehaviour
 		}
 		public override States Transition(out TransitionType type)
 		{
-			type = TransitionType.STATIC;
+			type = TransitionType.TRANS_NORMAL;
 			return _isOnGround? States.PhysicsState_Ground : States.PhysicsState_Air;
 		}
 
@@ -1196,7 +1197,7 @@ public class PlayerPhysics : MonoBehaviour
 		}
 		public override States Transition(out TransitionType type)
 		{
-			type = TransitionType.STATIC;
+			type = TransitionType.TRANS_NORMAL;
 			return _isInAir? States.PhysicsState_Air : States.PhysicsState_Ground;
 		}
 
@@ -1238,7 +1239,7 @@ public class PlayerPhysics : MonoBehaviour
 				// also clears the drop.
 				if( grind && Owner._triggerGrindDrop )
 				{
-					Debug.Log("do not snap to grind");
+					Welderix.Util.Debug.Log("do not snap to grind", Welderix.Util.Debug.Channel.Simulation);
 				}
 				else
 				{
@@ -2056,7 +2057,7 @@ public class PlayerPhysics : MonoBehaviour
 			yield return 0;
 		}
 		
-		while( LevelManager.State == LevelManager.LevelState.LOADING )
+		while( LevelManager.State == LevelManager.LevelState.INITIAL )
 		{
 			yield return 0;
 		}
@@ -2064,7 +2065,7 @@ public class PlayerPhysics : MonoBehaviour
 		setGadgetVariables();
 		Shader.WarmupAllShaders();
 		
-		if ( UIManager.Instance.StateTutorial == UIManager.TutorialState.INTRO1 )
+		if ( UIManager.Instance.StateTutorial == UIManager.TutorialState.CONTROLS_BASIC )
 		{
 			_tutorialJump = true;
 			gadgetRotateSafeIncrease = 0.5f;
@@ -2447,7 +2448,7 @@ public class PlayerPhysics : MonoBehaviour
 		_uni = GameObject.FindWithTag("Unicycle");
 		
 		
-		if( GameManager.PersistentData.CurrentGadget != ItemFlags.None && UIManager.Instance.StateTutorial > UIManager.TutorialState.INTRO3 && UIManager.Instance.StateTutorial != UIManager.TutorialState.SURVIVE )
+		if( GameManager.PersistentData.CurrentGadget != ItemFlags.None && UIManager.Instance.StateTutorial > UIManager.TutorialState.NO_GADGET && UIManager.Instance.StateTutorial != UIManager.TutorialState.SURVIVE )
 		{
 			StartCoroutine( "DelayedEquipGadget", true );
 		}
@@ -2490,7 +2491,7 @@ public class PlayerPhysics : MonoBehaviour
 		{
 			MessageRouter.Instance.SendMessage( new PlayerActionMessage( this, ActionType.TIME, -8f ) );
 		}
-		if( GameManager.PersistentData.CurrentGadget != ItemFlags.None && UIManager.Instance.StateTutorial > UIManager.TutorialState.INTRO3 && UIManager.Instance.StateTutorial != UIManager.TutorialState.SURVIVE )
+		if( GameManager.PersistentData.CurrentGadget != ItemFlags.None && UIManager.Instance.StateTutorial > UIManager.TutorialState.NO_GADGET && UIManager.Instance.StateTutorial != UIManager.TutorialState.SURVIVE )
 		{
 			StartCoroutine( "DelayedEquipGadget", false );
 		}
@@ -3582,7 +3583,7 @@ public class PlayerPhysics : MonoBehaviour
 			RemoteActivateObjects( OBJECT_ACTIVATE_BAIL, true );
 			// Outside the first tutorial step, a bail also marks a no-objective death. Without
 			// lava or pit flags, that death starts at once.
-			if( UIManager.Instance.StateTutorial > UIManager.TutorialState.INTRO1 )
+			if( UIManager.Instance.StateTutorial > UIManager.TutorialState.CONTROLS_BASIC )
 			{
 				ActivateNoObjectiveDeath();
 			}
@@ -3736,7 +3737,7 @@ public class PlayerPhysics : MonoBehaviour
 		
 		if( !fullReset )
 		{
-			if( GameManager.PersistentData.CurrentGadget != ItemFlags.None && UIManager.Instance.StateTutorial > UIManager.TutorialState.INTRO3 && UIManager.Instance.StateTutorial != UIManager.TutorialState.SURVIVE )
+			if( GameManager.PersistentData.CurrentGadget != ItemFlags.None && UIManager.Instance.StateTutorial > UIManager.TutorialState.NO_GADGET && UIManager.Instance.StateTutorial != UIManager.TutorialState.SURVIVE )
 			{
 				MessageRouter.Instance.SendMessage( new PlayerGadgetItemMessage( this, GameManager.PersistentData.CurrentGadget, gadgetRechargeTime) );
 			}

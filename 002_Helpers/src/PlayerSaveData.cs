@@ -86,10 +86,10 @@ public class PlayerSaveData {
 	//-------------------------------------------------------------------------
 	// Accessors
 	//-------------------------------------------------------------------------
-	public int Coins { get { return 999999999; } }
-	public int Gems { get { return 999999999; } }
+	public int Coins { get { return _coins; } }
+	public int Gems { get { return _gems; } }
 
-	public int Energy { get { return 999999999; } }
+	public int Energy { get { return _energy; } }
 
 	public int BadgeTotal {
 		get
@@ -144,9 +144,9 @@ public class PlayerSaveData {
 	private void ReInit()
 	{
 
-		_coins = 999999999; 
-		_energy = 999999999;
-		_gems = 999999999; 
+		_coins = 0; 
+		_energy = ENERGY_DEFAULT;
+		_gems = 0; 
 
 		//stats
 		_stats					= new float[ System.Enum.GetValues( typeof( StatType ) ).Length ];
@@ -831,9 +831,9 @@ public class PlayerSaveData {
 	/// Called only by debug - reset all scores and badges to zero
 	public void ResetAllLevels()
 	{
-		_coins = 999999999; 
-		_energy = 999999999;
-		_gems = 999999999;
+		_coins = 0; 
+		_energy = ENERGY_DEFAULT;
+		_gems = 0;
 		_levelData.Clear(); 
 		_stats				 = new float[ System.Enum.GetValues( typeof( StatType ) ).Length ];
 		_statsGadgets		  = new float[ System.Enum.GetValues( typeof( PlayerPhysics.ItemFlags ) ).Length ];

@@ -25,9 +25,9 @@ public class PlayerWarningTrigger : MonoBehaviour
         {
             if (triggerObject.GetComponentInChildren<Hazard>() != null)
             {
-                // Fiery hazards use their own effect, offset 2 units toward negative z instead of
+                // Fiery (jump) hazards use their own effect, offset 2 units toward negative z instead of
                 // 3 toward positive z.
-                if (triggerObject.GetComponentInChildren<Hazard>().type == Hazard.type_t.FIERY)
+                if (triggerObject.GetComponentInChildren<Hazard>().type == Hazard.HazardType.JUMP)
                 {
                     EffectsManager.Instance.PlayEffect(true, "Warning_Fiery", triggerObject.transform.position + new Vector3(0.0f, 5f, -2f));
                 }

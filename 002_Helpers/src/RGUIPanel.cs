@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Welderix.Unity.Util;
 using System.Collections.Generic;
 
 /// <summary>

@@ -331,7 +331,7 @@ public class UIManager : MonoBehaviour
     /// </summary>
     private IEnumerator DelayedStart()
     {
-         while(GameManager.State <= GameManager.GameState.INTRO) yield return 0;
+         while(GameManager.State <= GameManager.GameState.INITIAL) yield return 0;
 
          _messageHandler = new Welderix.Util.MessageRouter.Handler();
          _messageHandler.AddHandler<ScoreManager.ScoreUpdateMessage>(OnMessage_ScoreUpdate);
@@ -407,7 +407,7 @@ public class UIManager : MonoBehaviour
         if(_instance != this) return;
 	    if (!GameManager.Instance)
 	    	return;
-	    if (GameManager.State <= GameManager.GameState.INTRO)
+	    if (GameManager.State <= GameManager.GameState.INITIAL)
 	    	return;
 		
         // Stops any load still running from the scene before so it cannot add panels to the new
@@ -486,9 +486,9 @@ public class UIManager : MonoBehaviour
         // The map camera is fitted to the corners set in the map panel.
         UIMapManager.Instance.InitializeMapCamera(mapPanel.topLeft, mapPanel.bottomRight);
 
-        // MENU state is entered only once the map has left NULL, so menu transitions never reach a
+        // MENU state is entered only once the map has left INITIAL, so menu transitions never reach a
         // map that is not ready.
-        while (UIMapManager.Instance.State == UIMapManager.MapState.NULL)
+        while (UIMapManager.Instance.State == UIMapManager.MapState.INITIAL)
             yield return 0;
 
         _state = UIState.MENU;
@@ -516,7 +516,7 @@ public class UIManager : MonoBehaviour
 
         // An unfinished map progress sequence opens the progress view instead of the idle main
         // map.
-        AttemptMenuTransition(GameManager.PersistentData.MapProgressState == MapManager.MapProgressState.IDLE ? MenuState.MAP_MAIN : MenuState.MAP_PROGRESS);
+        AttemptMenuTransition(GameManager.PersistentData.MapProgressState == UIMapManager.MapProgressState.NULL ? MenuState.MAP_MAIN : MenuState.MAP_PROGRESS);
 
         yield break;
     }
@@ -564,11 +564,11 @@ public class UIManager : MonoBehaviour
 
 
         // GAME state is entered once all panels exist, and the loading screen stays up until the
-        // level manager leaves NULL.
+        // level manager leaves INITIAL.
         _state = UIState.GAME;
         _stateHUD = HUDState.INITIAL;
 
-        while(LevelManager.State == LevelManager.LevelState.NULL)
+        while(LevelManager.State == LevelManager.LevelState.INITIAL)
             yield return 0;
 
         ShowLoadingScreen(false);
@@ -588,11 +588,10 @@ public class UIManager : MonoBehaviour
 
 	private void UnloadUI()
 	{
-		// Stops coroutines by name; the menu and game loaders here are started under other names,
-		// which these calls do not stop.
-		StopCoroutine("DelayedLoadIntro");
-		StopCoroutine("DelayedLoadMainMenu");
-		StopCoroutine("DelayedLoadInGameMenu");
+		// Stops the intro, menu and game loaders by the names they are started under.
+		StopCoroutine("UILoad_Intro");
+		StopCoroutine("UILoad_MainMenu");
+		StopCoroutine("UILoad_Game");
 		
 		// Every anchor child except ones tagged "Persistent" is destroyed, so a panel that must
 		// outlive scene changes needs that tag.

@@ -128,9 +128,7 @@ public class UIMapManager : MonoBehaviour
 		}
 
 		InitializeVFX();
-		// InitializeMapWorlds is not an iterator, so this coroutine call runs it synchronously and
-		// finishes at once.
-		yield return StartCoroutine("InitializeMapWorlds");
+		InitializeMapWorlds();
 
 		InitializeButtonCache();
 		InitializeWorlds();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Welderix.Unity.Util;
 
 /// <summary>
 /// Base for panel scripts; RGUIPanel calls these hooks around its show and hide transitions.

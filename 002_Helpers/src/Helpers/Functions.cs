@@ -20,7 +20,7 @@ namespace Helpers
 		// logs a message tagged with the current time.
 		public static void LogMessage(string message)
 		{
-			Welderix.Util.Debug.Log("(logMessage " + Time.time + ") - " + message, Welderix.Util.Debug.Channel.Common);
+			Welderix.Util.Debug.Log("(logMessage " + Time.time + ") - " + message, Welderix.Util.Debug.Channel.All);
 		}
 		
 		public static string PrintOutDictionary(System.Collections.Generic.Dictionary<string, object> dict, int spaces=0)

@@ -22,6 +22,8 @@ namespace Welderix.Util {
         bool hasError = false;
 
         public string AppName = "";
+        public string SmtpHost = "mail.mailer.example";
+        public int SmtpPort = 25;
 
         //retrieval corners (in pixels)
         public float CornerSize = 60;
@@ -222,7 +224,7 @@ namespace Welderix.Util {
             }
             str.Flush();
             m.Attachments.Add(new Attachment(new System.IO.MemoryStream(System.Text.ASCIIEncoding.ASCII.GetBytes(str.ToString())), "output_log.txt", "text/plain"));
-            SmtpClient smtp = new SmtpClient("mail.mailer.example");
+            SmtpClient smtp = new SmtpClient(SmtpHost, SmtpPort);
             smtp.Send(m);
 
             Application.Quit();

@@ -1,0 +1,120 @@
+// The start: does the engine's part outside Unity. Registers the scenes, builds them from the game's
+// own classes, runs frames and reads commands (one a line) from standard input.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public static class Host
+{
+	public static TextWriter Out = System.Console.Out;
+
+	public static void Main()
+	{
+		Start();
+		string line;
+		while (!Engine.QuitRequested && (line = System.Console.ReadLine()) != null && Execute(line))
+		{
+		}
+		PlayerPrefs.Save();
+	}
+
+	// Builds the boot scene and runs its first frame; the worlds come from the game's own config.
+	public static void Start()
+	{
+		Engine.Reset();
+		Engine.RegisterScene("Boot", BuildBoot);
+		Engine.RegisterScene("Main", () => { });
+		var config = MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(Engine.ResourcesPath, "Config", "CONFIG_GameWorlds.json"))) as Dictionary<string, object>;
+		foreach (Dictionary<string, object> world in (List<object>)config["WorldInfo"])
+		{
+			Engine.RegisterScene((string)world["WorldID"], BuildWorld);
+		}
+		Application.LoadLevel(0);
+		Engine.Frame();
+	}
+
+	static GameObject Make(string name, Transform parent, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		if (parent != null) go.transform.parent = parent;
+		foreach (var type in components) go.AddComponent(type);
+		return go;
+	}
+
+	static void Activate(params GameObject[] roots)
+	{
+		foreach (var root in roots) root.SetActive(true);
+	}
+
+	static void BuildBoot()
+	{
+		var game = Make("GameManager", null, typeof(AchievementManager), typeof(GameManager));
+		var audio = Make("AudioManager", null, typeof(AudioManager));
+		var router = Make("MessageRouter", null, typeof(Welderix.Util.MessageRouter));
+		var console = Make("Console", null, typeof(Welderix.Util.Console));
+		var ui = Make("UIManager", null, typeof(UIRoot), typeof(AtlasSwapper));
+		var camera = Make("UICamera", ui.transform, typeof(Camera), typeof(UICamera));
+		camera.SetActive(true);
+		foreach (UIAnchor.Side side in Enum.GetValues(typeof(UIAnchor.Side)))
+		{
+			var anchor = Make("Anchor" + side, camera.transform, typeof(UIAnchor));
+			anchor.GetComponent<UIAnchor>().side = side;
+			anchor.SetActive(true);
+		}
+		ui.AddComponent<UIManager>();
+		Activate(router, console, game, audio, ui);
+	}
+
+	static void BuildWorld()
+	{
+	}
+
+	// One command; false ends the run.
+	public static bool Execute(string line)
+	{
+		string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0) return true;
+		switch (words[0])
+		{
+			case "wait": Engine.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+			case "tap": UICamera.Tap(Named(words[1])); break;
+			case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); break;
+			case "touch": Engine.Touch(new Vector2(words[1] == "left" ? Screen.width * 0.1f : words[1] == "right" ? Screen.width * 0.9f : Screen.width * 0.5f, Screen.height * 0.5f)); break;
+			case "release": Engine.Release(); break;
+			case "type":
+				var input = Named(words[1]).GetComponent<UIInput>();
+				input.value = words.Length > 2 ? words[2] : "";
+				input.Submit();
+				break;
+			case "slider": Named(words[1]).GetComponent<UISlider>().value = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture); break;
+			case "gui": Engine.ClickGUI(line.Trim().Substring(4)); break;
+			case "screen": PrintScreen(); break;
+			case "quit": return false;
+			default: Out.WriteLine("unknown command: " + words[0]); break;
+		}
+		Engine.Frame();
+		return !Engine.QuitRequested;
+	}
+
+	static GameObject Named(string name)
+	{
+		var go = GameObject.Find(name);
+		if (go == null) throw new ArgumentException("no active object named " + name);
+		return go;
+	}
+
+	// Each active panel with its visible labels' text and sprites' names.
+	static void PrintScreen()
+	{
+		foreach (var panel in UnityEngine.Object.FindObjectsOfType(typeof(UIPanel)).Cast<UIPanel>())
+		{
+			if (!panel.gameObject.activeInHierarchy || panel.alpha <= 0f) continue;
+			var shown = panel.GetComponentsInChildren<UIWidget>().Where(w => w.enabled && w.alpha > 0f && w.GetComponentInParent<UIPanel>() == panel);
+			Out.WriteLine("[" + panel.name + "] " + string.Join(" | ", shown.Select(w => w is UILabel ? ((UILabel)w).text : w is UISprite ? "<" + ((UISprite)w).spriteName + ">" : null).Where(s => !string.IsNullOrEmpty(s))));
+		}
+		foreach (var text in Engine.GUITexts) Out.WriteLine("(gui) " + text);
+	}
+}

@@ -1,0 +1,103 @@
+// Replacement for the NGUI toolkit's UICamera (touch delivery), UIButtonMessage, UIButtonOffset and UIDragScrollView.
+using UnityEngine;
+
+/// <summary>
+/// Delivers the host's taps to interface objects as NGUI events.
+/// </summary>
+public class UICamera : MonoBehaviour
+{
+	public enum ClickNotification { None, Always, BasedOnDelta }
+
+	public class MouseOrTouch
+	{
+		public Vector2 pos;
+		public Vector2 delta;
+		public ClickNotification clickNotification = ClickNotification.Always;
+	}
+
+	public static MouseOrTouch currentTouch = new MouseOrTouch();
+
+	/// <summary>
+	/// A click on go: OnPress(true), OnPress(false), then OnClick unless a handler cancelled it.
+	/// </summary>
+	public static void Tap(GameObject go)
+	{
+		UIRoot root = NGUITools.FindInParents<UIRoot>(go.transform);
+		currentTouch = new MouseOrTouch();
+		if (root != null) currentTouch.pos = root.ToScreen(go.transform.position);
+		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		if (currentTouch.clickNotification != ClickNotification.None)
+			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+	}
+}
+
+/// <summary>
+/// Sends functionName to target (or its own object) with the button's object, on its trigger.
+/// </summary>
+public class UIButtonMessage : MonoBehaviour
+{
+	public enum Trigger { OnClick, OnPress, OnRelease }
+
+	public GameObject target;
+	public string functionName = "";
+	public Trigger trigger = Trigger.OnClick;
+
+	void OnClick()
+	{
+		if (trigger == Trigger.OnClick) Send();
+	}
+
+	void OnPress(bool isPressed)
+	{
+		if (trigger == (isPressed ? Trigger.OnPress : Trigger.OnRelease)) Send();
+	}
+
+	private void Send()
+	{
+		if (!enabled || string.IsNullOrEmpty(functionName)) return;
+		GameObject go = target != null ? target : gameObject;
+		go.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
+	}
+}
+
+/// <summary>
+/// Moves tweenTarget by the pressed offset while the button is held.
+/// </summary>
+public class UIButtonOffset : MonoBehaviour
+{
+	public Transform tweenTarget;
+	public Vector3 pressed = new Vector3(2f, -2f, 0f);
+	public float duration = 0.2f;
+
+	private Vector3 _pos;
+
+	void Start()
+	{
+		if (tweenTarget == null) tweenTarget = transform;
+		_pos = tweenTarget.localPosition;
+	}
+
+	void OnPress(bool isPressed)
+	{
+		if (enabled) TweenPosition.Begin(tweenTarget.gameObject, duration, isPressed ? _pos + pressed : _pos);
+	}
+}
+
+/// <summary>
+/// Passes presses and drags on its object to a scroll view.
+/// </summary>
+public class UIDragScrollView : MonoBehaviour
+{
+	public UIScrollView scrollView;
+
+	void OnPress(bool isPressed)
+	{
+		if (enabled && scrollView != null) scrollView.Press(isPressed);
+	}
+
+	void OnDrag(Vector2 delta)
+	{
+		if (enabled && scrollView != null) scrollView.Drag();
+	}
+}

@@ -1,0 +1,42 @@
+// Stand-in for the Unity engine's coroutine handle and yield instructions.
+using System.Collections;
+
+namespace UnityEngine
+{
+	public class YieldInstruction { }
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float _seconds;
+		public WaitForSeconds(float seconds) { _seconds = seconds; }
+	}
+
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone { get; internal set; }
+		public float progress { get { return isDone ? 1f : 0f; } }
+	}
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal MonoBehaviour _owner;
+		internal IEnumerator _routine;
+		internal string _name;
+		internal object _wait;
+		internal int _frame;
+		internal float _until;
+		internal bool _done;
+
+		// Whether the step after the last yield may run now (called in the frame's coroutine stage).
+		internal bool Ready()
+		{
+			if (_wait is WaitForEndOfFrame) return false;
+			if (_wait is Coroutine c) return c._done;
+			if (_wait is AsyncOperation op) return op.isDone;
+			if (Time.frameCount <= _frame) return false;
+			return !(_wait is WaitForSeconds) || Time.time >= _until - 1e-5f;
+		}
+	}
+}

@@ -1,0 +1,137 @@
+using System.Linq;
+using netDumbster.smtp;
+using UnityEngine;
+using Welderix.Util;
+using Xunit;
+
+public class LibraryTests
+{
+	class Ping : Message { }
+	class LoudPing : Ping { }
+
+	[Fact]
+	public void MessageRouterDeliversToTypeAndBaseTypesNowAndLater()
+	{
+		using (new GameRun())
+		{
+			var heard = new System.Collections.Generic.List<string>();
+			var handler = new MessageRouter.Handler();
+			handler.AddHandler<Ping>(m => heard.Add("ping:" + m.GetType().Name));
+			handler.AddHandler<LoudPing>(m => heard.Add("loud"));
+
+			MessageRouter.Instance.SendMessage(new LoudPing());
+			Assert.Equal(new[] { "loud", "ping:LoudPing" }, heard);
+
+			heard.Clear();
+			var late = new Ping();
+			late.header.deliveryStage = Message.DeliveryStage.Update;
+			late.header.deliveryTime = 0.5f;
+			var nextFrames = new Ping();
+			nextFrames.header.deliveryStage = Message.DeliveryStage.LateUpdate;
+			nextFrames.header.deliveryFrame = 3;
+			MessageRouter.Instance.SendMessage(late);
+			MessageRouter.Instance.SendMessage(nextFrames);
+			Engine.Frame();
+			Assert.Empty(heard);
+			Engine.Run(0.1f);
+			Assert.Equal(new[] { "ping:Ping" }, heard);
+			Engine.Run(0.5f);
+			Assert.Equal(2, heard.Count);
+			handler.RemoveAll();
+		}
+	}
+
+	enum Door { None, Closed, Open, Alarm }
+
+	class DoorState : FSMState<System.Collections.Generic.List<string>, Door>
+	{
+		public Door Next = Door.None;
+		public TransitionType How = TransitionType.TRANS_NORMAL;
+		public override void Enter() { Owner.Add("enter " + State); }
+		public override void Execute() { Owner.Add("run " + State); }
+		public override void Exit() { Owner.Add("exit " + State); }
+		public override Door Transition(out TransitionType type)
+		{
+			type = How;
+			Door next = Next == Door.None ? State : Next;
+			Next = Door.None;
+			return next;
+		}
+	}
+
+	[Fact]
+	public void FiniteStateMachineEntersRunsTransitionsPushesAndPops()
+	{
+		var log = new System.Collections.Generic.List<string>();
+		var fsm = new FiniteStateMachine<System.Collections.Generic.List<string>, Door>(log);
+		var closed = new DoorState();
+		var open = new DoorState();
+		var alarm = new DoorState();
+		fsm.AddState(Door.Closed, closed);
+		fsm.AddState(Door.Open, open);
+		fsm.AddState(Door.Alarm, alarm);
+		fsm.Configure(Door.Closed, Door.None);
+		fsm.Enter();
+		closed.Next = Door.Open;
+		fsm.Execute();
+		Assert.Equal(new[] { "enter Closed", "exit Closed", "enter Open", "run Open" }, log);
+
+		log.Clear();
+		open.Next = Door.Alarm;
+		open.How = TransitionType.TRANS_INTERRUPT;
+		fsm.Execute();
+		alarm.Next = Door.Closed;
+		alarm.How = TransitionType.TRANS_INTERRUPT_COMPLETE;
+		fsm.Execute();
+		Assert.Equal(new[] { "exit Open", "enter Alarm", "run Alarm", "exit Alarm", "enter Open", "run Open" }, log);
+		Assert.Equal(Door.Open, fsm.State);
+	}
+
+	[Fact]
+	public void DebugLogsOnlyOnActiveChannels()
+	{
+		using (var run = new GameRun())
+		{
+			int before = Welderix.Util.Debug.ActiveChannels;
+			Welderix.Util.Debug.ActiveChannels = (int)(Welderix.Util.Debug.Channel.UI | Welderix.Util.Debug.Channel.Combat);
+			Welderix.Util.Debug.Log("shown on UI", Welderix.Util.Debug.Channel.UI);
+			Welderix.Util.Debug.Log("hidden on Server", Welderix.Util.Debug.Channel.Server);
+			Welderix.Util.Debug.Log("hidden on Error");
+			Welderix.Util.Debug.ActiveChannels = before;
+			Assert.Contains("shown on UI", run.Output);
+			Assert.DoesNotContain("hidden", run.Output);
+		}
+	}
+
+	[Fact]
+	public void ConsoleCapturesOpensOnErrorClearsCollapsesAndMailsTheLog()
+	{
+		using (var smtp = SimpleSmtpServer.Start(0))
+		using (var run = new GameRun())
+		{
+			var console = Object.FindObjectOfType(typeof(Welderix.Util.Console)) as Welderix.Util.Console;
+			console.SmtpHost = "127.0.0.1";
+			console.SmtpPort = smtp.Configuration.Port;
+
+			run.Do("key BackQuote");
+			UnityEngine.Debug.Log("first line");
+			run.Do("gui Clear");
+			Assert.DoesNotContain("first line", Engine.GUITexts);
+			UnityEngine.Debug.Log("twice");
+			UnityEngine.Debug.Log("twice");
+			run.Do("gui Collapse");
+			Assert.Single(Engine.GUITexts.Where(t => t == "twice"));
+
+			run.Do("key BackQuote");
+			Assert.Empty(Engine.GUITexts);
+			UnityEngine.Debug.LogError("it broke");
+			run.Do("wait 0.1");
+			Assert.Contains("it broke", Engine.GUITexts);
+
+			run.Do("gui Send Report");
+			Assert.True(Engine.QuitRequested);
+			var mail = smtp.ReceivedEmail.Single();
+			Assert.Contains("it broke", mail.MessageParts.Select(p => p.BodyData).Aggregate("", (a, b) => a + b) + System.Text.Encoding.ASCII.GetString(System.Convert.FromBase64String(mail.MessageParts.Last().BodyData.Trim())));
+		}
+	}
+}
