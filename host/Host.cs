@@ -58,12 +58,15 @@ public static class Host
 		var ui = Make("UIManager", null, typeof(UIRoot), typeof(AtlasSwapper));
 		var camera = Make("UICamera", ui.transform, typeof(Camera), typeof(UICamera));
 		camera.SetActive(true);
-		foreach (UIAnchor.Side side in Enum.GetValues(typeof(UIAnchor.Side)))
+		string[] names = { "TopLeft", "Top", "TopRight", "CenterLeft", "Center", "CenterRight", "BottomLeft", "Bottom", "BottomRight" };
+		UIAnchor.Side[] sides = { UIAnchor.Side.TopLeft, UIAnchor.Side.Top, UIAnchor.Side.TopRight, UIAnchor.Side.Left, UIAnchor.Side.Center, UIAnchor.Side.Right, UIAnchor.Side.BottomLeft, UIAnchor.Side.Bottom, UIAnchor.Side.BottomRight };
+		for (int i = 0; i < names.Length; i++)
 		{
-			var anchor = Make("Anchor" + side, camera.transform, typeof(UIAnchor));
-			anchor.GetComponent<UIAnchor>().side = side;
+			var anchor = Make("Anchor" + names[i], camera.transform, typeof(UIAnchor));
+			anchor.GetComponent<UIAnchor>().side = sides[i];
 			anchor.SetActive(true);
 		}
+		ui.GetComponent<AtlasSwapper>().atlasRef = Make("Atlas_Reference", ui.transform, typeof(UIAtlas)).GetComponent<UIAtlas>();
 		ui.AddComponent<UIManager>();
 		Activate(router, console, game, audio, ui);
 	}
@@ -77,10 +80,25 @@ public static class Host
 	{
 		string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 		if (words.Length == 0) return true;
+		try
+		{
+			Run(words, line);
+		}
+		catch (ArgumentException e)
+		{
+			Out.WriteLine(e.Message);
+		}
+		if (words[0] == "quit") return false;
+		Engine.Frame();
+		return !Engine.QuitRequested;
+	}
+
+	static void Run(string[] words, string line)
+	{
 		switch (words[0])
 		{
 			case "wait": Engine.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
-			case "tap": UICamera.Tap(Named(words[1])); break;
+			case "tap": UICamera.Tap(Named(words[1], words.Length > 2 ? int.Parse(words[2]) : 0)); break;
 			case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); break;
 			case "touch": Engine.Touch(new Vector2(words[1] == "left" ? Screen.width * 0.1f : words[1] == "right" ? Screen.width * 0.9f : Screen.width * 0.5f, Screen.height * 0.5f)); break;
 			case "release": Engine.Release(); break;
@@ -92,18 +110,22 @@ public static class Host
 			case "slider": Named(words[1]).GetComponent<UISlider>().value = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture); break;
 			case "gui": Engine.ClickGUI(line.Trim().Substring(4)); break;
 			case "screen": PrintScreen(); break;
-			case "quit": return false;
-			default: Out.WriteLine("unknown command: " + words[0]); break;
+			case "quit": break;
+			default: throw new ArgumentException("unknown command: " + words[0]);
 		}
-		Engine.Frame();
-		return !Engine.QuitRequested;
 	}
 
-	static GameObject Named(string name)
+	// The index-th active object (in creation order) whose name, or path's end, is NAME.
+	static GameObject Named(string name, int index = 0)
 	{
-		var go = GameObject.Find(name);
+		var go = UnityEngine.Object.FindObjectsOfType(typeof(GameObject)).Cast<GameObject>().Where(g => PathOf(g.transform).EndsWith("/" + name)).Skip(index).FirstOrDefault();
 		if (go == null) throw new ArgumentException("no active object named " + name);
 		return go;
+	}
+
+	static string PathOf(Transform t)
+	{
+		return t == null ? "" : PathOf(t.parent) + "/" + t.name;
 	}
 
 	// Each active panel with its visible labels' text and sprites' names.

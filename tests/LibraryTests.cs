@@ -120,7 +120,7 @@ public class LibraryTests
 			UnityEngine.Debug.Log("twice");
 			UnityEngine.Debug.Log("twice");
 			run.Do("gui Collapse");
-			Assert.Single(Engine.GUITexts.Where(t => t == "twice"));
+			Assert.Single(Engine.GUITexts, t => t == "twice");
 
 			run.Do("key BackQuote");
 			Assert.Empty(Engine.GUITexts);
@@ -132,6 +132,38 @@ public class LibraryTests
 			Assert.True(Engine.QuitRequested);
 			var mail = smtp.ReceivedEmail.Single();
 			Assert.Contains("it broke", mail.MessageParts.Select(p => p.BodyData).Aggregate("", (a, b) => a + b) + System.Text.Encoding.ASCII.GetString(System.Convert.FromBase64String(mail.MessageParts.Last().BodyData.Trim())));
+		}
+	}
+
+	static Mesh Build<T>(System.Action<T> setup) where T : MonoBehaviour
+	{
+		var go = new GameObject(typeof(T).Name);
+		go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+		setup(go.AddComponent<T>());
+		Engine.Frame();
+		return go.GetComponent<MeshFilter>().sharedMesh;
+	}
+
+	[Fact]
+	public void PrimitiveEngineBuildsEachMeshFromItsParameters()
+	{
+		using (new GameRun())
+		{
+			var cube = Build<PrimitiveEngine.Cube>(c => { c.WidthSegments = 2; c.HeightSegments = 3; c.DepthSegments = 1; });
+			Assert.Equal(2 * (3 * 4 + 3 * 2 + 4 * 2), cube.vertices.Length);
+			Assert.Equal(2 * 2 * (2 * 3 + 2 * 1 + 3 * 1) * 3, cube.triangles.Length);
+			var sphere = Build<PrimitiveEngine.Sphere>(s => { s.LatitudeSegments = 8; s.LongitudeSegments = 16; });
+			Assert.Equal(1 + 7 * 16 + 1, sphere.vertices.Length);
+			Assert.Equal((2 * 16 + 6 * 16 * 2) * 3, sphere.triangles.Length);
+			var plane = Build<PrimitiveEngine.Plane>(p => { p.WidthSegments = 4; p.LengthSegments = 3; });
+			Assert.Equal(5 * 4, plane.vertices.Length);
+			Assert.Equal(4 * 3 * 2 * 3, plane.triangles.Length);
+			var torus = Build<PrimitiveEngine.Torus>(t => { t.NumSegments = 24; t.NumRings = 8; });
+			Assert.Equal(24 * 8, torus.vertices.Length);
+			Assert.Equal(24 * 8 * 2 * 3, torus.triangles.Length);
+			var cylinder = Build<PrimitiveEngine.Cylinder>(c => { c.HeightSegments = 2; c.RingSegments = 16; });
+			Assert.Equal(1 + 16 + 3 * 16 + 16 + 1, cylinder.vertices.Length);
+			Assert.Equal((16 + 2 * 16 * 2 + 16) * 3, cylinder.triangles.Length);
 		}
 	}
 }
