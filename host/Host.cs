@@ -52,9 +52,10 @@ public static class Host
 	static void BuildBoot()
 	{
 		var game = Make("GameManager", null, typeof(AchievementManager), typeof(GameManager));
-		var audio = Make("AudioManager", null, typeof(AudioManager));
+		// The audio and the Console live under the GameManager, which keeps them through scene loads.
+		var audio = Make("AudioManager", game.transform, typeof(AudioManager));
 		var router = Make("MessageRouter", null, typeof(Welderix.Util.MessageRouter));
-		var console = Make("Console", null, typeof(Welderix.Util.Console));
+		var console = Make("Console", game.transform, typeof(Welderix.Util.Console));
 		var ui = Make("UIManager", null, typeof(UIRoot), typeof(AtlasSwapper));
 		var camera = Make("UICamera", ui.transform, typeof(Camera), typeof(UICamera));
 		camera.SetActive(true);
@@ -71,8 +72,25 @@ public static class Host
 		Activate(router, console, game, audio, ui);
 	}
 
+	// The level's managers, camera, copter and death watch; the rider and the lava are the game's own
+	// prefab descriptions. The object pools wait far below the course, as level objects not in use.
 	static void BuildWorld()
 	{
+		var level = Make("LevelManager", null, typeof(LevelManager));
+		var objects = Make("ObjectManager", null, typeof(ObjectManager));
+		objects.transform.position = new Vector3(0f, -1000f, 0f);
+		var terrain = Make("TerrainManager", null, typeof(TerrainManager));
+		var objective = Make("ObjectiveManager", null, typeof(ObjectiveManager));
+		var score = Make("ScoreManager", null, typeof(ScoreManager));
+		var effects = Make("EffectsManager", null, typeof(EffectsManager));
+		var background = Make("BackgroundManager", null, typeof(BackgroundManager));
+		var copter = Make("Helicopter", null, typeof(HelicopterController));
+		var death = Make("DeathController", null, typeof(DeathController));
+		var camera = Make("PlayerCamera", null, typeof(Camera), typeof(PlayerCamera));
+		camera.tag = "MainCamera";
+		Activate(level, objects, terrain, objective, score, effects, background, copter, death, camera);
+		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Characters/Player"), Vector3.zero, Quaternion.Euler(0f, 90f, 0f));
+		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/LevelObjects/Shared/Lava"), new Vector3(-60f, 0f, -3f), Quaternion.identity);
 	}
 
 	// One command; false ends the run.
