@@ -106,7 +106,7 @@ public class LibraryTests
 	[Fact]
 	public void ConsoleCapturesOpensOnErrorClearsCollapsesAndMailsTheLog()
 	{
-		using (var smtp = SimpleSmtpServer.Start(0))
+		using (var smtp = SimpleSmtpServer.Start())
 		using (var run = new GameRun())
 		{
 			var console = Object.FindObjectOfType(typeof(Welderix.Util.Console)) as Welderix.Util.Console;
@@ -115,11 +115,11 @@ public class LibraryTests
 
 			run.Do("key BackQuote");
 			UnityEngine.Debug.Log("first line");
-			run.Do("gui Clear");
+			run.Do("gui Clear", "wait 0.02");
 			Assert.DoesNotContain("first line", Engine.GUITexts);
 			UnityEngine.Debug.Log("twice");
 			UnityEngine.Debug.Log("twice");
-			run.Do("gui Collapse");
+			run.Do("gui Collapse", "wait 0.02");
 			Assert.Single(Engine.GUITexts, t => t == "twice");
 
 			run.Do("key BackQuote");
@@ -131,7 +131,10 @@ public class LibraryTests
 			run.Do("gui Send Report");
 			Assert.True(Engine.QuitRequested);
 			var mail = smtp.ReceivedEmail.Single();
-			Assert.Contains("it broke", mail.MessageParts.Select(p => p.BodyData).Aggregate("", (a, b) => a + b) + System.Text.Encoding.ASCII.GetString(System.Convert.FromBase64String(mail.MessageParts.Last().BodyData.Trim())));
+			var message = MimeKit.MimeMessage.Load(new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes(mail.Data)));
+			var log = new System.IO.MemoryStream();
+			((MimeKit.MimePart)message.Attachments.Single()).Content.DecodeTo(log);
+			Assert.Contains("twice\n\ntwice\n\nit broke", System.Text.Encoding.ASCII.GetString(log.ToArray()));
 		}
 	}
 
