@@ -88,6 +88,11 @@ public static class Host
 		var death = Make("DeathController", null, typeof(DeathController));
 		var camera = Make("PlayerCamera", null, typeof(Camera), typeof(PlayerCamera));
 		camera.tag = "MainCamera";
+		// The project's layer matrix: the rider's triggers (layer 12) meet only level triggers (13) and collectibles (18).
+		for (int layer = 0; layer < 32; layer++)
+		{
+			Physics.IgnoreLayerCollision(12, layer, layer != 13 && layer != 18);
+		}
 		Activate(level, objects, terrain, objective, score, effects, background, copter, death, camera);
 		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Characters/Player"), Vector3.zero, Quaternion.Euler(0f, 90f, 0f));
 		UnityEngine.Object.Instantiate(Resources.Load("Prefabs/LevelObjects/Shared/Lava"), new Vector3(-60f, 0f, -3f), Quaternion.identity);

@@ -110,6 +110,15 @@ public class GameManager : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		// Only the surviving instance subscribed the billing events, so only it lets them go.
+		if(_instance == this)
+		{
+			IAP.ShutdownIAP();
+		}
+	}
+
 	void Start()
 	{
 		// This replaces any PersistentData that the lazy getter may have made before Start, so

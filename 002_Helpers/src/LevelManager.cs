@@ -462,9 +462,11 @@ public class LevelManager : MonoBehaviour
 	
 	void OnDestroy()
 	{
-		// timeScale is a global setting, so a scene destroyed while paused must restore it to 1.
+		// timeScale is a global setting, so a scene destroyed while paused must restore it to 1; the
+		// static state leaves PAUSED too, or a popup in the menu (HidePopup) would keep time stopped.
 		if (_state == LevelState.PAUSED)
 			Time.timeScale = 1.0f;
+		_state = LevelState.INITIAL;
         if (AudioManager.Instance)
 		    AudioManager.Instance.UnloadLevelAudio();
         GameManager.SaveData.ClearTempNotifications();

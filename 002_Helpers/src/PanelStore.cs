@@ -82,8 +82,8 @@ public class PanelStore : _PanelBase
             {
                 float psngrs = 0f;
 
-                // Price is parsed from CallToAction; if parsing fails it stays 0.
-                float.TryParse(dat.CallToAction, out psngrs);
+                // Price is parsed from CallToAction ("$0.99") past its dollar sign; if parsing fails it stays 0.
+                float.TryParse(dat.CallToAction.TrimStart('$'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out psngrs);
 
                 tempStoreItem = new StoreItem(new Cost(Cost.CostType.RealMoney, psngrs), dat.Amount, null, dat.ProductID);
 

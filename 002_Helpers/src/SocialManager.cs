@@ -1,14 +1,14 @@
 namespace Welderix.Social
 {
 	/// <summary>
-	/// Starts the game services sign-in silently at launch; AchievementManager reads the signed-in
-	/// state when it reports or shows its panels.
+	/// The social marketing services have nothing to set up here. Game services sign-in is left to
+	/// AchievementManager (the map's first AuthenticateUser), which then sends the stats queued
+	/// while signed out.
 	/// </summary>
 	public static class SocialManager
 	{
 		public static void Initialize()
 		{
-			Prime31.PlayGameServices.attemptSilentAuthentication();
 		}
 	}
 }

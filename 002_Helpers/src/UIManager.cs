@@ -253,12 +253,12 @@ public class UIManager : MonoBehaviour
                         {
                             case MenuState.CHEATS:
                             case MenuState.GADGET:
-                            case MenuState.NOTIFICATION:
-                                // Back from cheats, gadget or notification screens returns to the
-                                // hub; the hub and the other secondary screens step back to the
-                                // main map.
+                                // Back from the cheats and gadget screens returns to the hub
+                                // they open from; the hub and the other secondary screens
+                                // (the inbox opens from the map) step back to the main map.
                                 AttemptMenuTransition(MenuState.HUB);
                                 break;
+                            case MenuState.NOTIFICATION:
                             case MenuState.ACHIEVEMENTS:
                             case MenuState.HUB:
                             case MenuState.MAP_UNLOCK:

@@ -767,7 +767,7 @@ public class UIMapManager : MonoBehaviour
 		{
 			int world = GameManager.PersistentData.WorldData.Length-1;
 			int level = GameManager.PersistentData.WorldData[world].LevelTotal-1;
-			int levelId = GameManager.PersistentData.GetLevelNum(world, level);
+			int levelId = GameManager.PersistentData.GetLevelNum(world, level+1);
 			if(GameManager.SaveData.LevelData.ContainsKey(levelId))
 			{
 				if(GameManager.SaveData.LevelData[levelId].Complete)

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Runs a value from `from` to `to` over duration seconds of scaled time, after delay. When a Once
+/// Runs a value from `from` to `to` over duration seconds of real time (as NGUI's tweens ignore the
+/// time scale, so they run while the game is paused), after delay. When a Once
 /// tween ends it disables itself, runs onFinished and sends callWhenFinished to eventReceiver.
 /// </summary>
 public abstract class UITweener : MonoBehaviour
@@ -53,7 +54,7 @@ public abstract class UITweener : MonoBehaviour
 
 	void Update()
 	{
-		float dt = Time.deltaTime;
+		float dt = RealTime.deltaTime;
 		if (_delayLeft > 0f)
 		{
 			_delayLeft -= dt;

@@ -136,7 +136,19 @@ namespace UnityEngine
 			}
 		}
 
-		public void Sample() { }
+		// Blank clips (no art) hold the rest pose: the first Sample notes where the transforms below stand, later ones put them back
+		Dictionary<Transform, KeyValuePair<Vector3, Quaternion>> _rest;
+		public void Sample()
+		{
+			bool first = _rest == null;
+			if (first) _rest = new Dictionary<Transform, KeyValuePair<Vector3, Quaternion>>();
+			foreach (Transform t in GetComponentsInChildren<Transform>(true))
+			{
+				if (t == transform) continue;
+				if (first) _rest[t] = new KeyValuePair<Vector3, Quaternion>(t.localPosition, t.localRotation);
+				else if (_rest.TryGetValue(t, out KeyValuePair<Vector3, Quaternion> pose)) { t.localPosition = pose.Key; t.localRotation = pose.Value; }
+			}
+		}
 	}
 
 	public class Animator : Behaviour

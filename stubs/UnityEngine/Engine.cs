@@ -60,7 +60,6 @@ namespace UnityEngine
 			if (!_hasScene && _pendingLevel < 0 && _scenes.Count > 0) LoadNow(0);
 			Input.Update();
 			Time.Advance();
-			PhysicsWorld.Step(Time.deltaTime);
 			for (bool any = true; any;)
 			{
 				any = false;
@@ -72,6 +71,8 @@ namespace UnityEngine
 				}
 			}
 			for (_fixedAccum += Time.deltaTime; _fixedAccum >= Time.fixedDeltaTime - 1e-6; _fixedAccum -= Time.fixedDeltaTime) Broadcast("FixedUpdate");
+			// As in Unity, new scripts have had Start before the physics step sends them trigger messages.
+			PhysicsWorld.Step(Time.deltaTime);
 			Broadcast("Update");
 			foreach (Coroutine c in Coroutines.ToArray()) if (!c._done && c.Ready()) Step(c);
 			Broadcast("LateUpdate");
@@ -142,14 +143,25 @@ namespace UnityEngine
 			Transform p = g.transform.parent;
 			Refresh(g, p == null || p.gameObject._activeInHierarchy);
 		}
+		// The whole hierarchy takes its new state before any Awake/OnEnable runs, so they see their children active.
 		static void Refresh(GameObject g, bool parentActive)
+		{
+			SetActiveFlags(g, parentActive);
+			UpdateStates(g);
+		}
+		static void SetActiveFlags(GameObject g, bool parentActive)
 		{
 			if (g._destroyed) return;
 			bool active = parentActive && g._activeSelf;
 			if (g._activeInHierarchy && !active) StopCoroutines(g);
 			g._activeInHierarchy = active;
+			foreach (Transform ch in g.transform._children.ToArray()) SetActiveFlags(ch.gameObject, active);
+		}
+		static void UpdateStates(GameObject g)
+		{
+			if (g._destroyed) return;
 			foreach (Component c in g._components.ToArray()) if (c is Behaviour b) b.UpdateState();
-			foreach (Transform ch in g.transform._children.ToArray()) Refresh(ch.gameObject, g._activeInHierarchy);
+			foreach (Transform ch in g.transform._children.ToArray()) UpdateStates(ch.gameObject);
 		}
 		static void StopCoroutines(GameObject g)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Input (one touch, keys), Touch, TouchPhase and KeyCode.
+// Stand-in for the Unity engine's Input (touches, keys), Touch, TouchPhase and KeyCode.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,8 +17,9 @@ namespace UnityEngine
 	public static class Input
 	{
 		static readonly HashSet<KeyCode> _pending = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>();
-		static bool _held, _began, _release;
-		static Vector2 _pos;
+		static readonly List<Vector2> _held = new List<Vector2>();
+		static int _new;
+		static bool _release;
 		static Touch[] _touches = new Touch[0];
 
 		public static Touch[] touches { get { return (Touch[])_touches.Clone(); } }
@@ -28,32 +29,37 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return _down.Contains(key); }
 
 		internal static void Press(KeyCode key) { _pending.Add(key); }
+		// A finger goes down (a second one while the first is held); Release lifts them all.
 		internal static void TouchAt(Vector2 p)
 		{
-			if (!_held) _held = _began = true;
-			_pos = p;
+			_held.Add(p);
+			_new++;
 		}
-		internal static void Release() { _release = _held; }
+		internal static void Release() { _release = _held.Count > 0; }
 
-		// Start of a frame: keys pressed since the last frame are down for this one; the touch moves through its phases.
+		// Start of a frame: keys pressed since the last frame are down for this one; new fingers begin, lifted ones end.
 		internal static void Update()
 		{
 			_down.Clear();
 			_down.UnionWith(_pending);
 			_pending.Clear();
-			Vector2 last = _touches.Length > 0 ? _touches[0].position : _pos;
-			if (_touches.Length > 0 && _touches[0].phase == TouchPhase.Ended) { _touches = new Touch[0]; last = _pos; }
-			if (!_held) return;
-			TouchPhase phase = _began ? TouchPhase.Began : _release ? TouchPhase.Ended : _pos != last ? TouchPhase.Moved : TouchPhase.Stationary;
-			if (phase == TouchPhase.Ended) _held = _release = false;
-			_began = false;
-			_touches = new[] { new Touch { position = _pos, deltaPosition = phase == TouchPhase.Began ? Vector2.zero : _pos - last, tapCount = 1, phase = phase } };
+			_touches = new Touch[_held.Count];
+			for (int i = 0; i < _held.Count; i++)
+				_touches[i] = new Touch { position = _held[i], tapCount = 1, phase = i >= _held.Count - _new ? TouchPhase.Began : _release ? TouchPhase.Ended : TouchPhase.Stationary };
+			if (_release && _new == 0)
+			{
+				_held.Clear();
+				_release = false;
+			}
+			_new = 0;
 		}
 		internal static void Reset()
 		{
 			_pending.Clear();
 			_down.Clear();
-			_held = _began = _release = false;
+			_held.Clear();
+			_new = 0;
+			_release = false;
 			_touches = new Touch[0];
 		}
 	}

@@ -54,6 +54,7 @@ namespace UnityEngine
 				velocity += _acceleration * dt;
 				transform.position += velocity * dt;
 			}
+			else velocity = Vector3.zero; // a kinematic body keeps no velocity of its own
 			_acceleration = Vector3.zero;
 		}
 	}
@@ -64,6 +65,15 @@ namespace UnityEngine
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
 		static bool Hits(Collider c, int mask) { return c.Live && (mask & (1 << c.gameObject.layer)) != 0; }
+
+		// The layer collision matrix (the project's physics settings): pairs of layers that send no trigger messages
+		static readonly HashSet<int> _ignored = new HashSet<int>();
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			int key = System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2);
+			if (ignore) _ignored.Add(key); else _ignored.Remove(key);
+		}
+		internal static bool Ignored(int layer1, int layer2) { return _ignored.Contains(System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2)); }
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -135,7 +145,7 @@ namespace UnityEngine
 					for (int j = 0; j < live.Count; j++)
 					{
 						if (j == i || (bodies[j] != null && j < i) || bodies[j] == bodies[i]) continue;
-						if ((live[i].isTrigger || live[j].isTrigger) && bounds[i].Intersects(bounds[j])) now.Add((live[i], live[j]));
+						if ((live[i].isTrigger || live[j].isTrigger) && !Physics.Ignored(live[i].gameObject.layer, live[j].gameObject.layer) && bounds[i].Intersects(bounds[j])) now.Add((live[i], live[j]));
 					}
 				}
 			}
