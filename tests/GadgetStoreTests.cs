@@ -47,7 +47,7 @@ public class GadgetStoreTests
 		{
 			try
 			{
-				Assert.Contains("Safety Gear | Level 1 | " + Config(Gadget.BailShield, "Upgrade", 1) + " | Upgrade", run.Do("screen"));
+				Assert.Contains("Safety Gear | Level 1 | " + Config(Gadget.BailShield, "Upgrade", 1).ToString("n0") + " | Upgrade", run.Do("screen"));
 				Assert.Contains("Not Enough Diamonds", run.Do("tap ButtonGadgetPurchase", "wait 1", "screen"));
 				Assert.Equal(1, GameManager.SaveData.GetGadgetLevel(Gadget.BailShield));
 				Assert.False(GameManager.SaveData.IsGadgetCrafting(Gadget.BailShield));
@@ -56,7 +56,7 @@ public class GadgetStoreTests
 				run.Do("tap 00_StoreObject", "wait 1", "tap ButtonStoreExit", "wait 1");
 				int coins = 2500 - Config(Gadget.BailShield, "Upgrade", 1);
 				string crafting = run.Do("tap ButtonGadgetPurchase", "wait 1", "screen");
-				Assert.Contains("Safety Gear | Level 1 | " + Config(Gadget.BailShield, "Rush", 1) + " | Rush", crafting);
+				Assert.Contains("Safety Gear | Level 1 | " + Config(Gadget.BailShield, "Rush", 1).ToString("n0") + " | Rush", crafting);
 				Assert.Contains("Upgrades take time to build.", crafting);
 				Assert.Equal(coins, GameManager.SaveData.Coins);
 				// The craft ends on the wall clock, checked once a second while the game runs.
@@ -65,10 +65,10 @@ public class GadgetStoreTests
 				Assert.Contains("Crafting Gadget BailShield complete!", crafted);
 				Assert.Contains("Safety Gear | Level 2 | " + Config(Gadget.BailShield, "Upgrade", 2).ToString("n0") + " | Upgrade", crafted);
 
-				Assert.Contains("Locked Gadget | Locked | " + Config(Gadget.Magnet, "Unlock") + " | Unlock", run.Do("tap 1_Gadget", "wait 1", "screen"));
+				Assert.Contains("Locked Gadget | Locked | " + Config(Gadget.Magnet, "Unlock").ToString("n0") + " | Unlock", run.Do("tap 1_Gadget", "wait 1", "screen"));
 				run.Do("tap ButtonGadgetPurchase", "wait 2", "tap ButtonGadgetPurchase", "wait 1");
 				coins -= Config(Gadget.Magnet, "Unlock") + Config(Gadget.Magnet, "Upgrade", 1);
-				Assert.Equal(Config(Gadget.Magnet, "CraftSeconds", 1), GameManager.SaveData.GetCraftSecondsRemaining(Gadget.Magnet), 0);
+				Assert.InRange(GameManager.SaveData.GetCraftSecondsRemaining(Gadget.Magnet), Config(Gadget.Magnet, "CraftSeconds", 1) - 10, Config(Gadget.Magnet, "CraftSeconds", 1));
 				string rushed = run.Do("tap ButtonGadgetPurchase", "wait 1", "screen");
 				Assert.Equal(coins - Config(Gadget.Magnet, "Rush", 1), GameManager.SaveData.Coins);
 				Assert.Contains("Magnet Board | Level 2 | " + Config(Gadget.Magnet, "Upgrade", 2).ToString("n0") + " | Upgrade", rushed);
@@ -77,8 +77,10 @@ public class GadgetStoreTests
 				// Equipped at the level's gadget screen, the gadget comes with the rider.
 				run.Do("key Escape", "wait 1", "key Escape", "wait 1", "tap Button_Map(Clone) 9", "wait 1", "tap ButtonStart", "wait 8", "tap ButtonPlay", "wait 3");
 				for (int i = 0; i < 7; i++) run.Do("tap ButtonPopupClose", "wait 4");
+				// The gadgets that the cleared levels earn are revealed, the last one left selected as unlocked.
+				Assert.Contains("ATV | Level 1 | " + Config(Gadget.ATV, "Upgrade", 1).ToString("n0") + " | Upgrade", run.Do("screen"));
 				string riding = run.Do("tap 1_Gadget", "wait 1", "tap ButtonPlay", "wait 10", "screen");
-				File.WriteAllText("/tmp/gs_riding.txt", run.Output); Assert.Contains("<UI_Gadget_Icon_MagnetBoard>", Shown(riding, "Panel_ItemTimer"));
+				Assert.Contains("<UI_Gadget_Icon_MagnetBoard>", Shown(riding, "Panel_ItemTimer"));
 			}
 			finally
 			{

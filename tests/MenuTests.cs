@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Prime31;
 using UnityEngine;
 using Xunit;
@@ -48,8 +49,9 @@ public class MenuTests
 	public void StatsAreReportedOrQueuedUntilSignInAndThePanelsOpenTheServiceViews()
 	{
 		// A new app process starts signed out, before its first sign-in.
-		typeof(PlayGameServices).GetField("_signedIn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-		typeof(AchievementManager).GetField("_firstAuthenticateComplete", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		// (Earlier runs in this test process leave both statics set.)
+		typeof(PlayGameServices).GetField("_signedIn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(AchievementManager).GetField("_firstAuthenticateComplete", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		var level5 = new LevelSaveData { HighScore = 1234, BadgeCount = 1, Complete = true };
 		string folder = Saved(new Dictionary<string, object> { { "levelData", new Dictionary<string, object> { { "5", level5 } } },
 			{ "queuedScores", new List<object> { 5 } }, { "queuedStats", new Dictionary<string, object> { { "totalFlip1", 1.0 } } } });
@@ -80,11 +82,12 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void LevelTutorialsFillTheInboxWhichReadsAndDeletesAndPausingSchedulesReminders()
+	public void LevelTutorialsFillTheInboxWhichReadsAndDeletesAndCraftingAndPausingScheduleReminders()
 	{
-		using (var run = new GameRun(Saved(new Dictionary<string, object> { { "lastUnlockedLevel", 2 } })))
+		using (var run = new GameRun(Saved(new Dictionary<string, object> { { "coins", 5000 } })))
 		{
 			ToMenu(run);
+			Cheat(run, "unlockall");
 			run.Do("tap Button_Map(Clone) 2", "wait 1", "tap ButtonStart");
 			LeaveLevel(run);
 			Assert.Equal(new[] { "NotifHenchmen", "NotifWelcome" }, GameManager.SaveData.Notifications.Select(n => n.messageKey));
@@ -95,6 +98,8 @@ public class MenuTests
 			run.Do("tap ButtonNotifDecline", "tap ButtonPopupAccept");
 			Assert.Equal("NotifWelcome", GameManager.SaveData.Notifications.Single().messageKey);
 			Assert.Contains("Movie: Tutorial_Controls.mp4", run.Do("tap 00_Notification/ButtonSelect", "tap ButtonNotifAccept", "wait 1"));
+			// Back on the map, a gadget upgrade that starts crafting schedules its reminder.
+			Assert.Contains("Scheduling Notifs of type: VEHICLE_CRAFTING", run.Do("key Escape", "wait 1", "tap ButtonHUB", "wait 1", "tap ButtonGadgets", "wait 1", "tap ButtonGadgetPurchase"));
 			int from = run.Output.Length;
 			Engine.Pause(true);
 			string paused = run.Output.Substring(from);
@@ -112,15 +117,14 @@ public class MenuTests
 			first.Do("tap ButtonHUB", "wait 1", "slider SliderSFX 0.25", "slider SliderMusic 0.75", "tap ButtonHUBClose", "wait 1");
 			Assert.Equal(0.25f, PlayerPrefs.GetFloat("volumeSFX"));
 			Assert.Equal(0.75f, AudioManager.Instance.VolumeMusic);
-			first.Do("tap ButtonHUB", "wait 1", "tap ButtonSettings", "wait 1");
-			Assert.Contains("Unknown code | <> | Active cheats: none", first.Do("type CheatInput nosuchcode", "tap ButtonCheat", "screen"));
-			Assert.Contains("Code accepted | Active cheats: Mega rider", first.Do("type CheatInput SuperSizeMe", "tap ButtonCheat", "screen"));
-			first.Do("type CheatInput unlockall", "tap ButtonCheat", "wait 3", "key Escape", "wait 1", "key Escape", "wait 1");
+			string cheats = Cheat(first, "nosuchcode", "SuperSizeMe", "unlockall");
+			Assert.Contains("Unknown code | <> | Active cheats: none", cheats);
+			Assert.Contains("Code accepted | Active cheats: Mega rider", cheats);
 			Assert.Equal(90, GameManager.SaveData.BadgeTotal);
 			first.Do("tap ButtonStart", "wait 5");
 			Assert.Equal(3.6f, PlayerController.Instance.playerPhysics.transform.localScale.x, 3);
 			LeaveLevel(first);
-			Assert.Contains("Cheats cleared | Active cheats: none", first.Do("tap ButtonHUB", "wait 1", "tap ButtonSettings", "wait 1", "type CheatInput reset", "tap ButtonCheat", "screen"));
+			Assert.Contains("Cheats cleared | Active cheats: none", Cheat(first, "reset"));
 		}
 		finally
 		{

@@ -100,7 +100,7 @@ public class ResultsTests
 	{
 		using (var run = new GameRun())
 		{
-			_out.WriteLine(UnlockAllAndStart(run, 6));
+			_out.WriteLine(UnlockAllAndStart(run, 7));
 			for (int i = 0; i < 30; i++)
 			{
 				string s = run.Do("wait 1", "screen");
@@ -108,38 +108,69 @@ public class ResultsTests
 				if (UIManager.Instance.PopupActive) run.Do("tap ButtonPopupClose");
 				else _out.WriteLine(run.Do("tap ButtonTutorialProgress"));
 			}
-			_out.WriteLine("bail " + GameManager.SaveData.GetGadgetLevel(PlayerPhysics.ItemFlags.BailShield) + " crafting " + GameManager.SaveData.IsGadgetCrafting(PlayerPhysics.ItemFlags.BailShield) + " coins " + GameManager.SaveData.Coins);
+			_out.WriteLine("magnet " + GameManager.SaveData.GetGadgetLevel(PlayerPhysics.ItemFlags.Magnet) + " cur " + GameManager.PersistentData.CurrentGadget + " bail " + GameManager.SaveData.GetGadgetLevel(PlayerPhysics.ItemFlags.BailShield) + " crafting " + GameManager.SaveData.IsGadgetCrafting(PlayerPhysics.ItemFlags.BailShield) + " coins " + GameManager.SaveData.Coins);
 		}
 	}
 
-	[Fact]
-	public void ExploreAllGadgets()
+	[Theory]
+	[InlineData(0)] [InlineData(1)] [InlineData(2)] [InlineData(3)] [InlineData(4)] [InlineData(5)] [InlineData(6)] [InlineData(7)] [InlineData(8)]
+	public void ExploreAllGadgets(int k)
 	{
 		using (var run = new GameRun())
 		{
 			UnlockAllAndStart(run, 10);
 			for (int i = 0; i < 30; i++) run.Do("wait 1", "tap ButtonPopupClose");
-			for (int k = 0; k < 9; k++)
+			string said = run.Do("tap " + k + "_Gadget", "wait 1", "tap ButtonPlay");
+			var seen = new System.Collections.Generic.HashSet<string>();
+			string ex = "";
+			for (int i = 0; i < 300; i++)
 			{
-				var msgs = new System.Collections.Generic.List<string>();
-				var hh = new Welderix.Util.MessageRouter.Handler();
-				hh.AddHandler<PlayerPhysics.PlayerGadgetItemMessage>(m => msgs.Add(m.Gadget + ":" + m.Duration + ":" + m.ResetGadget + "@" + Time.time));
-				string said = run.Do("tap " + k + "_Gadget", "wait 1", "tap ButtonPlay");
-				var seen = new System.Collections.Generic.HashSet<string>();
-				string ex = "";
-				for (int i = 0; i < 60; i++)
-				{
-					string o = run.Do(i % 4 == 0 ? "touch left" : i % 4 == 1 ? "release" : "wait 0.1", "wait 0.4");
-					ex += string.Join("\n", o.Split('\n').Where(l => l.Contains("Exception") || l.Contains("[Error]")).Distinct());
-					seen.Add(PlayerController.Instance.playerPhysics.ActiveGadgetType + "/" + LevelManager.State + "/" + PlayerController.Instance.playerPhysics.State);
-				}
-				hh.RemoveAll();
-				_out.WriteLine(string.Join(" ", msgs));
-				_out.WriteLine(k + " cur=" + GameManager.PersistentData.CurrentGadget + " seen " + string.Join(",", seen) + " " + said.Replace("\n", " ") + "\n" + ex);
-				run.Do("tap ButtonPause", "wait 1", "tap ButtonQuit", "wait 1", "tap ButtonPopupAccept");
-				_out.WriteLine(Tap(run, "ButtonPlay"));
-				run.Do("wait 2");
+				string o = run.Do(i % 16 == 0 ? "touch left" : i % 16 == 1 ? "release" : "wait 0.1");
+				ex += string.Join("\n", o.Split('\n').Where(l => l.Contains("Exception") || l.Contains("[Error]") && !l.Contains("Coroutine couldn")).Distinct());
+				seen.Add(PlayerController.Instance.playerPhysics.ActiveGadgetType + "/" + LevelManager.State);
 			}
+			_out.WriteLine(k + " cur=" + GameManager.PersistentData.CurrentGadget + " seen " + string.Join(",", seen) + " " + said.Replace("\n", " ") + "\n" + ex);
+		}
+	}
+
+	[Fact]
+	public void ExploreSelect()
+	{
+		using (var run = new GameRun())
+		{
+			RideLevel1(run);
+			Tap(run, "ButtonPlay"); Tap(run, "ButtonPopupClose");
+			for (int l = 1; l <= 3; l++) { GameManager.SaveData.LastPlayedLevel = l; GameManager.SaveData.SetStatDataForLevel(l + 1, 1000, 1, true); }
+			UIMapManager.Instance.StartCoroutine(UIMapManager.Instance.ReloadMap());
+			_out.WriteLine(run.Do("wait 3", "tap Button_Map(Clone) 4", "wait 2", "tap ButtonStart", "wait 8"));
+			_out.WriteLine(run.Do("screen"));
+			for (int i = 0; i < 20; i++)
+			{
+				string s = run.Do("wait 1", "screen");
+				_out.WriteLine(i + " " + UIManager.Instance.StateTutorial + " " + LevelManager.State + " " + string.Join("\n", s.Split('\n').Where(l => l.Contains("Panel_Popup") || l.Contains("Exception"))));
+				if (UIManager.Instance.PopupActive) run.Do("tap ButtonPopupClose");
+				else if (LevelManager.State == LevelManager.LevelState.PREGAME) _out.WriteLine(run.Do("tap ButtonPlay", "tap ButtonTutorialProgress"));
+			}
+		}
+	}
+
+	[Fact]
+	public void ExploreReplay()
+	{
+		using (var run = new GameRun())
+		{
+			RideLevel1(run);
+			run.Do("wait 8");
+			_out.WriteLine("1st score " + ScoreManager.Instance.Score + " coins " + ObjectiveManager.Instance.CoinsCollected + " save " + GameManager.SaveData.Coins + " " + GameManager.SaveData.LevelData[1]);
+			_out.WriteLine(Tap(run, "ButtonRetry"));
+			run.Do("wait 4");
+			for (int i = 0; i < 60 && LevelManager.State != LevelManager.LevelState.RESULTS && LevelManager.State != LevelManager.LevelState.RESULTS_FAIL; i++)
+			{
+				run.Do(i % 3 == 0 ? "touch left" : "wait 0.1", "release", "wait 1.5");
+				if (LevelManager.State == LevelManager.LevelState.TUTORIAL) run.Do("tap ButtonTutorialClose");
+			}
+			_out.WriteLine(run.Do("wait 8", "screen"));
+			_out.WriteLine("2nd " + LevelManager.State + " score " + ScoreManager.Instance.Score + " coins " + ObjectiveManager.Instance.CoinsCollected + " save " + GameManager.SaveData.Coins + " " + GameManager.SaveData.LevelData[1]);
 		}
 	}
 

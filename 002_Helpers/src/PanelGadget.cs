@@ -411,8 +411,9 @@ public class PanelGadget : _PanelBase {
 			if (unlockedGadgets.Count > 0) {
 				//tutorial
 				yield return (object)0;
-				// After the reveals, the last unlocked gadget in the list is selected. The
-				// one-frame wait lets the last reveal settle first.
+				// After the reveals, the last unlocked gadget in the list is selected. Its tile's
+				// reveal can end a frame later than this, so the tile is set to its unlocked level first.
+				gadgetObjects[(int)unlockedGadgets[unlockedGadgets.Count-1]].UpdateGadget(1, GadgetObject.GadgetState.AVAILABLE);
 				OnButton_Select(gadgetObjects[(int)unlockedGadgets[unlockedGadgets.Count-1]].gameObject);
 
 				//save and retain
