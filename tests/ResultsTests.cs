@@ -1,193 +1,138 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
+using Gadget = PlayerPhysics.ItemFlags;
+using LevelState = LevelManager.LevelState;
 
+// Jobs 8 (results), 9 (gadget in play) and 14 (tutorials).
 public class ResultsTests
 {
-	readonly ITestOutputHelper _out;
-	public ResultsTests(ITestOutputHelper o) { _out = o; }
+	static PlayerPhysics Player { get { return PlayerController.Instance.playerPhysics; } }
 
-	// Taps NAME once it is up, waiting for it at most 20 s.
-	static string Tap(GameRun run, string name)
+	// Taps NAME once it is up, waiting for it at most 20 s of game time.
+	static void Tap(GameRun run, string name)
 	{
-		string said = "";
-		for (int i = 0; i < 40 && (said = run.Do("tap " + name)).Contains("no active object"); i++) run.Do("wait 0.5");
-		return said;
+		for (int i = 0; i < 40 && run.Do("tap " + name).Contains("no active object"); i++) run.Do("wait 0.5");
+	}
+
+	// Plays a quarter second at a time until done holds: jumps whenever on the ground and closes slideshows.
+	static bool Ride(GameRun run, float seconds, System.Func<bool> done, bool jump = true)
+	{
+		for (float t = 0f; t < seconds && !done(); t += 0.25f)
+		{
+			if (LevelManager.State == LevelState.TUTORIAL) run.Do("tap ButtonTutorialClose");
+			else if (jump && LevelManager.State == LevelState.GAME && Player.State == PlayerPhysics.States.PhysicsState_Ground) run.Do("touch left", "release");
+			run.Do("wait 0.25");
+		}
+		return done();
+	}
+
+	// A first run quits level 1 for the map, cheats every level open and starts the level of the given number.
+	static GameRun UnlockAllAndStart(int level)
+	{
+		var run = new GameRun();
+		run.Do("wait 4", "key Escape", "key Escape", "tap ButtonPopupAccept", "wait 10", "tap ButtonPopupClose", "tap ButtonHUB", "wait 1", "tap ButtonSettings", "wait 1",
+			"type CheatInput unlockall", "tap ButtonCheat", "wait 3", "tap ButtonBack", "wait 1", "tap ButtonHUBClose", "wait 1", "tap Button_Map(Clone) " + (level - 1), "wait 2", "tap ButtonStart");
+		Tap(run, "ButtonPlay");
+		return run;
 	}
 
 	[Fact]
-	public void ExploreGadget()
+	public void FinishedLevelPaysBadgesAndCoinsKeepsTheHighScoreAndTheMapShowsIt()
 	{
 		using (var run = new GameRun())
 		{
-			run.Do("wait 8");
-			for (int i = 0; i < 60 && LevelManager.State != LevelManager.LevelState.RESULTS && LevelManager.State != LevelManager.LevelState.RESULTS_FAIL; i++)
+			// A jump every 1.5 s meets the level's jump objective and scores past the first badge.
+			for (int i = 0; i < 80 && LevelManager.State != LevelState.RESULTS && LevelManager.State != LevelState.RESULTS_FAIL; i++)
 			{
-				run.Do("touch left", "release", "wait 1.5");
-				if (LevelManager.State == LevelManager.LevelState.TUTORIAL) run.Do("tap ButtonTutorialClose");
+				run.Do(LevelManager.State == LevelState.TUTORIAL ? "tap ButtonTutorialClose" : "touch left", "release", "wait 1.5");
 			}
-			Tap(run, "ButtonPlay"); Tap(run, "ButtonPopupClose"); Tap(run, "ButtonHUB");
-			_out.WriteLine(run.Do( "wait 2", "tap ButtonSettings", "wait 2", "type CheatInput unlockall", "tap ButtonCheat", "wait 5", "tap ButtonBack", "wait 1", "tap ButtonHUBClose", "wait 1", "tap Button_Map(Clone) 9", "wait 2", "tap ButtonStart", "wait 10", "tap ButtonPopupClose", "wait 1", "tap ButtonPlay", "wait 3", "screen"));
-			while (UIManager.Instance.PopupActive) run.Do("tap ButtonPopupClose", "wait 3");
-			_out.WriteLine("gadget " + GameManager.PersistentData.CurrentGadget + " lvl " + GameManager.SaveData.GetGadgetLevel(PlayerPhysics.ItemFlags.ATV));
-			var actions = new System.Collections.Generic.List<string>();
-			var h = new Welderix.Util.MessageRouter.Handler();
-			h.AddHandler<PlayerPhysics.PlayerActionMessage>(m => actions.Add(m.Action + "@" + PlayerController.Instance.playerPhysics.ActiveGadgetType + (Object.FindObjectsOfType(typeof(ATVMissile)).Cast<ATVMissile>().Any(x => x.missileMesh.enabled) ? "+M" : "")));
-			run.Do("tap ButtonPlay");
-			for (int i = 0; i < 40; i++)
-			{
-				run.Do("wait 1");
-				_out.WriteLine(LevelManager.State + " " + PlayerController.Instance.playerPhysics.ActiveGadgetType + " x=" + PlayerController.Instance.playerPhysics.position.x + " st=" + PlayerController.Instance.playerPhysics.State + " missiles " + Object.FindObjectsOfType(typeof(ATVMissile)).Cast<ATVMissile>().Count(m => m.missileMesh.enabled));
-			}
-			_out.WriteLine(string.Join(",", actions));
-			h.RemoveAll();
-		}
-	}
+			Assert.Equal(LevelState.RESULTS, LevelManager.State);
+			int[] goals = new int[3];
+			int score = 0;
+			ObjectiveManager.Instance.GetResults(ref goals, ref score);
+			int badges = goals.Count(g => score >= g);
+			Assert.InRange(badges, 1, 3);
 
-	[Fact]
-	public void ExploreTutorial()
-	{
-		using (var run = new GameRun())
-		{
-			string last = "";
-			for (int i = 0; i < 400 && LevelManager.State != LevelManager.LevelState.RESULTS && LevelManager.State != LevelManager.LevelState.RESULTS_FAIL; i++)
-			{
-				if (i > 14 && i % 6 == 0) run.Do("touch left", "release"); else run.Do("wait 0.25");
-				var t = PanelTutorial.Instance;
-				string now = LevelManager.State + " " + (t == null ? "-" : t.TutorialActive + " " + t.labelTutorialInfo.text) + " seg? x=" + (PlayerController.Instance == null ? 0 : PlayerController.Instance.playerPhysics.position.x);
-				if (now.Split(" x=")[0] != last.Split(" x=")[0]) _out.WriteLine(i + ": " + now);
-				last = now;
-				if (LevelManager.State == LevelManager.LevelState.TUTORIAL) { _out.WriteLine(run.Do("screen")); run.Do("tap ButtonTutorialClose"); }
-			}
-		}
-	}
+			Assert.True(Ride(run, 20, () => UIManager.Instance.StateHUD == UIManager.HUDState.RESULTS_COMPLETE, false));
+			string shown = run.Do("screen");
+			for (int i = 0; i < 3; i++) Assert.Contains((i < badges ? "<UI_Badge_Earned_0" : "<UI_Badge_Incomplete_0") + (i + 1) + ">", shown);
+			Assert.Contains(score.ToString("n0"), shown);
+			Assert.Equal(ObjectiveManager.Instance.CoinsCollected + new[] { 0, 200, 450, 750 }[badges], GameManager.SaveData.Coins);
+			LevelSaveData saved = GameManager.SaveData.LevelData[1];
+			Assert.Equal((score, badges, true), (saved.HighScore, saved.BadgeCount, saved.Complete));
 
-	static void RideLevel1(GameRun run)
-	{
-		run.Do("wait 8");
-		for (int i = 0; i < 60 && LevelManager.State != LevelManager.LevelState.RESULTS && LevelManager.State != LevelManager.LevelState.RESULTS_FAIL; i++)
-		{
-			run.Do("touch left", "release", "wait 1.5");
-			if (LevelManager.State == LevelManager.LevelState.TUTORIAL) run.Do("tap ButtonTutorialClose");
-		}
-	}
-
-	static string UnlockAllAndStart(GameRun run, int level)
-	{
-		RideLevel1(run);
-		Tap(run, "ButtonPlay"); Tap(run, "ButtonPopupClose"); Tap(run, "ButtonHUB");
-		run.Do("wait 2", "tap ButtonSettings", "wait 2", "type CheatInput unlockall", "tap ButtonCheat", "wait 5", "tap ButtonBack", "wait 1", "tap ButtonHUBClose", "wait 1", "tap Button_Map(Clone) " + (level - 1), "wait 2", "tap ButtonStart");
-		return Tap(run, "ButtonPlay");
-	}
-
-	[Fact]
-	public void ExploreSlides()
-	{
-		using (var run = new GameRun())
-		{
-			_out.WriteLine(UnlockAllAndStart(run, 8));
-			_out.WriteLine(run.Do("wait 3", "screen"));
-			while (UIManager.Instance.PopupActive) run.Do("tap ButtonPopupClose", "wait 3");
-			_out.WriteLine(run.Do("tap ButtonPlay"));
-			for (int i = 0; i < 80 && LevelManager.State != LevelManager.LevelState.TUTORIAL; i++) run.Do("wait 0.25");
-			_out.WriteLine(LevelManager.State + run.Do("screen", "tap ButtonNext", "screen", "tap ButtonPrev", "screen", "tap ButtonNext", "tap ButtonTutorialClose", "wait 1", "screen") + LevelManager.State);
+			run.Do("tap ButtonPlay", "wait 10");
+			var waypoints = Object.FindObjectsOfType(typeof(MapWaypoint)).Cast<MapWaypoint>().Where(w => w.gameObject.activeInHierarchy && w.worldID == 0).OrderBy(w => w.levelID).ToList();
+			Assert.Equal(MapWaypoint.WaypointState.COMPLETED, waypoints[0]._state);
+			Assert.Equal(badges, waypoints[0].spriteBadges.Count(s => s.spriteName == "UI_Map_LevelButton_Circle_Earned"));
+			Assert.Equal(MapWaypoint.WaypointState.AVAILABLE, waypoints[1]._state);
 		}
 	}
 
 	[Fact]
-	public void ExploreUpgrade()
+	public void EquippedAtvRidesWithTheRiderAndItsMissilesHitWhatIsAhead()
 	{
-		using (var run = new GameRun())
+		using (var run = UnlockAllAndStart(22))
 		{
-			_out.WriteLine(UnlockAllAndStart(run, 7));
-			for (int i = 0; i < 30; i++)
-			{
-				string s = run.Do("wait 1", "screen");
-				_out.WriteLine(i + " " + UIManager.Instance.PopupActive + " " + string.Join("\n", s.Split('\n').Where(l => l.Contains("Panel_Popup") || l.Contains("Exception") || l.Contains("Panel_Gadget"))));
-				if (UIManager.Instance.PopupActive) run.Do("tap ButtonPopupClose");
-				else _out.WriteLine(run.Do("tap ButtonTutorialProgress"));
-			}
-			_out.WriteLine("magnet " + GameManager.SaveData.GetGadgetLevel(PlayerPhysics.ItemFlags.Magnet) + " cur " + GameManager.PersistentData.CurrentGadget + " bail " + GameManager.SaveData.GetGadgetLevel(PlayerPhysics.ItemFlags.BailShield) + " crafting " + GameManager.SaveData.IsGadgetCrafting(PlayerPhysics.ItemFlags.BailShield) + " coins " + GameManager.SaveData.Coins);
-		}
-	}
+			// The cleared levels' gadgets are revealed one popup at a time.
+			for (int i = 0; i < 40 && (GameManager.SaveData.GetGadgetLevel(Gadget.ATV) < 1 || UIManager.Instance.PopupActive); i++) run.Do("wait 1", "tap ButtonPopupClose");
+			run.Do("wait 3", "tap 8_Gadget", "wait 1", "tap ButtonPlay");
+			Assert.Equal(Gadget.ATV, GameManager.PersistentData.CurrentGadget);
 
-	[Theory]
-	[InlineData(0)] [InlineData(1)] [InlineData(2)] [InlineData(3)] [InlineData(4)] [InlineData(5)] [InlineData(6)] [InlineData(7)] [InlineData(8)]
-	public void ExploreAllGadgets(int k)
-	{
-		using (var run = new GameRun())
-		{
-			UnlockAllAndStart(run, 10);
-			for (int i = 0; i < 30; i++) run.Do("wait 1", "tap ButtonPopupClose");
-			string said = run.Do("tap " + k + "_Gadget", "wait 1", "tap ButtonPlay");
-			var seen = new System.Collections.Generic.HashSet<string>();
-			string ex = "";
-			for (int i = 0; i < 300; i++)
+			var hits = new List<PlayerPhysics.ActionType>();
+			var handler = new Welderix.Util.MessageRouter.Handler();
+			handler.AddHandler<PlayerPhysics.PlayerActionMessage>(m =>
 			{
-				string o = run.Do(i % 16 == 0 ? "touch left" : i % 16 == 1 ? "release" : "wait 0.1");
-				ex += string.Join("\n", o.Split('\n').Where(l => l.Contains("Exception") || l.Contains("[Error]") && !l.Contains("Coroutine couldn")).Distinct());
-				seen.Add(PlayerController.Instance.playerPhysics.ActiveGadgetType + "/" + LevelManager.State);
-			}
-			_out.WriteLine(k + " cur=" + GameManager.PersistentData.CurrentGadget + " seen " + string.Join(",", seen) + " " + said.Replace("\n", " ") + "\n" + ex);
+				if (Object.FindObjectsOfType(typeof(ATVMissile)).Cast<ATVMissile>().Any(x => x.missileMesh.enabled)) hits.Add(m.Action);
+			});
+			Assert.True(Ride(run, 15, () => Player.ActiveGadgetType == Gadget.ATV, false));
+			ItemObject atv = ObjectManager.Instance.GetItem((int)Gadget.ATV);
+			Assert.Equal(Player.transform, atv.transform.root);
+			Assert.True(atv.GetComponent<ATVItem>().missileTrigger.collider.enabled);
+
+			Assert.True(Ride(run, 40, () => hits.Contains(PlayerPhysics.ActionType.ENEMY) || hits.Contains(PlayerPhysics.ActionType.DESTROY)));
+			handler.RemoveAll();
 		}
 	}
 
 	[Fact]
-	public void ExploreSelect()
+	public void FirstLevelPromptsFollowTheRiderTheSlideshowPausesAndTheWorkshopTeachesUpgrading()
 	{
 		using (var run = new GameRun())
 		{
-			RideLevel1(run);
-			Tap(run, "ButtonPlay"); Tap(run, "ButtonPopupClose");
-			for (int l = 1; l <= 3; l++) { GameManager.SaveData.LastPlayedLevel = l; GameManager.SaveData.SetStatDataForLevel(l + 1, 1000, 1, true); }
-			UIMapManager.Instance.StartCoroutine(UIMapManager.Instance.ReloadMap());
-			_out.WriteLine(run.Do("wait 3", "tap Button_Map(Clone) 4", "wait 2", "tap ButtonStart", "wait 8"));
-			_out.WriteLine(run.Do("screen"));
-			for (int i = 0; i < 20; i++)
-			{
-				string s = run.Do("wait 1", "screen");
-				_out.WriteLine(i + " " + UIManager.Instance.StateTutorial + " " + LevelManager.State + " " + string.Join("\n", s.Split('\n').Where(l => l.Contains("Panel_Popup") || l.Contains("Exception"))));
-				if (UIManager.Instance.PopupActive) run.Do("tap ButtonPopupClose");
-				else if (LevelManager.State == LevelManager.LevelState.PREGAME) _out.WriteLine(run.Do("tap ButtonPlay", "tap ButtonTutorialProgress"));
-			}
-		}
-	}
+			PanelTutorial prompt = null;
+			System.Func<string, bool> says = key => (prompt = PanelTutorial.Instance) != null && prompt.TutorialActive && prompt.labelTutorialInfo.text == Localization.Get(key);
+			Assert.True(Ride(run, 20, () => says("ObjectiveInfoJump"), false));
+			Assert.True(Player.TutorialJump);
+			Assert.True(Ride(run, 3, () => says("ObjectiveJump")));
+			Assert.True(Ride(run, 4, () => says("PopupLevelInfo2")));
+			Assert.True(Ride(run, 10, () => says("ObjectiveInfoBackflip"), false));
 
-	[Fact]
-	public void ExploreReplay()
-	{
-		using (var run = new GameRun())
-		{
-			RideLevel1(run);
-			run.Do("wait 8");
-			_out.WriteLine("1st score " + ScoreManager.Instance.Score + " coins " + ObjectiveManager.Instance.CoinsCollected + " save " + GameManager.SaveData.Coins + " " + GameManager.SaveData.LevelData[1]);
-			_out.WriteLine(Tap(run, "ButtonRetry"));
-			run.Do("wait 4");
-			for (int i = 0; i < 60 && LevelManager.State != LevelManager.LevelState.RESULTS && LevelManager.State != LevelManager.LevelState.RESULTS_FAIL; i++)
-			{
-				run.Do(i % 3 == 0 ? "touch left" : "wait 0.1", "release", "wait 1.5");
-				if (LevelManager.State == LevelManager.LevelState.TUTORIAL) run.Do("tap ButtonTutorialClose");
-			}
-			_out.WriteLine(run.Do("wait 8", "screen"));
-			_out.WriteLine("2nd " + LevelManager.State + " score " + ScoreManager.Instance.Score + " coins " + ObjectiveManager.Instance.CoinsCollected + " save " + GameManager.SaveData.Coins + " " + GameManager.SaveData.LevelData[1]);
+			Assert.True(Ride(run, 20, () => LevelManager.State == LevelState.TUTORIAL, false));
+			string slide = run.Do("screen");
+			Assert.Contains("[Panel_TutorialAnim(Clone)]", slide);
+			Assert.Contains(Localization.Get("ObjectiveInfoDestroy"), slide);
+			Assert.Contains("no active object", run.Do("tap ButtonNext"));
+			run.Do("tap ButtonTutorialClose");
+			Assert.Equal(LevelState.GAME, LevelManager.State);
 		}
-	}
 
-	[Fact]
-	public void Explore()
-	{
-		using (var run = new GameRun())
+		// Level 6's gadget screen walks through choosing the safety gear and building its next level.
+		using (var run = UnlockAllAndStart(6))
 		{
-			run.Do("wait 8");
-			for (int i = 0; i < 60 && LevelManager.State != LevelManager.LevelState.RESULTS && LevelManager.State != LevelManager.LevelState.RESULTS_FAIL; i++)
+			var popups = new List<string>();
+			for (int i = 0; i < 40 && !GameManager.SaveData.IsGadgetCrafting(Gadget.BailShield); i++)
 			{
-				run.Do("touch left", "release", "wait 1.5");
-				if (LevelManager.State == LevelManager.LevelState.TUTORIAL) run.Do("tap ButtonTutorialClose");
+				string shown = run.Do("wait 1", "screen");
+				if (UIManager.Instance.PopupActive) popups.Add(shown.Split('\n').First(l => l.StartsWith("[Panel_Popup")));
+				run.Do(UIManager.Instance.PopupActive ? "tap ButtonPopupClose" : "tap ButtonTutorialProgress");
 			}
-			_out.WriteLine("state " + LevelManager.State + " score " + ScoreManager.Instance.Score + " coins " + ObjectiveManager.Instance.CoinsCollected);
-			_out.WriteLine(run.Do("wait 6", "screen"));
-			_out.WriteLine("coins " + GameManager.SaveData.Coins + " hs " + GameManager.SaveData.LevelData[1]);
+			Assert.True(GameManager.SaveData.IsGadgetCrafting(Gadget.BailShield));
+			Assert.Equal(Gadget.BailShield, GameManager.PersistentData.CurrentGadget);
+			Assert.Contains(popups, p => p.Contains(Localization.Get("TutorialGadgetUpgrade1")));
+			Assert.Contains(popups, p => p.Contains(Localization.Get("TutorialGadgetUpgrade3")));
 		}
 	}
 }

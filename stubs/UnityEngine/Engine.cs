@@ -43,6 +43,7 @@ namespace UnityEngine
 			_fixedAccum = 0;
 			QuitRequested = false;
 			Time.Reset();
+			Random.seed = 0;
 			Input.Reset();
 			GUI.Reset();
 			Application.Reset();
