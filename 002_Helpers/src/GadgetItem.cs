@@ -20,8 +20,8 @@ public class GadgetItem : ItemObject
 	}
 	
 	void OnTriggerEnter(Collider other) {
-		// player is set only while attached; a hit after detach in the same step is ignored.
-		if (player == null || !player.canTrigger)
+		// player is set only while attached; a trigger hit after detach throws here.
+		if (!player.canTrigger)
 			return;
 		TriggeredObject obj = other.GetComponent<TriggeredObject>();
 		// Gadget hits on trigger colliders activate them as if touched from above.
