@@ -1,20 +1,15 @@
 using UnityEngine;
 
 /// <summary>
-/// The level's backdrop stays with the camera; its layers' textures scroll as the camera moves
-/// on, each farther layer (later in the list) slower. A level's background effect (falling snow)
-/// rides along with it.
+/// The level's backdrop stays with the camera; a level's background effect (falling snow) rides
+/// along with it.
 /// </summary>
 public class BackgroundManager : MonoBehaviour
 {
-	public Renderer[] layers = new Renderer[0];
-	public float scrollRate = 0.002f;
-
 	static BackgroundManager _instance;
 	public static BackgroundManager Instance { get { return _instance; } }
 
 	Transform _transform;
-	float _startX;
 
 	void Awake()
 	{
@@ -39,7 +34,6 @@ public class BackgroundManager : MonoBehaviour
 
 	public void ResetScroll()
 	{
-		_startX = Camera.main.transform.position.x;
 		LateUpdate();
 	}
 
@@ -47,9 +41,5 @@ public class BackgroundManager : MonoBehaviour
 	{
 		Vector3 cam = Camera.main.transform.position;
 		_transform.position = new Vector3(cam.x, cam.y, _transform.position.z);
-		for (int i = 0; i < layers.Length; i++)
-		{
-			layers[i].sharedMaterial.mainTextureOffset = new Vector2((cam.x - _startX) * scrollRate / (i + 1), 0f);
-		}
 	}
 }

@@ -49,30 +49,15 @@ public class EffectsManager : MonoBehaviour
 		}
 	}
 
-	public void PlayEffect(bool shared, string name, Vector3 position)
+	public void PlayEffect(bool shared, string name, Vector3 position, Quaternion? rotation = null)
 	{
-		Play(shared, name, null, position, null);
-	}
-
-	public void PlayEffect(bool shared, string name, Vector3 position, Quaternion rotation)
-	{
-		Play(shared, name, null, position, rotation);
-	}
-
-	public void PlayEffect(bool shared, string name, Transform parent, Vector3 offset)
-	{
-		Play(shared, name, parent, offset, null);
-	}
-
-	public void PlayEffect(bool shared, string name, Transform parent, Vector3 offset, Quaternion rotation)
-	{
-		Play(shared, name, parent, offset, rotation);
+		PlayEffect(shared, name, null, position, rotation);
 	}
 
 	/// <summary>
 	/// Without a rotation the prefab's own is kept; with a parent, offset and rotation are local.
 	/// </summary>
-	void Play(bool shared, string name, Transform parent, Vector3 position, Quaternion? rotation)
+	public void PlayEffect(bool shared, string name, Transform parent, Vector3 offset, Quaternion? rotation = null)
 	{
 		List<GameObject> pool;
 		if (!(shared ? _shared : _level).TryGetValue(name, out pool))
@@ -86,7 +71,7 @@ public class EffectsManager : MonoBehaviour
 
 		Transform t = effect.transform;
 		t.parent = parent;
-		t.localPosition = position;
+		t.localPosition = offset;
 		if (rotation.HasValue)
 		{
 			t.localRotation = rotation.Value;
