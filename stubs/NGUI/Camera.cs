@@ -6,11 +6,10 @@ using UnityEngine;
 /// </summary>
 public class UICamera : MonoBehaviour
 {
-	public enum ClickNotification { None, Always, BasedOnDelta }
+	public enum ClickNotification { None, Always }
 
 	public class MouseOrTouch
 	{
-		public Vector2 pos;
 		public Vector2 delta;
 		public ClickNotification clickNotification = ClickNotification.Always;
 	}
@@ -22,38 +21,23 @@ public class UICamera : MonoBehaviour
 	/// </summary>
 	public static void Tap(GameObject go)
 	{
-		UIRoot root = NGUITools.FindInParents<UIRoot>(go.transform);
 		currentTouch = new MouseOrTouch();
-		if (root != null) currentTouch.pos = root.ToScreen(go.transform.position);
 		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		if (currentTouch.clickNotification != ClickNotification.None)
-			go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
 	}
 }
 
 /// <summary>
-/// Sends functionName to target (or its own object) with the button's object, on its trigger.
+/// Sends functionName to target (or its own object) with the button's object, on a click.
 /// </summary>
 public class UIButtonMessage : MonoBehaviour
 {
-	public enum Trigger { OnClick, OnPress, OnRelease }
-
 	public GameObject target;
 	public string functionName = "";
-	public Trigger trigger = Trigger.OnClick;
 
 	void OnClick()
-	{
-		if (trigger == Trigger.OnClick) Send();
-	}
-
-	void OnPress(bool isPressed)
-	{
-		if (trigger == (isPressed ? Trigger.OnPress : Trigger.OnRelease)) Send();
-	}
-
-	private void Send()
 	{
 		if (!enabled || string.IsNullOrEmpty(functionName)) return;
 		GameObject go = target != null ? target : gameObject;
@@ -68,7 +52,6 @@ public class UIButtonOffset : MonoBehaviour
 {
 	public Transform tweenTarget;
 	public Vector3 pressed = new Vector3(2f, -2f, 0f);
-	public float duration = 0.2f;
 
 	private Vector3 _pos;
 
@@ -80,7 +63,7 @@ public class UIButtonOffset : MonoBehaviour
 
 	void OnPress(bool isPressed)
 	{
-		if (enabled) TweenPosition.Begin(tweenTarget.gameObject, duration, isPressed ? _pos + pressed : _pos);
+		if (enabled) TweenPosition.Begin(tweenTarget.gameObject, 0.2f, isPressed ? _pos + pressed : _pos);
 	}
 }
 

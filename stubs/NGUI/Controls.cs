@@ -15,26 +15,9 @@ public class EventDelegate
 
 	private Callback _callback;
 
-	public EventDelegate()
-	{
-	}
-
-	public EventDelegate(Callback callback)
-	{
-		_callback = callback;
-	}
-
-	public void Execute()
-	{
-		if (_callback != null)
-			_callback();
-		else if (target != null)
-			target.SendMessage(methodName);
-	}
-
 	public static void Add(List<EventDelegate> list, Callback callback)
 	{
-		if (!list.Exists(d => d._callback == callback)) list.Add(new EventDelegate(callback));
+		if (!list.Exists(d => d._callback == callback)) list.Add(new EventDelegate { _callback = callback });
 	}
 
 	public static bool Remove(List<EventDelegate> list, Callback callback)
@@ -44,7 +27,13 @@ public class EventDelegate
 
 	public static void Execute(List<EventDelegate> list)
 	{
-		foreach (EventDelegate d in list.ToArray()) d.Execute();
+		foreach (EventDelegate d in list.ToArray())
+		{
+			if (d._callback != null)
+				d._callback();
+			else if (d.target != null)
+				d.target.SendMessage(d.methodName);
+		}
 	}
 }
 
@@ -94,16 +83,15 @@ public class UIScrollBar : UISlider
 }
 
 /// <summary>
-/// A text field: its label shows the value, or defaultText while empty; Submit runs onSubmit.
+/// A text field: its label shows the value, or defaultText while empty.
 /// </summary>
 public class UIInput : MonoBehaviour
 {
-	public enum InputType { Standard, AutoCorrect, Password }
+	public enum InputType { Standard }
 
 	public UILabel label;
 	public string defaultText = "";
 	public InputType inputType;
-	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 
 	private string _value = "";
 
@@ -117,38 +105,26 @@ public class UIInput : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Nothing listens for a submit: the callers read value.
+	/// </summary>
 	public void Submit()
 	{
-		EventDelegate.Execute(onSubmit);
 	}
 }
 
 /// <summary>
-/// Lays its active children out in cells, maxPerLine to a line (0: one line).
+/// Lays its active children out in one row of cells 200 wide (NGUI's defaults).
 /// </summary>
 public class UIGrid : MonoBehaviour
 {
-	public enum Arrangement { Horizontal, Vertical }
-
-	public Arrangement arrangement;
-	public int maxPerLine;
-	public float cellWidth = 200f;
-	public float cellHeight = 200f;
-
 	public void Reposition()
 	{
 		int index = 0;
 		for (int i = 0; i < transform.childCount; i++)
 		{
 			Transform t = transform.GetChild(i);
-			if (!t.gameObject.activeSelf) continue;
-			int line = maxPerLine > 0 ? index / maxPerLine : 0;
-			int cell = maxPerLine > 0 ? index % maxPerLine : index;
-			float z = t.localPosition.z;
-			t.localPosition = arrangement == Arrangement.Horizontal
-				? new Vector3(cellWidth * cell, -cellHeight * line, z)
-				: new Vector3(cellWidth * line, -cellHeight * cell, z);
-			index++;
+			if (t.gameObject.activeSelf) t.localPosition = new Vector3(200f * index++, 0f, t.localPosition.z);
 		}
 	}
 }

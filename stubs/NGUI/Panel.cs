@@ -85,8 +85,6 @@ public class UIRoot : MonoBehaviour
 {
 	public int manualHeight = 768;
 
-	private float PixelsPerUnit { get { return (float)manualHeight / Screen.height; } }
-
 	void Update()
 	{
 		transform.localScale = Vector3.one * (2f / manualHeight);
@@ -97,18 +95,8 @@ public class UIRoot : MonoBehaviour
 	/// </summary>
 	internal Vector3 FromScreen(Vector2 pixel)
 	{
-		float k = PixelsPerUnit;
+		float k = (float)manualHeight / Screen.height;
 		return transform.TransformPoint(new Vector3((pixel.x - Screen.width * 0.5f) * k, (pixel.y - Screen.height * 0.5f) * k, 0f));
-	}
-
-	/// <summary>
-	/// Screen pixel of a world position.
-	/// </summary>
-	internal Vector2 ToScreen(Vector3 world)
-	{
-		Vector3 p = transform.InverseTransformPoint(world);
-		float k = PixelsPerUnit;
-		return new Vector2(p.x / k + Screen.width * 0.5f, p.y / k + Screen.height * 0.5f);
 	}
 }
 

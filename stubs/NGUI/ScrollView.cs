@@ -2,22 +2,19 @@
 using UnityEngine;
 
 /// <summary>
-/// Drags its panel (on the same object) by the current touch's delta; on release after a drag it
-/// springs the content back within the clip region.
+/// Drags its panel (on the same object) sideways by the current touch's delta (NGUI's default
+/// movement); on release after a drag it springs the content back within the clip region.
 /// </summary>
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted }
-
-	public Movement movement = Movement.Horizontal;
 	public Vector3 currentMomentum = Vector3.zero;
 
 	private bool _pressed;
 	private bool _dragged;
 
 	public UIPanel panel { get { return GetComponent<UIPanel>(); } }
-	public bool canMoveHorizontally { get { return movement != Movement.Vertical; } }
-	public bool canMoveVertically { get { return movement != Movement.Horizontal; } }
+	public bool canMoveHorizontally { get { return true; } }
+	public bool canMoveVertically { get { return false; } }
 
 	/// <summary>
 	/// Bounds of the enabled widgets below, in the panel's space.
@@ -56,8 +53,7 @@ public class UIScrollView : MonoBehaviour
 		UIPanel p = panel;
 		Bounds b = bounds;
 		Vector3 offset = p.CalculateConstrainOffset(b.min, b.max, new Vector2(p.baseClipRegion.x, p.baseClipRegion.y));
-		if (!canMoveHorizontally) offset.x = 0f;
-		if (!canMoveVertically) offset.y = 0f;
+		offset.y = 0f;
 		if (offset.sqrMagnitude > 0.01f) SpringPanel.Begin(gameObject, transform.localPosition + offset, 13f);
 	}
 
@@ -68,8 +64,7 @@ public class UIScrollView : MonoBehaviour
 		Vector2 centre = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
 		Transform parent = transform.parent;
 		Vector3 offset = parent.InverseTransformPoint(root.FromScreen(centre + UICamera.currentTouch.delta)) - parent.InverseTransformPoint(root.FromScreen(centre));
-		if (!canMoveHorizontally) offset.x = 0f;
-		if (!canMoveVertically) offset.y = 0f;
+		offset.y = 0f;
 		offset.z = 0f;
 		_dragged = true;
 		currentMomentum = offset;

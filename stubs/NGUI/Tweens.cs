@@ -4,17 +4,16 @@ using UnityEngine;
 
 /// <summary>
 /// Runs a value from `from` to `to` over duration seconds of real time (as NGUI's tweens ignore the
-/// time scale, so they run while the game is paused), after delay. When a Once
-/// tween ends it disables itself, runs onFinished and sends callWhenFinished to eventReceiver.
+/// time scale, so they run while the game is paused), linearly. When a Once tween ends it disables
+/// itself, runs onFinished and sends callWhenFinished to eventReceiver.
 /// </summary>
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut }
-	public enum Style { Once, Loop, PingPong }
+	public enum Method { Linear }
+	public enum Style { Once, PingPong }
 
 	public Method method = Method.Linear;
 	public Style style = Style.Once;
-	public float delay;
 	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 	public GameObject eventReceiver;
@@ -22,7 +21,6 @@ public abstract class UITweener : MonoBehaviour
 
 	private float _factor;
 	private float _direction = 1f;
-	private float _delayLeft;
 
 	/// <summary>
 	/// Reuses go's tween of type T (or adds one) and restarts it from the beginning.
@@ -34,7 +32,6 @@ public abstract class UITweener : MonoBehaviour
 		tween.duration = duration;
 		tween._factor = 0f;
 		tween._direction = 1f;
-		tween._delayLeft = tween.delay;
 		return tween;
 	}
 
@@ -46,7 +43,7 @@ public abstract class UITweener : MonoBehaviour
 		tween.enabled = true;
 		if (tween.duration <= 0f)
 		{
-			tween.Apply(1f);
+			tween.OnUpdate(1f);
 			tween.Finish();
 		}
 		return tween;
@@ -54,33 +51,14 @@ public abstract class UITweener : MonoBehaviour
 
 	void Update()
 	{
-		float dt = RealTime.deltaTime;
-		if (_delayLeft > 0f)
-		{
-			_delayLeft -= dt;
-			return;
-		}
-		_factor += _direction * (duration > 0f ? dt / duration : 1f);
-		if (style == Style.Loop && _factor > 1f)
-			_factor -= Mathf.Floor(_factor);
-		else if (style == Style.PingPong && (_factor > 1f || _factor < 0f))
+		_factor += _direction * (duration > 0f ? RealTime.deltaTime / duration : 1f);
+		if (style == Style.PingPong && (_factor > 1f || _factor < 0f))
 		{
 			_factor = _factor > 1f ? 2f - _factor : -_factor;
 			_direction = -_direction;
 		}
-		Apply(Mathf.Clamp01(_factor));
+		OnUpdate(Mathf.Clamp01(_factor));
 		if (style == Style.Once && _factor >= 1f) Finish();
-	}
-
-	private void Apply(float factor)
-	{
-		switch (method)
-		{
-			case Method.EaseIn: factor = factor * factor; break;
-			case Method.EaseOut: factor = 1f - (1f - factor) * (1f - factor); break;
-			case Method.EaseInOut: factor = factor * factor * (3f - 2f * factor); break;
-		}
-		OnUpdate(factor);
 	}
 
 	private void Finish()
@@ -92,7 +70,7 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sets the tweened value at an eased factor from 0 (from) to 1 (to).
+	/// Sets the tweened value at a factor from 0 (from) to 1 (to).
 	/// </summary>
 	protected abstract void OnUpdate(float factor);
 }

@@ -12,7 +12,7 @@ public abstract class UIRect : MonoBehaviour
 }
 
 /// <summary>
-/// A rectangle of the interface holding its colour, size, depth and pivot. Nothing is drawn.
+/// A rectangle of the interface holding its colour, size and pivot. Nothing is drawn.
 /// </summary>
 public class UIWidget : UIRect
 {
@@ -21,7 +21,6 @@ public class UIWidget : UIRect
 	public Color color = Color.white;
 	public int width = 100;
 	public int height = 100;
-	public int depth;
 	public Pivot pivot = Pivot.Center;
 
 	public override float alpha { get { return color.a; } set { color.a = value; } }
@@ -96,8 +95,8 @@ public class UIWidget : UIRect
 
 public class UILabel : UIWidget
 {
-	public enum Effect { None, Shadow, Outline }
-	public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
+	public enum Effect { None, Shadow }
+	public enum Overflow { ShrinkContent, ResizeFreely }
 
 	public string text = "";
 	public Effect effectStyle;

@@ -110,13 +110,7 @@ namespace MiniJSON
 			case double d:
 				w.WriteNumberValue(d);
 				break;
-			case decimal m:
-				w.WriteNumberValue(m);
-				break;
-			case ulong u:
-				w.WriteNumberValue(u);
-				break;
-			case sbyte or byte or short or ushort or int or uint or long:
+			case int or long:
 				w.WriteNumberValue(Convert.ToInt64(value));
 				break;
 			default:

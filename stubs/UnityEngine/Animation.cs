@@ -4,62 +4,31 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-	public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers, BasedOnClipBounds, BasedOnUserBounds }
+	public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
 
-	public class AnimationClip : Object
-	{
-		public float length;
-	}
+	public class AnimationClip : Object { }
 
+	// Clips are blank (length 0): a clip plays through the frame it started in
 	public class AnimationState
 	{
 		public string name;
 		public AnimationClip clip;
-		public float weight;
 		public int layer;
+		public float speed = 1f, normalizedTime;
 		bool _enabled;
-		float _time, _stamp, _speed = 1f;
 		int _frame;
 
-		// A clip stops once its time passes its length, after the frame it started in
 		public bool enabled
 		{
-			get
-			{
-				if (_enabled && Time.frameCount != _frame && time >= length) _enabled = false;
-				return _enabled;
-			}
-			set { Mark(); _enabled = value; }
+			get { return _enabled && Time.frameCount == _frame; }
+			set { _enabled = value; }
 		}
 
-		public float speed
-		{
-			get { return _speed; }
-			set { Mark(); _speed = value; }
-		}
-
-		// Runs on scaled time while enabled
-		public float time
-		{
-			get { return _enabled ? _time + (Time.time - _stamp) * _speed : _time; }
-			set { _time = value; _stamp = Time.time; }
-		}
-
-		void Mark() { time = time; }
-
-		public float length { get { return clip != null ? clip.length : 0f; } }
-
-		public float normalizedTime
-		{
-			get { return length > 0f ? time / length : 0f; }
-			set { time = value * length; }
-		}
+		public float length { get { return 0f; } }
 
 		internal void Start()
 		{
-			enabled = true;
-			time = 0f;
-			weight = 1f;
+			_enabled = true;
 			_frame = Time.frameCount;
 		}
 	}
@@ -71,7 +40,7 @@ namespace UnityEngine
 		readonly List<AnimationState> _states = new List<AnimationState>();
 		readonly List<string> _queue = new List<string>();
 
-		// A name that no clip holds gets a blank clip of length 0 (missing art)
+		// A name that no clip holds gets a blank clip (missing art)
 		public AnimationState this[string name] { get { Advance(); return State(name); } }
 
 		AnimationState State(string name)
@@ -111,13 +80,8 @@ namespace UnityEngine
 
 		public void CrossFade(string name, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) { Play(name, mode); }
 
-		// Fades the clip's weight in or out, leaving the others and the clip's time as they are
-		public void Blend(string name, float targetWeight = 1f, float fadeLength = 0.3f)
-		{
-			AnimationState s = this[name];
-			s.enabled = true;
-			s.weight = targetWeight;
-		}
+		// Turns the clip on, leaving the others as they are
+		public void Blend(string name, float targetWeight, float fadeLength) { this[name].enabled = true; }
 
 		public AnimationState PlayQueued(string name)
 		{
@@ -129,11 +93,7 @@ namespace UnityEngine
 		public void Stop()
 		{
 			_queue.Clear();
-			foreach (AnimationState s in _states)
-			{
-				s.enabled = false;
-				s.time = 0f;
-			}
+			foreach (AnimationState s in _states) s.enabled = false;
 		}
 
 		// Blank clips (no art) hold the rest pose: the first Sample notes where the transforms below stand, later ones put them back
@@ -153,8 +113,7 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		internal string State;
-
-		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { State = stateName; }
+		// Blank art: the controller has no states to enter
+		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
 	}
 }

@@ -5,7 +5,7 @@ using System.IO;
 namespace UnityEngine
 {
 	public enum RuntimePlatform { OSXPlayer, WindowsPlayer, OSXWebPlayer, WindowsWebPlayer, IPhonePlayer, Android, NaCl, FlashPlayer, LinuxPlayer }
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning, Log, Exception }
 
 	public static class Application
 	{
@@ -14,7 +14,7 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static bool isPlaying { get { return true; } }
-		public static int targetFrameRate { get; set; } = -1;
+		public static int targetFrameRate { get; set; }
 		public static int loadedLevel { get; internal set; }
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 		public static string persistentDataPath
@@ -29,8 +29,7 @@ namespace UnityEngine
 		}
 
 		public static void LoadLevel(int index) { Engine.RequestLoad(index); }
-		public static AsyncOperation LoadLevelAsync(int index) { return Engine.RequestLoad(index); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Engine.RequestLoad(Engine.SceneIndex(name)); }
+		public static void LoadLevelAsync(string name) { Engine.RequestLoad(Engine.SceneIndex(name)); }
 		public static void Quit() { Engine.QuitRequested = true; }
 		public static void RegisterLogCallback(LogCallback handler) { _logCallback = handler; }
 
@@ -44,7 +43,6 @@ namespace UnityEngine
 		{
 			_logCallback = null;
 			loadedLevel = 0;
-			targetFrameRate = -1;
 		}
 	}
 
@@ -56,7 +54,7 @@ namespace UnityEngine
 		public static void LogWarning(object message) { Application.Log(Text(message), "", LogType.Warning); }
 		public static void LogError(object message) { Application.Log(Text(message), "", LogType.Error); }
 		public static void LogException(Exception e) { Application.Log(e.GetType().Name + ": " + e.Message, e.StackTrace ?? "", LogType.Exception); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		static string Text(object m) { return m == null ? "Null" : m.ToString(); }
 	}
 

@@ -32,23 +32,16 @@ namespace UnityEngine
 		// Distance along the unit direction to the first surface the ray enters, or -1
 		internal abstract float Cast(Vector3 origin, Vector3 dir, out Vector3 normal);
 
-		internal Bounds BoundsOf(IEnumerable<Vector3> localPoints)
+		// World bounds of the local box with centre c and half size e
+		internal Bounds BoundsOf(Vector3 c, Vector3 e)
 		{
-			bool first = true;
 			Bounds b = new Bounds();
-			foreach (Vector3 p in localPoints)
+			for (int i = 0; i < 8; i++)
 			{
-				Vector3 w = transform.TransformPoint(p);
-				if (first) b = new Bounds(w, Vector3.zero); else b.Encapsulate(w);
-				first = false;
+				Vector3 w = transform.TransformPoint(c + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z));
+				if (i == 0) b = new Bounds(w, Vector3.zero); else b.Encapsulate(w);
 			}
 			return b;
-		}
-
-		internal static IEnumerable<Vector3> Corners(Vector3 c, Vector3 e)
-		{
-			for (int i = 0; i < 8; i++)
-				yield return c + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
 		}
 
 		// The ray in the transform's local space; its distances stay those of the world ray
@@ -63,18 +56,6 @@ namespace UnityEngine
 			Vector3 s = transform.lossyScale;
 			return transform.TransformDirection(new Vector3(n.x / s.x, n.y / s.y, n.z / s.z)).normalized;
 		}
-
-		internal static float SphereCast(Vector3 o, Vector3 d, Vector3 c, float r, out Vector3 n)
-		{
-			Vector3 m = o - c;
-			float b = Vector3.Dot(m, d), cc = m.sqrMagnitude - r * r, a = d.sqrMagnitude;
-			float disc = b * b - a * cc;
-			n = Vector3.zero;
-			if (cc <= 0f || b > 0f || disc < 0f) return -1f;
-			float t = (-b - Mathf.Sqrt(disc)) / a;
-			n = (o + d * t - c).normalized;
-			return t;
-		}
 	}
 
 	public class BoxCollider : Collider
@@ -82,7 +63,7 @@ namespace UnityEngine
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
 
-		public override Bounds bounds { get { return BoundsOf(Corners(center, size * 0.5f)); } }
+		public override Bounds bounds { get { return BoundsOf(center, size * 0.5f); } }
 
 		internal override float Cast(Vector3 origin, Vector3 dir, out Vector3 normal)
 		{
@@ -113,16 +94,23 @@ namespace UnityEngine
 
 	public class SphereCollider : Collider
 	{
-		public Vector3 center;
 		public float radius = 0.5f;
 
 		float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
 
-		public override Bounds bounds { get { float r = WorldRadius; return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * r)); } }
+		public override Bounds bounds { get { return new Bounds(transform.position, Vector3.one * (2f * WorldRadius)); } }
 
-		internal override float Cast(Vector3 origin, Vector3 dir, out Vector3 normal)
+		internal override float Cast(Vector3 o, Vector3 d, out Vector3 normal)
 		{
-			return SphereCast(origin, dir, transform.TransformPoint(center), WorldRadius, out normal);
+			float r = WorldRadius;
+			Vector3 c = transform.position, m = o - c;
+			float b = Vector3.Dot(m, d), cc = m.sqrMagnitude - r * r, a = d.sqrMagnitude;
+			float disc = b * b - a * cc;
+			normal = Vector3.zero;
+			if (cc <= 0f || b > 0f || disc < 0f) return -1f;
+			float t = (-b - Mathf.Sqrt(disc)) / a;
+			normal = (o + d * t - c).normalized;
+			return t;
 		}
 	}
 
@@ -136,7 +124,7 @@ namespace UnityEngine
 			{
 				if (sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
 				Bounds b = sharedMesh.LocalBounds();
-				return BoundsOf(Corners(b.center, b.extents));
+				return BoundsOf(b.center, b.extents);
 			}
 		}
 
@@ -174,18 +162,18 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		public Vector3[] vertices = new Vector3[0];
-		public Vector3[] normals = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
 		public int[] triangles = new int[0];
-		public Bounds bounds;
 
-		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; }
+		public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; }
+
+		// Nothing is drawn, and the bounds follow the vertices when asked for (LocalBounds)
 		public void Optimize() { }
+		public void RecalculateBounds() { }
+		public void RecalculateNormals() { }
 
 		Vector3[] _boundsOf;
 		Bounds _localBounds;
-
-		public void RecalculateBounds() { bounds = LocalBounds(); }
 
 		internal Bounds LocalBounds()
 		{
@@ -194,19 +182,6 @@ namespace UnityEngine
 			_localBounds = new Bounds(vertices.Length > 0 ? vertices[0] : Vector3.zero, Vector3.zero);
 			foreach (Vector3 p in vertices) _localBounds.Encapsulate(p);
 			return _localBounds;
-		}
-
-		public void RecalculateNormals()
-		{
-			Vector3[] n = new Vector3[vertices.Length];
-			for (int i = 0; i + 2 < triangles.Length; i += 3)
-			{
-				Vector3 a = vertices[triangles[i]];
-				Vector3 f = Vector3.Cross(vertices[triangles[i + 1]] - a, vertices[triangles[i + 2]] - a);
-				for (int k = 0; k < 3; k++) n[triangles[i + k]] += f;
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			normals = n;
 		}
 	}
 

@@ -3,23 +3,15 @@ using System.Collections;
 
 namespace UnityEngine
 {
-	public class YieldInstruction { }
-
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float _seconds;
 		public WaitForSeconds(float seconds) { _seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
+	public sealed class WaitForEndOfFrame { }
 
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
-	}
-
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		internal MonoBehaviour _owner;
 		internal IEnumerator _routine;
@@ -34,7 +26,6 @@ namespace UnityEngine
 		{
 			if (_wait is WaitForEndOfFrame) return false;
 			if (_wait is Coroutine c) return c._done;
-			if (_wait is AsyncOperation op) return op.isDone;
 			if (Time.frameCount <= _frame) return false;
 			return !(_wait is WaitForSeconds) || Time.time >= _until - 1e-5f;
 		}

@@ -15,10 +15,9 @@ namespace UnityEngine
 		internal static readonly List<GameObject> Objects = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
-		static readonly List<KeyValuePair<Object, float>> _toDestroy = new List<KeyValuePair<Object, float>>();
+		static readonly List<Object> _toDestroy = new List<Object>();
 		static readonly List<KeyValuePair<string, Action>> _scenes = new List<KeyValuePair<string, Action>>();
 		static int _pendingLevel = -1;
-		static AsyncOperation _pendingOp;
 		static bool _hasScene;
 		static double _fixedAccum;
 
@@ -38,7 +37,6 @@ namespace UnityEngine
 			_toDestroy.Clear();
 			_scenes.Clear();
 			_pendingLevel = -1;
-			_pendingOp = null;
 			_hasScene = false;
 			_fixedAccum = 0;
 			QuitRequested = false;
@@ -81,13 +79,8 @@ namespace UnityEngine
 			Broadcast("OnGUI");
 			GUI.End();
 			foreach (Coroutine c in Coroutines.ToArray()) if (!c._done && c._wait is WaitForEndOfFrame) Step(c);
-			for (int i = 0; i < _toDestroy.Count; i++)
-			{
-				if (_toDestroy[i].Value > Time.time) continue;
-				Object o = _toDestroy[i].Key;
-				_toDestroy.RemoveAt(i--);
-				if (!o._destroyed) DestroyNow(o);
-			}
+			for (int i = 0; i < _toDestroy.Count; i++) if (!_toDestroy[i]._destroyed) DestroyNow(_toDestroy[i]);
+			_toDestroy.Clear();
 			Coroutines.RemoveAll(c => c._done);
 			Behaviours.RemoveAll(b => b._destroyed);
 			Objects.RemoveAll(g => g._destroyed);
@@ -100,22 +93,20 @@ namespace UnityEngine
 				if (b._isEnabled && b._started && !b._destroyed) Send(b, message, null, false);
 		}
 
-		public static void Pause(bool paused)
+		public static void Pause(bool paused) { SendAwake("OnApplicationPause", paused); }
+
+		// To every awake script on an active object
+		static void SendAwake(string message, object arg)
 		{
 			foreach (MonoBehaviour b in Behaviours.ToArray())
-				if (b._awoken && !b._destroyed && b._go._activeInHierarchy) Send(b, "OnApplicationPause", paused, true);
+				if (b._awoken && !b._destroyed && b._go._activeInHierarchy) Send(b, message, arg, true);
 		}
 
 		// Scenes: loaded at the end of the frame that asked, as Unity does.
-		internal static AsyncOperation RequestLoad(int index)
+		internal static void RequestLoad(int index)
 		{
-			if (index < 0 || index >= _scenes.Count)
-			{
-				Debug.LogError("Level " + index + " couldn't be loaded because it has not been added to the build settings.");
-				return new AsyncOperation { isDone = true };
-			}
-			_pendingLevel = index;
-			return _pendingOp = _pendingOp ?? new AsyncOperation();
+			if (index >= 0 && index < _scenes.Count) _pendingLevel = index;
+			else Debug.LogError("Level " + index + " couldn't be loaded because it has not been added to the build settings.");
 		}
 
 		internal static int SceneIndex(string name) { return _scenes.FindIndex(s => s.Key == name); }
@@ -125,29 +116,20 @@ namespace UnityEngine
 		{
 			bool notify = _hasScene;
 			_hasScene = true;
-			AsyncOperation op = _pendingOp;
 			_pendingLevel = -1;
-			_pendingOp = null;
 			foreach (GameObject g in Objects.ToArray())
 				if (!g._destroyed && !g._asset && !g._dontDestroy && g.transform.parent == null) DestroyNow(g);
 			Application.loadedLevel = index;
 			_scenes[index].Value();
-			if (notify)
-				foreach (MonoBehaviour b in Behaviours.ToArray())
-					if (b._awoken && !b._destroyed && b._go._activeInHierarchy) Send(b, "OnLevelWasLoaded", index, true);
-			if (op != null) op.isDone = true;
+			if (notify) SendAwake("OnLevelWasLoaded", index);
 		}
 
 		// Active state: recomputes activeInHierarchy below g and sends Awake/OnEnable/OnDisable; deactivation stops coroutines.
+		// The whole hierarchy takes its new state before any Awake/OnEnable runs, so they see their children active.
 		internal static void Refresh(GameObject g)
 		{
 			Transform p = g.transform.parent;
-			Refresh(g, p == null || p.gameObject._activeInHierarchy);
-		}
-		// The whole hierarchy takes its new state before any Awake/OnEnable runs, so they see their children active.
-		static void Refresh(GameObject g, bool parentActive)
-		{
-			SetActiveFlags(g, parentActive);
+			SetActiveFlags(g, p == null || p.gameObject._activeInHierarchy);
 			UpdateStates(g);
 		}
 		static void SetActiveFlags(GameObject g, bool parentActive)
@@ -169,7 +151,7 @@ namespace UnityEngine
 			foreach (Coroutine c in Coroutines) if (c._owner._go == g) c._done = true;
 		}
 
-		internal static void ScheduleDestroy(Object o, float delay) { _toDestroy.Add(new KeyValuePair<Object, float>(o, Time.time + delay)); }
+		internal static void ScheduleDestroy(Object o) { _toDestroy.Add(o); }
 
 		internal static void DestroyNow(Object o)
 		{
@@ -195,7 +177,7 @@ namespace UnityEngine
 				}
 				if (comp is MonoBehaviour mb)
 				{
-					foreach (Coroutine c in Coroutines) if (c._owner == mb) c._done = true;
+					mb.StopAllCoroutines();
 					if (mb._awoken) Send(mb, "OnDestroy", null, false);
 				}
 				comp._go._components.Remove(comp);
@@ -273,20 +255,14 @@ namespace UnityEngine
 
 		// Serialisation helpers shared by Instantiate and the prefab loader.
 		static readonly Dictionary<Type, List<FieldInfo>> _copied = new Dictionary<Type, List<FieldInfo>>();
-		internal static bool IsEngineBase(Type t) { return t == typeof(MonoBehaviour) || t == typeof(Behaviour) || t == typeof(Component) || t == typeof(Object) || t == typeof(object); }
 		internal static List<FieldInfo> CopiedFields(Type type)
 		{
 			if (_copied.TryGetValue(type, out List<FieldInfo> list)) return list;
 			list = new List<FieldInfo>();
-			for (Type t = type; !IsEngineBase(t); t = t.BaseType)
+			for (Type t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType)) list.Add(f);
 			return _copied[type] = list;
-		}
-		internal static bool IsSerializableClass(Type t)
-		{
-			return t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly
-				&& !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t);
 		}
 		// Unity serialises public strings, so they start as "".
 		internal static void BlankStrings(Component c)

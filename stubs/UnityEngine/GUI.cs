@@ -5,15 +5,8 @@ namespace UnityEngine
 {
 	public class GUIContent
 	{
-		public string text, tooltip;
-		public GUIContent(string text) : this(text, "") { }
-		public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-	}
-
-	public class GUIStyle
-	{
-		public string name;
-		public static implicit operator GUIStyle(string name) { return new GUIStyle { name = name }; }
+		public string text;
+		public GUIContent(string text, string tooltip) { this.text = text; }
 	}
 
 	public sealed class GUILayoutOption { }
@@ -24,10 +17,8 @@ namespace UnityEngine
 		internal static List<string> _texts = new List<string>(), _last = new List<string>();
 		internal static string _click;
 
-		public static Color contentColor { get; set; } = Color.white;
+		public static Color contentColor { get; set; }
 		public static bool enabled { get; set; } = true;
-
-		public static bool Button(Rect position, string text) { return Draw(text, true); }
 
 		// Records a drawn text; a button with the clicked text returns true once (if enabled).
 		internal static bool Draw(string text, bool button)
@@ -41,7 +32,6 @@ namespace UnityEngine
 		{
 			_texts = new List<string>();
 			enabled = true;
-			contentColor = Color.white;
 		}
 		internal static void End()
 		{
@@ -64,15 +54,14 @@ namespace UnityEngine
 			func(id);
 			return clientRect;
 		}
-		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
+		public static void BeginVertical(string style) { }
 		public static void EndVertical() { }
-		public static void BeginHorizontal(params GUILayoutOption[] options) { }
+		public static void BeginHorizontal() { }
 		public static void EndHorizontal() { }
-		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition) { return scrollPosition; }
 		public static void EndScrollView() { }
-		public static void Label(string text, params GUILayoutOption[] options) { GUI.Draw(text, false); }
-		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Draw(text, true); }
-		public static bool Button(GUIContent content, params GUILayoutOption[] options) { return GUI.Draw(content.text, true); }
+		public static void Label(string text) { GUI.Draw(text, false); }
+		public static bool Button(GUIContent content) { return GUI.Draw(content.text, true); }
 		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return GUI.Draw(content.text, true) ? !value : value; }
 		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
 	}

@@ -13,12 +13,7 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 		// An active root (scene object) or an inactive one to be filled before activation.
 		internal GameObject(string name, bool active)
 		{
@@ -29,10 +24,8 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return _transform; } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return _activeSelf; } }
 		public bool activeInHierarchy { get { return _activeInHierarchy; } }
-		public bool CompareTag(string t) { return tag == t; }
 		public void SetActive(bool value)
 		{
 			if (_activeSelf == value) return;
@@ -50,8 +43,6 @@ namespace UnityEngine
 		}
 		public Component AddComponent(Type t)
 		{
-			foreach (RequireComponent r in t.GetCustomAttributes(typeof(RequireComponent), true))
-				if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
 			Component c = AddRaw(t);
 			if (c is MonoBehaviour) Engine.BlankStrings(c);
 			if (c is Behaviour b) b.UpdateState();
@@ -65,13 +56,12 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponentInChildren(Type t)
+		public T GetComponentInChildren<T>()
 		{
-			List<Component> l = Collect<Component>(t, true, false);
-			return l.Count > 0 ? l[0] : null;
+			List<T> l = Collect<T>(false);
+			return l.Count > 0 ? l[0] : default(T);
 		}
-		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Collect<T>(typeof(T), true, includeInactive).ToArray(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Collect<T>(includeInactive).ToArray(); }
 		public T GetComponentInParent<T>()
 		{
 			for (Transform p = _transform; p != null; p = p.parent)
@@ -79,80 +69,36 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		// Depth first over this object (and its children when deep); inactive objects are skipped unless asked for.
+		// Depth first over this object and its children; inactive objects are skipped unless asked for.
 		// Prefab templates count as active within themselves, as Unity's prefab assets do.
-		List<T> Collect<T>(Type t, bool deep, bool includeInactive, List<T> into = null)
+		List<T> Collect<T>(bool includeInactive, List<T> into = null)
 		{
 			into = into ?? new List<T>();
-			if (deep && !includeInactive && !(_asset ? _activeSelf : _activeInHierarchy)) return into;
-			foreach (Component c in _components) if (!c._destroyed && t.IsInstanceOfType(c)) into.Add((T)(object)c);
-			if (deep) foreach (Transform ch in _transform._children) ch.gameObject.Collect(t, true, includeInactive, into);
+			if (!includeInactive && !(_asset ? _activeSelf : _activeInHierarchy)) return into;
+			foreach (Component c in _components) if (!c._destroyed && c is T t) into.Add(t);
+			foreach (Transform ch in _transform._children) ch.gameObject.Collect(includeInactive, into);
 			return into;
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+		// To each script on the object (if active); the value, when not null, is the one argument
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			if (!Broadcast(methodName, value) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-		bool Broadcast(string methodName, object value)
-		{
-			bool found = Deliver(methodName, value);
-			foreach (Transform ch in _transform._children.ToArray()) found |= ch.gameObject.Broadcast(methodName, value);
-			return found;
-		}
-		internal bool Deliver(string methodName, object value)
-		{
-			if (!_activeInHierarchy || _destroyed) return false;
 			bool found = false;
-			foreach (Component c in _components.ToArray())
-				if (c is MonoBehaviour mb && !mb._destroyed) found |= Engine.Send(mb, methodName, value, value != null);
-			return found;
+			if (_activeInHierarchy && !_destroyed)
+				foreach (Component c in _components.ToArray())
+					if (c is MonoBehaviour mb && !mb._destroyed) found |= Engine.Send(mb, methodName, value, value != null);
+			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
 		public void SampleAnimation(AnimationClip clip, float time) { }
 
-		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 
-		static bool InScene(GameObject g) { return !g._destroyed && !g._asset && g._activeInHierarchy; }
-		public static GameObject Find(string name)
+		public static GameObject FindWithTag(string tag)
 		{
-			if (name.Contains("/"))
-			{
-				string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-				foreach (GameObject g in Engine.Objects.ToArray())
-					if (InScene(g) && g._transform.parent == null && g._name == parts[0])
-					{
-						Transform t = parts.Length > 1 ? g._transform.Find(parts[1]) : g._transform;
-						if (t != null && t.gameObject._activeInHierarchy) return t.gameObject;
-					}
-				return null;
-			}
-			foreach (GameObject g in Engine.Objects) if (InScene(g) && g._name == name) return g;
-			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject g in Engine.Objects) if (InScene(g) && g.tag == tag) return g;
-			return null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return Engine.Objects.FindAll(g => InScene(g) && g.tag == tag).ToArray();
+			return Engine.Objects.Find(g => !g._destroyed && !g._asset && g._activeInHierarchy && g.tag == tag);
 		}
 	}
 }

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public enum KeyCode { None = 0, Escape = 27, BackQuote = 96 }
+	public enum KeyCode { Escape = 27, BackQuote = 96 }
 
 	public struct Touch
 	{
 		public Vector2 position { get; internal set; }
-		public Vector2 deltaPosition { get; internal set; }
+		public Vector2 deltaPosition { get; }
 		public int tapCount { get; internal set; }
 		public TouchPhase phase { get; internal set; }
 	}
@@ -26,7 +26,6 @@ namespace UnityEngine
 		public static int touchCount { get { return _touches.Length; } }
 		public static Touch GetTouch(int index) { return _touches[index]; }
 		public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
-		public static bool GetKey(KeyCode key) { return _down.Contains(key); }
 
 		internal static void Press(KeyCode key) { _pending.Add(key); }
 		// A finger goes down (a second one while the first is held); Release lifts them all.

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's audio, ParticleSystem, WWW and Handheld: state holders over blank art.
-using System;
 using System.IO;
 
 namespace UnityEngine
@@ -22,23 +21,14 @@ namespace UnityEngine
 		public void Pause() { isPlaying = false; }
 	}
 
+	// Particles are art: nothing is emitted or drawn
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-
-		public void Play(bool withChildren = true) { ForAll(withChildren, p => p.isPlaying = true); }
-		public void Stop(bool withChildren = true) { ForAll(withChildren, p => p.isPlaying = false); }
+		public void Play(bool withChildren = true) { }
+		public void Stop(bool withChildren = true) { }
 		public void Clear(bool withChildren = true) { }
 		public void Emit(int count) { }
-
-		// Moves on by the seconds and leaves the system paused
-		public void Simulate(float t, bool withChildren = true) { ForAll(withChildren, p => p.isPlaying = false); }
-
-		void ForAll(bool withChildren, Action<ParticleSystem> act)
-		{
-			if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) act(p);
-			else act(this);
-		}
+		public void Simulate(float t) { }
 	}
 
 	// Loads a local file at once (file:// urls); a missing file gives no bytes
@@ -52,17 +42,12 @@ namespace UnityEngine
 			bytes = File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
 		}
 
-		// Takes the size from a PNG header; other data gives Unity's 8x8 stand-in image
-		public void LoadImageIntoTexture(Texture2D tex)
-		{
-			bool png = bytes.Length >= 24 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G';
-			tex.width = png ? (bytes[16] << 24) | (bytes[17] << 16) | (bytes[18] << 8) | bytes[19] : 8;
-			tex.height = png ? (bytes[20] << 24) | (bytes[21] << 16) | (bytes[22] << 8) | bytes[23] : 8;
-		}
+		// Textures hold no pixels (nothing is drawn)
+		public void LoadImageIntoTexture(Texture2D tex) { }
 	}
 
-	public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-	public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+	public enum FullScreenMovieControlMode { CancelOnInput, Hidden }
+	public enum FullScreenMovieScalingMode { AspectFit }
 
 	public static class Handheld
 	{

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's Component, Behaviour and MonoBehaviour (enabled state, messages, coroutines).
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -13,25 +12,17 @@ namespace UnityEngine
 		public override string name { get { return _go._name; } set { _go._name = value; } }
 		public string tag { get { return _go.tag; } set { _go.tag = value; } }
 
-		public Component GetComponent(Type t) { return _go.GetComponent(t); }
 		public T GetComponent<T>() { return _go.GetComponent<T>(); }
-		public Component GetComponentInChildren(Type t) { return _go.GetComponentInChildren(t); }
 		public T GetComponentInChildren<T>() { return _go.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return _go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return _go.GetComponentInParent<T>(); }
 
-		public void SendMessage(string methodName) { _go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { _go.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, SendMessageOptions options) { _go.SendMessage(methodName, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { _go.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _go.BroadcastMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { _go.BroadcastMessage(methodName, options); }
+		public void SendMessage(string methodName) { _go.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 
-		public Collider collider { get { return _go.collider; } }
+		public Collider collider { get { return _go.GetComponent<Collider>(); } }
 		public Rigidbody rigidbody { get { return _go.rigidbody; } }
 		public Renderer renderer { get { return _go.renderer; } }
 		public Animation animation { get { return _go.animation; } }
-		public Camera camera { get { return _go.camera; } }
 	}
 
 	public class Behaviour : Component

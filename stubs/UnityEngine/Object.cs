@@ -27,8 +27,7 @@ namespace UnityEngine
 		public override bool Equals(object o) { return o is Object ob ? this == ob : o == null && _destroyed; }
 		public override int GetHashCode() { return _id; }
 
-		public static void Destroy(Object o) { Destroy(o, 0f); }
-		public static void Destroy(Object o, float delay) { if (!Dead(o)) Engine.ScheduleDestroy(o, delay); }
+		public static void Destroy(Object o) { if (!Dead(o)) Engine.ScheduleDestroy(o); }
 		public static void DestroyImmediate(Object o) { if (!Dead(o)) Engine.DestroyNow(o); }
 		public static void DontDestroyOnLoad(Object o)
 		{
@@ -44,27 +43,14 @@ namespace UnityEngine
 			foreach (Object o in Engine.Live(type)) return o;
 			return null;
 		}
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static Object[] FindObjectsOfType(Type type) { return new List<Object>(Engine.Live(type)).ToArray(); }
-		public static T[] FindObjectsOfType<T>() where T : Object
-		{
-			List<T> r = new List<T>();
-			foreach (Object o in Engine.Live(typeof(T))) r.Add((T)o);
-			return r.ToArray();
-		}
 
-		// Instantiate: clones a hierarchy (or a plain asset), copying the components' serialisable fields; references into
-		// the cloned hierarchy are remapped to the clones. The clone's Awake/OnEnable run once all fields are in place.
+		// Instantiate: clones a hierarchy, copying the components' serialisable fields; references into the cloned
+		// hierarchy are remapped to the clones. The clone's Awake/OnEnable run once all fields are in place.
 		static Object Clone(Object original, bool place, Vector3 pos, Quaternion rot)
 		{
 			if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
-			if (src == null)
-			{
-				Object copy = (Object)original.MemberwiseClone();
-				copy._name = original._name + "(Clone)";
-				return copy;
-			}
+			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			List<Component> pairs = new List<Component>();
 			GameObject root = CloneObject(src, null, map, pairs);
@@ -135,7 +121,7 @@ namespace UnityEngine
 				foreach (object e in (IList)v) l.Add(CopyValue(e, map, depth + 1, out _));
 				return l;
 			}
-			if (Engine.IsSerializableClass(t))
+			if (t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly && !(v is Delegate))
 			{
 				object r = Activator.CreateInstance(t, true);
 				for (Type k = t; k != null && k != typeof(object); k = k.BaseType)
@@ -155,13 +141,6 @@ namespace UnityEngine
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public sealed class RequireComponent : Attribute
-	{
-		public Type m_Type0;
-		public RequireComponent(Type type) { m_Type0 = type; }
-	}
 }

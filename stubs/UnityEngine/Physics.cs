@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+	public enum ForceMode { Force, Impulse, VelocityChange }
 
 	public struct RaycastHit
 	{
@@ -17,7 +17,6 @@ namespace UnityEngine
 		internal static readonly List<Rigidbody> All = new List<Rigidbody>();
 
 		public Vector3 velocity;
-		public float mass = 1f;
 		public bool useGravity = true, isKinematic, detectCollisions = true;
 		Vector3 _acceleration;
 
@@ -25,15 +24,11 @@ namespace UnityEngine
 
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 
+		// The mass is Unity's default of 1, so a force is an acceleration and an impulse a change of velocity
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
-			switch (mode)
-			{
-				case ForceMode.Force: _acceleration += force / mass; break;
-				case ForceMode.Acceleration: _acceleration += force; break;
-				case ForceMode.Impulse: velocity += force / mass; break;
-				default: velocity += force; break;
-			}
+			if (mode == ForceMode.Force) _acceleration += force;
+			else velocity += force;
 		}
 
 		// Pushes away from the position, fading to nothing at the radius (full force for a radius of 0)
@@ -61,28 +56,27 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = ~4;
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
 		static bool Hits(Collider c, int mask) { return c.Live && (mask & (1 << c.gameObject.layer)) != 0; }
 
 		// The layer collision matrix (the project's physics settings): pairs of layers that send no trigger messages
 		static readonly HashSet<int> _ignored = new HashSet<int>();
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		static int Pair(int layer1, int layer2) { return System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2); }
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
 		{
-			int key = System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2);
-			if (ignore) _ignored.Add(key); else _ignored.Remove(key);
+			if (ignore) _ignored.Add(Pair(layer1, layer2)); else _ignored.Remove(Pair(layer1, layer2));
 		}
-		internal static bool Ignored(int layer1, int layer2) { return _ignored.Contains(System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2)); }
+		internal static bool Ignored(int layer1, int layer2) { return _ignored.Contains(Pair(layer1, layer2)); }
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask)
 		{
 			RaycastHit hit;
 			return Raycast(origin, direction, out hit, distance, layerMask);
 		}
 
 		// The nearest hit among enabled colliders of the mask's layers, triggers included as in Unity 4
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask)
 		{
 			direction = direction.normalized;
 			hitInfo = new RaycastHit();
@@ -100,7 +94,7 @@ namespace UnityEngine
 		}
 
 		// Colliders whose world bounds come within the radius of the position
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0)
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
 		{
 			List<Collider> found = new List<Collider>();
 			foreach (Collider c in Collider.All)
@@ -120,8 +114,7 @@ namespace UnityEngine
 		internal static void Step(float dt)
 		{
 			Rigidbody.All.RemoveAll(r => r == null);
-			foreach (Rigidbody r in Rigidbody.All.ToArray())
-				if (r != null && r.gameObject.activeInHierarchy) r.Step(dt);
+			foreach (Rigidbody r in Rigidbody.All) if (r.gameObject.activeInHierarchy) r.Step(dt);
 
 			Collider.All.RemoveAll(c => c == null);
 			List<Collider> live = new List<Collider>();

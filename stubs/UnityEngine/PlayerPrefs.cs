@@ -12,7 +12,6 @@ namespace UnityEngine
 		{
 			public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
 			public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
-			public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
 		}
 		static Store _store;
 
@@ -29,19 +28,9 @@ namespace UnityEngine
 		}
 		public static void Save() { File.WriteAllText(File_, JsonSerializer.Serialize(_store)); }
 
-		public static int GetInt(string key, int defaultValue = 0) { return _store.ints.TryGetValue(key, out int v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { return _store.floats.TryGetValue(key, out float v) ? v : defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { return _store.strings.TryGetValue(key, out string v) ? v : defaultValue; }
-		public static void SetInt(string key, int value) { DeleteKey(key); _store.ints[key] = value; }
-		public static void SetFloat(string key, float value) { DeleteKey(key); _store.floats[key] = value; }
-		public static void SetString(string key, string value) { DeleteKey(key); _store.strings[key] = value; }
-		public static bool HasKey(string key) { return _store.ints.ContainsKey(key) || _store.floats.ContainsKey(key) || _store.strings.ContainsKey(key); }
-		public static void DeleteKey(string key)
-		{
-			_store.ints.Remove(key);
-			_store.floats.Remove(key);
-			_store.strings.Remove(key);
-		}
-		public static void DeleteAll() { _store = new Store(); }
+		public static float GetFloat(string key) { return _store.floats.TryGetValue(key, out float v) ? v : 0f; }
+		public static void SetInt(string key, int value) { _store.floats.Remove(key); _store.ints[key] = value; }
+		public static void SetFloat(string key, float value) { _store.ints.Remove(key); _store.floats[key] = value; }
+		public static bool HasKey(string key) { return _store.ints.ContainsKey(key) || _store.floats.ContainsKey(key); }
 	}
 }

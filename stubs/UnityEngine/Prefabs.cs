@@ -84,19 +84,16 @@ namespace UnityEngine
 		static object Convert(JsonElement v, Type t, GameObject root)
 		{
 			if (v.ValueKind == JsonValueKind.Null) return t.IsValueType ? Activator.CreateInstance(t) : null;
-			if (t == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
-			if (t.IsEnum) return v.ValueKind == JsonValueKind.Number ? Enum.ToObject(t, v.GetInt64()) : Enum.Parse(t, v.GetString(), true);
+			if (t == typeof(string)) return v.GetString();
+			if (t.IsEnum) return Enum.Parse(t, v.GetString(), true);
 			if (t == typeof(bool)) return v.GetBoolean();
 			if (t.IsPrimitive) return System.Convert.ChangeType(v.GetDouble(), t, CultureInfo.InvariantCulture);
-			if (t == typeof(Vector2) || t == typeof(Vector3) || t == typeof(Color) || t == typeof(Rect))
+			if (t == typeof(Vector3) || t == typeof(Color))
 			{
 				List<float> a = new List<float>();
 				foreach (JsonElement x in v.EnumerateArray()) a.Add(x.GetSingle());
 				while (a.Count < 4) a.Add(a.Count == 3 ? 1f : 0f);
-				if (t == typeof(Vector2)) return new Vector2(a[0], a[1]);
-				if (t == typeof(Vector3)) return new Vector3(a[0], a[1], a[2]);
-				if (t == typeof(Color)) return new Color(a[0], a[1], a[2], a[3]);
-				return new Rect(a[0], a[1], a[2], a[3]);
+				return t == typeof(Vector3) ? new Vector3(a[0], a[1], a[2]) : new Color(a[0], a[1], a[2], a[3]);
 			}
 			if (t.IsArray)
 			{
@@ -112,42 +109,35 @@ namespace UnityEngine
 				return l;
 			}
 			if (typeof(Object).IsAssignableFrom(t)) return Reference(v.GetString(), t, root);
-			if (v.ValueKind == JsonValueKind.Object)
-			{
-				object o = Activator.CreateInstance(t, true);
-				foreach (JsonProperty p in v.EnumerateObject()) SetMember(o, p.Name, p.Value, root);
-				return o;
-			}
-			return JsonSerializer.Deserialize(v.GetRawText(), t);
+			object o = Activator.CreateInstance(t, true);
+			foreach (JsonProperty p in v.EnumerateObject()) SetMember(o, p.Name, p.Value, root);
+			return o;
 		}
 
-		// "res:Path" is another resource; a path from the root names a GameObject, made blank when missing,
-		// with the field's component added when it lacks one; other asset types are loaded as art.
+		// A path from the root names a GameObject, made blank when missing, with the field's component added
+		// when it lacks one; other asset types are loaded as art.
 		static object Reference(string s, Type t, GameObject root)
 		{
-			if (s.StartsWith("res:")) return Resources.Load(s.Substring(4), t);
 			bool scene = t == typeof(Object) || t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
 			if (!scene) return Resources.Load(s, t);
 			Transform at = root.transform;
 			if (s.Length > 0)
-				foreach (string part in s.Split('/')) at = at.Find(part) ?? Blank(part, at).transform;
+				foreach (string part in s.Split('/')) at = at.FindChild(part) ?? Blank(part, at).transform;
 			if (t == typeof(Object) || t == typeof(GameObject)) return at.gameObject;
-			return at.GetComponent(t) ?? (t.IsAbstract ? null : at.gameObject.AddComponent(t));
+			return at.gameObject.GetComponent(t) ?? (t.IsAbstract ? null : at.gameObject.AddComponent(t));
 		}
 
 		// Serialized fields the description leaves unset: references get a blank placeholder child carrying the
-		// field's type; arrays and lists start empty; [Serializable] classes start as new instances.
+		// field's type; arrays start empty.
 		static void FillUnset(Component c, HashSet<string> set)
 		{
 			foreach (FieldInfo f in Engine.CopiedFields(c.GetType()))
 			{
-				if (set.Contains(f.Name) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(HideInInspector), false)) continue;
+				if (set.Contains(f.Name) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
 				object value = f.GetValue(c);
 				if (value is Object o ? o != null : value != null) continue;
 				Type t = f.FieldType;
 				if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
-				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
-				else if (Engine.IsSerializableClass(t)) value = Activator.CreateInstance(t, true);
 				else if (t == typeof(GameObject)) value = Blank(f.Name, c.transform);
 				else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
 				{

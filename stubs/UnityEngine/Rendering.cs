@@ -8,15 +8,12 @@ namespace UnityEngine
 		public static void WarmupAllShaders() { }
 	}
 
-	public class Texture : Object
-	{
-		public int width, height;
-	}
+	// Textures hold no pixels (nothing is drawn)
+	public class Texture : Object { }
 
 	public class Texture2D : Texture
 	{
-		public Texture2D() { }
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		public Texture2D(int width, int height) { }
 	}
 
 	public class Material : Object
@@ -30,11 +27,7 @@ namespace UnityEngine
 		public bool enabled = true;
 		public Material[] sharedMaterials = { new Material() };
 
-		public Material sharedMaterial
-		{
-			get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
-			set { sharedMaterials = new[] { value }; }
-		}
+		public Material sharedMaterial { get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; } }
 
 		public Material[] materials
 		{
@@ -69,7 +62,7 @@ namespace UnityEngine
 			get
 			{
 				_all.RemoveAll(c => c == null);
-				return _all.Find(c => c.enabled && c.gameObject.activeInHierarchy && c.gameObject.CompareTag("MainCamera"));
+				return _all.Find(c => c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera");
 			}
 		}
 	}

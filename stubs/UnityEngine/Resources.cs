@@ -8,7 +8,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		public string text { get; internal set; }
-		public byte[] bytes { get; internal set; }
 	}
 
 	public static class Resources
@@ -31,7 +30,7 @@ namespace UnityEngine
 			}
 			return o;
 		}
-		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
+		public static void UnloadUnusedAssets() { }
 		public static void UnloadAsset(Object assetToUnload) { }
 
 		static TextAsset Text(string path)
@@ -40,7 +39,7 @@ namespace UnityEngine
 			{
 				string file = Path.Combine(Engine.ResourcesPath, path + ext);
 				if (File.Exists(file))
-					return new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+					return new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file) };
 			}
 			return null;
 		}

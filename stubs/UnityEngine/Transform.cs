@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine's Transform: local and world position, rotation and scale, and the hierarchy.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal readonly List<Transform> _children = new List<Transform>();
 		Transform _parent;
@@ -50,9 +49,7 @@ namespace UnityEngine
 		public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
 		public int childCount { get { return _children.Count; } }
 		public Transform GetChild(int index) { return _children[index]; }
-		public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
 
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if ((object)p == _parent) return;
@@ -72,7 +69,7 @@ namespace UnityEngine
 		}
 
 		// Relative path of child names ("A/B"); inactive children are found too.
-		public Transform Find(string path)
+		public Transform FindChild(string path)
 		{
 			Transform t = this;
 			foreach (string part in path.Split('/'))
@@ -84,6 +81,5 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string path) { return Find(path); }
 	}
 }
