@@ -56,6 +56,10 @@ public static class Host
 		var audio = Make("AudioManager", game.transform, typeof(AudioManager));
 		var router = Make("MessageRouter", null, typeof(Welderix.Util.MessageRouter));
 		var console = Make("Console", game.transform, typeof(Welderix.Util.Console));
+		// The scene's values for the report's mail server: the settings SMTP_HOST and SMTP_PORT, when given.
+		var report = console.GetComponent<Welderix.Util.Console>();
+		report.SmtpHost = Environment.GetEnvironmentVariable("SMTP_HOST") ?? report.SmtpHost;
+		report.SmtpPort = int.TryParse(Environment.GetEnvironmentVariable("SMTP_PORT"), out int port) ? port : report.SmtpPort;
 		var ui = Make("UIManager", null, typeof(UIRoot), typeof(AtlasSwapper));
 		var camera = Make("UICamera", ui.transform, typeof(Camera), typeof(UICamera));
 		camera.SetActive(true);
@@ -125,14 +129,11 @@ public static class Host
 			case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); break;
 			case "touch": Engine.Touch(new Vector2(words[1] == "left" ? Screen.width * 0.1f : words[1] == "right" ? Screen.width * 0.9f : Screen.width * 0.5f, Screen.height * 0.5f)); break;
 			case "release": Engine.Release(); break;
-			case "type":
-				var input = Named(words[1]).GetComponent<UIInput>();
-				input.value = words.Length > 2 ? words[2] : "";
-				input.Submit();
-				break;
+			case "type": Named(words[1]).GetComponent<UIInput>().value = words.Length > 2 ? words[2] : ""; break;
 			case "slider": Named(words[1]).GetComponent<UISlider>().value = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture); break;
 			case "gui": Engine.ClickGUI(line.Trim().Substring(4)); break;
 			case "screen": PrintScreen(); break;
+			case "pause": Engine.Pause(words.Length < 2 || words[1] != "off"); break;
 			case "quit": break;
 			default: throw new ArgumentException("unknown command: " + words[0]);
 		}
@@ -151,7 +152,7 @@ public static class Host
 		return t == null ? "" : PathOf(t.parent) + "/" + t.name;
 	}
 
-	// Each active panel with its visible labels' text and sprites' names.
+	// Each active panel with its visible labels' text and sprites' names, the IMGUI texts and the sounds.
 	static void PrintScreen()
 	{
 		foreach (var panel in UnityEngine.Object.FindObjectsOfType(typeof(UIPanel)).Cast<UIPanel>())
@@ -161,5 +162,6 @@ public static class Host
 			Out.WriteLine("[" + panel.name + "] " + string.Join(" | ", shown.Select(w => w is UILabel ? ((UILabel)w).text : w is UISprite ? "<" + ((UISprite)w).spriteName + ">" : null).Where(s => !string.IsNullOrEmpty(s))));
 		}
 		foreach (var text in Engine.GUITexts) Out.WriteLine("(gui) " + text);
+		foreach (var sound in Engine.Sounds()) Out.WriteLine("(sound) " + sound);
 	}
 }

@@ -107,34 +107,38 @@ public class LibraryTests
 	public void ConsoleCapturesOpensOnErrorClearsCollapsesAndMailsTheLog()
 	{
 		using (var smtp = SimpleSmtpServer.Start())
-		using (var run = new GameRun())
 		{
-			var console = Object.FindObjectOfType(typeof(Welderix.Util.Console)) as Welderix.Util.Console;
-			console.SmtpHost = "127.0.0.1";
-			console.SmtpPort = smtp.Configuration.Port;
+			// The report's mail server, as a user sets it for the host.
+			System.Environment.SetEnvironmentVariable("SMTP_HOST", "127.0.0.1");
+			System.Environment.SetEnvironmentVariable("SMTP_PORT", smtp.Configuration.Port.ToString());
+			using (var run = new GameRun())
+			{
+				System.Environment.SetEnvironmentVariable("SMTP_HOST", null);
+				System.Environment.SetEnvironmentVariable("SMTP_PORT", null);
 
-			run.Do("key BackQuote");
-			UnityEngine.Debug.Log("first line");
-			run.Do("gui Clear", "wait 0.02");
-			Assert.DoesNotContain("first line", Engine.GUITexts);
-			UnityEngine.Debug.Log("twice");
-			UnityEngine.Debug.Log("twice");
-			run.Do("gui Collapse", "wait 0.02");
-			Assert.Single(Engine.GUITexts, t => t == "twice");
+				run.Do("key BackQuote");
+				UnityEngine.Debug.Log("first line");
+				run.Do("gui Clear", "wait 0.02");
+				Assert.DoesNotContain("first line", Engine.GUITexts);
+				UnityEngine.Debug.Log("twice");
+				UnityEngine.Debug.Log("twice");
+				run.Do("gui Collapse", "wait 0.02");
+				Assert.Single(Engine.GUITexts, t => t == "twice");
 
-			run.Do("key BackQuote");
-			Assert.Empty(Engine.GUITexts);
-			UnityEngine.Debug.LogError("it broke");
-			run.Do("wait 0.1");
-			Assert.Contains("it broke", Engine.GUITexts);
+				run.Do("key BackQuote");
+				Assert.Empty(Engine.GUITexts);
+				UnityEngine.Debug.LogError("it broke");
+				run.Do("wait 0.1");
+				Assert.Contains("it broke", Engine.GUITexts);
 
-			run.Do("gui Send Report");
-			Assert.True(Engine.QuitRequested);
-			var mail = smtp.ReceivedEmail.Single();
-			var message = MimeKit.MimeMessage.Load(new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes(mail.Data)));
-			var log = new System.IO.MemoryStream();
-			((MimeKit.MimePart)message.Attachments.Single()).Content.DecodeTo(log);
-			Assert.Contains("twice\n\ntwice\n\nit broke", System.Text.Encoding.ASCII.GetString(log.ToArray()));
+				run.Do("gui Send Report");
+				Assert.True(Engine.QuitRequested);
+				var mail = smtp.ReceivedEmail.Single();
+				var message = MimeKit.MimeMessage.Load(new System.IO.MemoryStream(System.Text.Encoding.ASCII.GetBytes(mail.Data)));
+				var log = new System.IO.MemoryStream();
+				((MimeKit.MimePart)message.Attachments.Single()).Content.DecodeTo(log);
+				Assert.Contains("twice\n\ntwice\n\nit broke", System.Text.Encoding.ASCII.GetString(log.ToArray()));
+			}
 		}
 	}
 

@@ -100,10 +100,7 @@ public class MenuTests
 			Assert.Contains("Movie: Tutorial_Controls.mp4", run.Do("tap 00_Notification/ButtonSelect", "tap ButtonNotifAccept", "wait 1"));
 			// Back on the map, a gadget upgrade that starts crafting schedules its reminder.
 			Assert.Contains("Scheduling Notifs of type: VEHICLE_CRAFTING", run.Do("key Escape", "wait 1", "tap ButtonHUB", "wait 1", "tap ButtonGadgets", "wait 1", "tap ButtonGadgetPurchase"));
-			int from = run.Output.Length;
-			Engine.Pause(true);
-			string paused = run.Output.Substring(from);
-			Assert.Equal(2, paused.Split("Scheduling Notifs of type: COME_BACK").Length - 1);
+			Assert.Equal(2, run.Do("pause").Split("Scheduling Notifs of type: COME_BACK").Length - 1);
 		}
 	}
 
@@ -114,7 +111,8 @@ public class MenuTests
 		try
 		{
 			ToMenu(first);
-			first.Do("tap ButtonHUB", "wait 1", "slider SliderSFX 0.25", "slider SliderMusic 0.75", "tap ButtonHUBClose", "wait 1");
+			first.Do("tap ButtonHUB", "wait 1", "slider SliderSFX 0.25", "slider SliderMusic 0.75", "screen");
+			Assert.Contains("(sound) Button_Back 0.25", first.Do("tap ButtonHUBClose", "wait 1", "screen"));
 			Assert.Equal(0.25f, PlayerPrefs.GetFloat("volumeSFX"));
 			Assert.Equal(0.75f, AudioManager.Instance.VolumeMusic);
 			string cheats = Cheat(first, "nosuchcode", "SuperSizeMe", "unlockall");

@@ -64,7 +64,7 @@ public class TerrainManager : MonoBehaviour
 	TutorialAnim[] _anims = new TutorialAnim[0];
 	// 0 waiting, 1 showing, 2 done
 	int[] _popupState = new int[0];
-	int[] _popupProgress = new int[0];
+	float[] _popupProgress = new float[0];
 	int[] _animShown = new int[0];
 
 	MessageRouter.Handler _messageHandler;
@@ -110,7 +110,7 @@ public class TerrainManager : MonoBehaviour
 		_popups = popups;
 		_anims = anims;
 		_popupState = new int[popups.Length];
-		_popupProgress = new int[popups.Length];
+		_popupProgress = new float[popups.Length];
 		_animShown = new int[anims.Length];
 	}
 
@@ -327,7 +327,9 @@ public class TerrainManager : MonoBehaviour
 			{
 				continue;
 			}
-			if (++_popupProgress[i] < popup.challengeNum)
+			// Counted as ObjectiveManager counts: the message's amount, a multiflip once.
+			_popupProgress[i] += popup.challenge == ObjectiveManager.ChallengeType.MULTIFLIP ? 1f : msg.ActionAmount;
+			if (_popupProgress[i] < popup.challengeNum)
 			{
 				UIManager.Instance.UpdateTutorial(popup.confirmKey, popup.duration, false);
 			}

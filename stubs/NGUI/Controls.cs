@@ -104,13 +104,6 @@ public class UIInput : MonoBehaviour
 			if (label != null) label.text = _value.Length > 0 ? _value : defaultText;
 		}
 	}
-
-	/// <summary>
-	/// Nothing listens for a submit: the callers read value.
-	/// </summary>
-	public void Submit()
-	{
-	}
 }
 
 /// <summary>

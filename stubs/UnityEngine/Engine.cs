@@ -28,6 +28,16 @@ namespace UnityEngine
 		public static void ClickGUI(string text) { GUI._click = text; }
 		public static List<string> GUITexts { get { return GUI._last; } }
 
+		// The sounds playing, then those started since the last call that have ended.
+		public static List<string> Sounds()
+		{
+			List<string> sounds = new List<string>();
+			foreach (AudioSource s in Object.FindObjectsOfType(typeof(AudioSource))) if (s.isPlaying) sounds.Add(s.Sound);
+			foreach (var s in AudioSource._started) if (!s.source.isPlaying || s.source.clip != s.clip) sounds.Add(s.sound);
+			AudioSource._started.Clear();
+			return sounds;
+		}
+
 		public static void Reset()
 		{
 			foreach (GameObject g in Objects.ToArray()) if (g.transform.parent == null) DestroyNow(g);
@@ -44,6 +54,7 @@ namespace UnityEngine
 			Random.seed = 0;
 			Input.Reset();
 			GUI.Reset();
+			AudioSource._started.Clear();
 			Application.Reset();
 			Resources.Reset();
 			PlayerPrefs.Load();

@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine's audio, ParticleSystem, WWW and Handheld: state holders over blank art.
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace UnityEngine
@@ -8,15 +10,24 @@ namespace UnityEngine
 		public float length;
 	}
 
-	// Clips are blank, so a source plays until stopped
+	// Clips are blank: a looped one plays until stopped, another ends at once. Each start is recorded for the host.
 	public class AudioSource : Behaviour
 	{
+		internal static readonly List<(AudioSource source, AudioClip clip, string sound)> _started = new List<(AudioSource, AudioClip, string)>();
+
 		public AudioClip clip;
 		public float volume = 1f, pitch = 1f;
 		public bool loop;
 		public bool isPlaying { get; private set; }
 
-		public void Play() { isPlaying = clip != null; }
+		// The clip's name and the volume it plays at
+		internal string Sound { get { return clip.name + " " + volume.ToString("0.##", CultureInfo.InvariantCulture); } }
+
+		public void Play()
+		{
+			isPlaying = clip != null && loop;
+			if (clip != null) _started.Add((this, clip, Sound));
+		}
 		public void Stop() { isPlaying = false; }
 		public void Pause() { isPlaying = false; }
 	}

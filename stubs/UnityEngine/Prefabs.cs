@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine's prefab assets: builds a template hierarchy from a JSON prefab description (see DESIGN.md).
+// Stand-in for the Unity engine's prefab assets: builds a template hierarchy from a JSON prefab description under Resources
+// (<path>.prefab: name, tag, layer, active, position, localScale, components by type name with their fields, children).
+// A field naming a scene object holds its path from the root; a field naming art holds an asset path.
 using System;
 using System.Collections;
 using System.Collections.Generic;
