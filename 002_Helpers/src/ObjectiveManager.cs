@@ -191,9 +191,17 @@ public class ObjectiveManager : MonoBehaviour
 
 		if( Counts( msg.Action, msg.ActionAmount, msg.ActionLand ) )
 		{
-			// A multiflip counts once however many flips it holds.
-			AddProgress( _challenge == ChallengeType.MULTIFLIP ? 1f : msg.ActionAmount );
+			AddProgress( Amount( _challenge, msg ) );
 		}
+	}
+
+	/// <summary>
+	/// What a counted action adds to a challenge, here and in the tutorial prompts: its amount,
+	/// but a multiflip counts once however many flips it holds.
+	/// </summary>
+	public static float Amount( ChallengeType challenge, PlayerPhysics.PlayerActionMessage msg )
+	{
+		return challenge == ChallengeType.MULTIFLIP ? 1f : msg.ActionAmount;
 	}
 
 	void OnMessage_PlayerStateChange( PlayerPhysics.StateChangeMessage msg )

@@ -327,8 +327,7 @@ public class TerrainManager : MonoBehaviour
 			{
 				continue;
 			}
-			// Counted as ObjectiveManager counts: the message's amount, a multiflip once.
-			_popupProgress[i] += popup.challenge == ObjectiveManager.ChallengeType.MULTIFLIP ? 1f : msg.ActionAmount;
+			_popupProgress[i] += ObjectiveManager.Amount(popup.challenge, msg);
 			if (_popupProgress[i] < popup.challengeNum)
 			{
 				UIManager.Instance.UpdateTutorial(popup.confirmKey, popup.duration, false);
