@@ -145,6 +145,7 @@ public class LibraryTests
 	static Mesh Build<T>(System.Action<T> setup) where T : MonoBehaviour
 	{
 		var go = new GameObject(typeof(T).Name);
+		Object.DontDestroyOnLoad(go);
 		go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 		setup(go.AddComponent<T>());
 		Engine.Frame();
@@ -156,21 +157,43 @@ public class LibraryTests
 	{
 		using (new GameRun())
 		{
-			var cube = Build<PrimitiveEngine.Cube>(c => { c.WidthSegments = 2; c.HeightSegments = 3; c.DepthSegments = 1; });
+			PrimitiveEngine.Cube cubeShape = null;
+			var cube = Build<PrimitiveEngine.Cube>(c => { cubeShape = c; c.WidthSegments = 2; c.HeightSegments = 3; c.DepthSegments = 1; });
 			Assert.Equal(2 * (3 * 4 + 3 * 2 + 4 * 2), cube.vertices.Length);
 			Assert.Equal(2 * 2 * (2 * 3 + 2 * 1 + 3 * 1) * 3, cube.triangles.Length);
+			Assert.All(cube.uv, uv => Assert.True(uv.x <= 1f && uv.y <= 1f));
+			cubeShape.HeightSegments = 1;
+			Engine.Frame();
+			Assert.Equal(2 * (3 * 2 + 3 * 2 + 2 * 2), cube.vertices.Length);
 			var sphere = Build<PrimitiveEngine.Sphere>(s => { s.LatitudeSegments = 8; s.LongitudeSegments = 16; });
 			Assert.Equal(1 + 7 * 16 + 1, sphere.vertices.Length);
 			Assert.Equal((2 * 16 + 6 * 16 * 2) * 3, sphere.triangles.Length);
 			var plane = Build<PrimitiveEngine.Plane>(p => { p.WidthSegments = 4; p.LengthSegments = 3; });
 			Assert.Equal(5 * 4, plane.vertices.Length);
 			Assert.Equal(4 * 3 * 2 * 3, plane.triangles.Length);
-			var torus = Build<PrimitiveEngine.Torus>(t => { t.NumSegments = 24; t.NumRings = 8; });
+			PrimitiveEngine.Torus torusShape = null;
+			var torus = Build<PrimitiveEngine.Torus>(t => torusShape = t);
+			Assert.Equal(30 * 12, torus.vertices.Length);
+			torusShape.NumSegments = 24;
+			torusShape.NumRings = 8;
+			Engine.Frame();
 			Assert.Equal(24 * 8, torus.vertices.Length);
 			Assert.Equal(24 * 8 * 2 * 3, torus.triangles.Length);
-			var cylinder = Build<PrimitiveEngine.Cylinder>(c => { c.HeightSegments = 2; c.RingSegments = 16; });
+			PrimitiveEngine.Cylinder cylinderShape = null;
+			var cylinder = Build<PrimitiveEngine.Cylinder>(c => { cylinderShape = c; c.HeightSegments = 2; c.RingSegments = 16; });
 			Assert.Equal(1 + 16 + 3 * 16 + 16 + 1, cylinder.vertices.Length);
 			Assert.Equal((16 + 2 * 16 * 2 + 16) * 3, cylinder.triangles.Length);
+			cylinderShape.RingSegments = 12;
+			Engine.Frame();
+			Assert.Equal(1 + 12 + 3 * 12 + 12 + 1, cylinder.vertices.Length);
 		}
+	}
+
+	[Fact]
+	public void RotateToPlaneKeepsLengthInThePlaneEvenAlongTheNormal()
+	{
+		Vector3 v = MathUtil.RotateToPlane(Vector3.up * 2f, Vector3.up);
+		Assert.Equal(0f, Vector3.Dot(v, Vector3.up));
+		Assert.Equal(2f, v.magnitude, 4);
 	}
 }

@@ -73,6 +73,7 @@ public class MenuTests
 				Assert.Contains(new KeyValuePair<string, long>("LEADERBOARD_ID_LEVEL3", best), PlayGameServices.SubmittedScores);
 				Assert.Contains("Player | " + best.ToString("n0"), results);
 				Assert.Contains("PlayGameServices: show leaderboard LEADERBOARD_ID_LEVEL3", run.Do("tap ButtonLeaderboard"));
+				Assert.DoesNotContain("Failed to authenticate", run.Output);
 			}
 			finally
 			{

@@ -5,7 +5,7 @@ using Xunit;
 using Gadget = PlayerPhysics.ItemFlags;
 using LevelState = LevelManager.LevelState;
 
-// Jobs 8 (results), 9 (gadget in play) and 14 (tutorials).
+// Jobs 8 (results), 9 (gadget in play) and 14 (tutorials), and pause and retry on a later level.
 public class ResultsTests
 {
 	static PlayerPhysics Player { get { return PlayerController.Instance.playerPhysics; } }
@@ -28,13 +28,14 @@ public class ResultsTests
 		return done();
 	}
 
-	// A first run quits level 1 for the map, cheats every level open and starts the level of the given number.
-	static GameRun UnlockAllAndStart(int level)
+	// A first run quits level 1 for the map, cheats every level open and starts the level of the given number,
+	// through its gadget screen where it has one.
+	static GameRun UnlockAllAndStart(int level, bool gadgetScreen = true)
 	{
 		var run = new GameRun();
 		run.Do("wait 4", "key Escape", "key Escape", "tap ButtonPopupAccept", "wait 10", "tap ButtonPopupClose", "tap ButtonHUB", "wait 1", "tap ButtonSettings", "wait 1",
 			"type CheatInput unlockall", "tap ButtonCheat", "wait 3", "tap ButtonBack", "wait 1", "tap ButtonHUBClose", "wait 1", "tap Button_Map(Clone) " + (level - 1), "wait 2", "tap ButtonStart");
-		Tap(run, "ButtonPlay");
+		if (gadgetScreen) Tap(run, "ButtonPlay");
 		return run;
 	}
 
@@ -60,6 +61,10 @@ public class ResultsTests
 			for (int i = 0; i < 3; i++) Assert.Contains((i < badges ? "<UI_Badge_Earned_0" : "<UI_Badge_Incomplete_0") + (i + 1) + ">", shown);
 			Assert.Contains(score.ToString("n0"), shown);
 			Assert.Equal(ObjectiveManager.Instance.CoinsCollected + new[] { 0, 200, 450, 750 }[badges], GameManager.SaveData.Coins);
+			// Once counted in, the coins stay in the balance that the next update shows.
+			run.Do("wait 3");
+			UIManager.Instance.UpdateCurrency();
+			Assert.Contains("[Panel_Currency(Clone)] " + GameManager.SaveData.Coins.ToString("n0"), run.Do("screen"));
 			LevelSaveData saved = GameManager.SaveData.LevelData[1];
 			Assert.Equal((score, badges, true), (saved.HighScore, saved.BadgeCount, saved.Complete));
 
@@ -68,6 +73,21 @@ public class ResultsTests
 			Assert.Equal(MapWaypoint.WaypointState.COMPLETED, waypoints[0]._state);
 			Assert.Equal(badges, waypoints[0].spriteBadges.Count(s => s.spriteName == "UI_Map_LevelButton_Circle_Earned"));
 			Assert.Equal(MapWaypoint.WaypointState.AVAILABLE, waypoints[1]._state);
+		}
+	}
+
+	[Fact]
+	public void ResumeShowsTheFadedHintsAgainAndRetryStartsWithoutTheCliffPassed()
+	{
+		using (var run = UnlockAllAndStart(3, false))
+		{
+			Assert.True(Ride(run, 10, () => LevelManager.State == LevelState.GAME, false));
+			Assert.DoesNotContain("UI_Tutorial_", run.Do("wait 10", "screen"));
+			Assert.Contains("UI_Tutorial_", run.Do("tap ButtonPause", "wait 1", "tap ButtonPlay", "wait 1", "screen"));
+			System.Func<bool> cliffUp = () => Object.FindObjectsOfType(typeof(LevelObject)).Cast<LevelObject>().Any(o => o.name.StartsWith("Cliff") && o.Active);
+			Assert.True(Ride(run, 30, cliffUp));
+			run.Do("tap ButtonPause", "wait 1", "tap ButtonHUDRetry", "wait 0.5");
+			Assert.False(cliffUp());
 		}
 	}
 

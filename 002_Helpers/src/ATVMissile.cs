@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Pooled homing missile; _active stays false during the 0.25 s lock-on, so a second Activate can
-/// restart it then.
+/// Pooled homing missile; _active is set as soon as Activate takes a target, so a missile still
+/// locking on refuses a second one.
 /// </summary>
 public class ATVMissile : MonoBehaviour 
 {
@@ -22,6 +22,7 @@ public class ATVMissile : MonoBehaviour
 			// A target under a Dropper gets slower missiles, and the drop stops on impact.
 			dropper = (tObj.transform.parent != null)?tObj.transform.parent.GetComponent<Dropper>():null;
 			targetObj = tObj;
+			_active = true;
 			StopAllCoroutines();
 			StartCoroutine(FireMissile(parent,offset));
 			return true;

@@ -213,11 +213,10 @@ public class AchievementManager : MonoBehaviour
 			// popup.
 			_inputAuthenticate = input;
 
-			// This timer is never stopped. After TIME_AUTH seconds it always runs the failure
-			// path, even if sign-in has already succeeded. That hides the connecting indicator, so
-			// the UI can't stay covered if no callback ever arrives. With input set, it can also
-			// show the error popup.
-			StartCoroutine(DelayedAuthenticateTimer());
+			// Stopped by either sign-in callback. If none arrives within TIME_AUTH seconds it runs
+			// the failure path, which hides the connecting indicator so the UI can't stay covered.
+			// With input set, it can also show the error popup.
+			StartCoroutine("DelayedAuthenticateTimer");
 
 			//Show connecting indicator to hide the UI while we wait
 			UIManager.Instance.ShowConnecting(true, "ConnectGooglePlay");
@@ -614,6 +613,7 @@ public class AchievementManager : MonoBehaviour
 	private void OnAchievementLoginSuccess(string str)
 	{
 		Debug.Log("Achievement Login success: " + str);
+		StopCoroutine("DelayedAuthenticateTimer");
 		ProcessAuthentication(true);
 	}
 
@@ -623,6 +623,7 @@ public class AchievementManager : MonoBehaviour
 	private void OnAchievementLoginFailure(string str)
 	{
 		Debug.Log("Achievement Login failure: " + str);
+		StopCoroutine("DelayedAuthenticateTimer");
 		ProcessAuthentication(false);
 	}
 

@@ -440,6 +440,8 @@ public class AudioManager : MonoBehaviour
                     }
                     break;
                 case SourceType.USERINTERFACE:
+                case SourceType.USERINTERFACE_ALT:
+                case SourceType.USERINTERFACE_UNIQUE:
                     break;
                 default:
                     audioSources[i].PauseAudio( pause );
@@ -488,7 +490,7 @@ public class AudioManager : MonoBehaviour
         {
             if( fade > 0.0f )
             {
-                audioSources[(int)SourceType.MUSIC].PlayAudioQueued( _music, _uiAudio.musicVolume, true, 1.0f, 0.5f, 0.0f, 0.0f, 0.0f );
+                audioSources[(int)SourceType.MUSIC].PlayAudioQueued( _music, _uiAudio.musicVolume, true, 1.0f, fade, 0.0f, 0.0f, 0.0f );
             }
             else
             {

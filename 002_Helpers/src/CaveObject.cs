@@ -175,6 +175,8 @@ public class CaveObject : LevelObject
 		tempMesh.RecalculateNormals();
 		tempMesh.RecalculateBounds();
 		
+		// The mesh of the last spawn is let go, so the pooled object keeps only one.
+		Destroy(caveMesh.GetComponent<MeshCollider>().sharedMesh);
 		caveMesh.GetComponent<MeshCollider>().sharedMesh = tempMesh;
 	}
 

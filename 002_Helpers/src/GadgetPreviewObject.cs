@@ -12,8 +12,8 @@ public class GadgetPreviewObject : MonoBehaviour {
 	public Transform rotBase;
 	 
 	/// <summary>
-	/// A list of distinct shared materials, gathered once, used to put the look back after
-	/// UpdatePreviewMaterial hides it.
+	/// Every renderer's shared materials in turn, slot by slot, gathered once, used to put the
+	/// look back after UpdatePreviewMaterial hides it.
 	/// </summary>
 	private Material[] baseMaterials;
 	
@@ -30,7 +30,7 @@ public class GadgetPreviewObject : MonoBehaviour {
 		foreach(Renderer r in children) {
 			Material[] sharedMaterials = r.renderer.sharedMaterials;
 			foreach(Material m in sharedMaterials) {
-				if(!materialArray.Contains(m)) { materialArray.Add(m); }
+				materialArray.Add(m);
 			}
 		}
 		
@@ -42,11 +42,11 @@ public class GadgetPreviewObject : MonoBehaviour {
 	
 	public void UpdatePreviewMaterial(bool hidden, Material m = null) {
 		Renderer[] children = gameObject.GetComponentsInChildren<Renderer>(true);
+		// k walks baseMaterials in the order Initialize gathered them, so each slot gets its own.
+		int k = 0;
 		foreach(Renderer r in children) {
 			Material[] materials = r.renderer.materials;
-			// Slot i of every renderer takes baseMaterials[i], the i-th distinct material overall,
-			// so this only restores correctly when those indexes line up.
-			for(int i = 0; i < materials.Length; i++) {	materials[i] = hidden ? m : baseMaterials[i]; }
+			for(int i = 0; i < materials.Length; i++, k++) {	materials[i] = hidden ? m : baseMaterials[k]; }
 			r.renderer.materials = materials;
 		}
 	}

@@ -206,6 +206,8 @@ public class GrindObject : LevelObject
 		mesh.RecalculateNormals();
 		mesh.RecalculateBounds();
 		
+		// The mesh of the last spawn is let go, so the pooled object keeps only one.
+		Destroy(grindMesh.GetComponent<MeshCollider>().sharedMesh);
 		grindMesh.GetComponent<MeshCollider>().sharedMesh = mesh;
 		// Assumes grindVerts has at least four entries; removes three points near the end but
 		// keeps the last.

@@ -274,7 +274,7 @@ public class LevelManager : MonoBehaviour
 		if (_levelInfo != string.Empty)
 		{
             // The popup title key is built from the world index, so world 1 gives "LevelName1".
-            UIManager.Instance.ShowPopup(_levelInfoType, "LevelName" + GameManager.PersistentData.CurrentWorldIndex, _levelInfo, null);
+            UIManager.Instance.ShowPopup(_levelInfoType, "LevelName" + world, _levelInfo, null);
 		}
         
         _canStart = true;

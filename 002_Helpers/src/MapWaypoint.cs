@@ -53,6 +53,7 @@ public class MapWaypoint : MonoBehaviour
     {
         switch (state)
         {
+            case WaypointState.PROGRESS_UNLOCKED:
             case WaypointState.LOCKED:
                 return "UI_Map_LevelButton_Outline_Circle";
             default:

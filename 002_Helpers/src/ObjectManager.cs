@@ -620,8 +620,7 @@ public class ObjectManager : MonoBehaviour {
 	    TutorialAnim[] tutAnims = new TutorialAnim[0];
 	    if(animData != null) {
             TutorialAnim info;
-	        // names is not reset for each entry, so an entry that has no animNames or animText
-	        // reuses the array from the one before it.
+	        // names is reset before each list, so a list an entry lacks stays null.
 	        string[] names = null;
 	        tutAnims = new TutorialAnim[animData.Count];
 	        Dictionary<string, object> tutAnimData = null;
@@ -630,6 +629,7 @@ public class ObjectManager : MonoBehaviour {
 	            tutAnimData = animData[j] as Dictionary<string, object>;
 	            info.segmentIndex = tutAnimData.ContainsKey("animSegment") ? (int)(long)tutAnimData["animSegment"] : -1;
 	            info.segmentRepeats = tutAnimData.ContainsKey("animSegmentRepeat") ? (int)(long)tutAnimData["animSegmentRepeat"] : 0;
+	            names = null;
 	            notifs = tutAnimData.ContainsKey("animNames") ? tutAnimData["animNames"] as List<object> : null;
 	            if(notifs != null) {
 	                names = new string[notifs.Count];
@@ -639,6 +639,7 @@ public class ObjectManager : MonoBehaviour {
 	            }
 	            info.animNames = names;
 
+	            names = null;
 	            notifs = tutAnimData.ContainsKey("animText") ? tutAnimData["animText"] as List<object> : null;
 	            if(notifs != null) {
 	                names = new string[notifs.Count];
@@ -920,11 +921,11 @@ public class ObjectManager : MonoBehaviour {
                 SpawnObstacles(data, verts, true, upsideDown);
             }
             if(spawnCoins) {
-                SpawnCollectibles(verts, end, increment, upsideDown);
+                SpawnCollectibles(verts, end, increment, upsideDown, true);
             }
         } else {
             if(spawnCoins) {
-                SpawnCollectibles(verts, end, increment, upsideDown);
+                SpawnCollectibles(verts, end, increment, upsideDown, true);
             }
             if(data != null) {
                 SpawnObstacles(data, verts, true, upsideDown);
@@ -1008,9 +1009,10 @@ public class ObjectManager : MonoBehaviour {
     }
 
     //SPAWN COLLECTIBLES
-    private void SpawnCollectibles(List<Vector3> verts, bool end, int inc, bool upsideDown) {
-        bool spawnCoins     = RoboRandom.Range(0.0f, 1.0f) < currentObjects.collectionChance;
-        int coinNum         = (int)RoboRandom.Range(currentObjects.coinNums.x, currentObjects.coinNums.y + 1);
+    private void SpawnCollectibles(List<Vector3> verts, bool end, int inc, bool upsideDown, bool next = false) {
+        TerrainObjects segment = next ? nextObjects : currentObjects;
+        bool spawnCoins     = RoboRandom.Range(0.0f, 1.0f) < segment.collectionChance;
+        int coinNum         = (int)RoboRandom.Range(segment.coinNums.x, segment.coinNums.y + 1);
 
         int i, ii;
 
@@ -1513,6 +1515,7 @@ public class ObjectManager : MonoBehaviour {
         Vector3 pos = transform.position;
 
         Despawn(objGrinds.objs, pos);
+        Despawn(objCliffs.objs, pos);
         Despawn(objHazards.objs, pos);
 		Despawn(objJumpHazards.objs, pos);
 		Despawn(objSlideHazards.objs, pos);
@@ -1615,7 +1618,7 @@ public class ObjectManager : MonoBehaviour {
         if(startIndex - diff < 0) {
             diff += startIndex - diff;
         }
-        if(startIndex + size >= verts.Count - 1) {
+        if(startIndex - diff + size >= verts.Count - 1) {
             // The tail check measures the window against the list as it is now (startIndex -
             // diff), so the removal still leaves the last vertex in place.
             size -= (startIndex - diff + size) - (verts.Count - 1);

@@ -23,9 +23,9 @@ public class PanelCinematic : _PanelBase
 	{
         labelTitle.width = (int)UIManager.RelativeSize.x - 200;
 
-        // The name is wrapped in quotes. With CurrentLevelIndex of -1 the text is just the two
-        // quote marks.
-        finalText = "\"" + (GameManager.PersistentData.CurrentLevelIndex > -1 ? Localization.Get("LevelName" + GameManager.PersistentData.CurrentWorldIndex + GameManager.PersistentData.CurrentLevelIndex) : string.Empty) + "\"";
+        // The name is wrapped in quotes. With CurrentLevelIndex of -1 there is no name, and the
+        // text stays empty.
+        finalText = GameManager.PersistentData.CurrentLevelIndex > -1 ? "\"" + Localization.Get("LevelName" + GameManager.PersistentData.CurrentWorldIndex + GameManager.PersistentData.CurrentLevelIndex) + "\"" : string.Empty;
     }
 
     public override void PrepareEnablePanel(bool instant)

@@ -44,6 +44,9 @@ public class PanelControls : _PanelBase
     public override void PrepareEnablePanel(bool instant)
     {
         isVisible = true;
+        // An earlier auto-hide may have faded the hints out, so they start at half alpha again.
+        spriteButtonLeft.alpha = 0.5f;
+        spriteButtonRight.alpha = 0.5f;
         panelAnim.Play("PanelControls_Entry", PlayMode.StopAll);
         panelAnim.Play("PanelControls_Pulse_Stop", PlayMode.StopSameLayer);
 

@@ -101,6 +101,9 @@ public class PanelCurrency : _PanelBase
             yield return null;
         }
 
+        // All of it is counted in now, so nothing is pending any more.
+        amtToAddSoft = 0;
+
         // Holds the final numbers for one second before fading the added-amount labels over half a
         // second.
         yield return new WaitForSeconds(1);
@@ -161,6 +164,8 @@ public class PanelCurrency : _PanelBase
 		
 		if (tally)
         {
+			// A count-up still running is replaced, so two never write the labels at once.
+			StopCoroutine("DelayedAddSoft");
 			StartCoroutine("DelayedAddSoft", instant ? 1f : 0f);
         }
 	}

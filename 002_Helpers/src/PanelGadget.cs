@@ -851,6 +851,7 @@ public class PanelGadget : _PanelBase {
 			}));
 		} else {
 			Debug.LogWarning("Cannot upgrade gadget, transaction already occuring...");
+			UIManager.Instance.ShowConnecting(false, string.Empty);
 		}
 	}
 
@@ -892,6 +893,7 @@ public class PanelGadget : _PanelBase {
 			}));
 		} else {
 			Debug.LogWarning("Cannot rush gadget, transaction already occuring...");
+			UIManager.Instance.ShowConnecting(false, string.Empty);
 		}
 	}
 
@@ -929,6 +931,7 @@ public class PanelGadget : _PanelBase {
 			}));
 		} else {
 			Debug.LogWarning("Cannot unlock gadget, transaction already occuring...");
+			UIManager.Instance.ShowConnecting(false, string.Empty);
 		}
 	}
 

@@ -69,9 +69,9 @@ public class PanelLoad : _PanelBase
 		case ObjectiveManager.ChallengeType.PERFECT_FLIP: tipRange = new Vector2(7.0f, 9.0f); break;
 		case ObjectiveManager.ChallengeType.AIR_TIME: tipRange = new Vector2(10.0f, 12.0f); break;
 		case ObjectiveManager.ChallengeType.CLOUD: tipRange = new Vector2(13.0f, 15.0f); break;
-		case ObjectiveManager.ChallengeType.GRIND: tipRange = new Vector2(16.0f, 19.0f); break;
+		case ObjectiveManager.ChallengeType.GRIND: tipRange = new Vector2(16.0f, 18.0f); break;
 		case ObjectiveManager.ChallengeType.GRIND_UPSIDEDOWN: tipRange = new Vector2(19.0f, 21.0f); break;
-		case ObjectiveManager.ChallengeType.ENEMY_GRIND: tipRange = new Vector2(20.0f, 24.0f); break;
+		case ObjectiveManager.ChallengeType.ENEMY_GRIND: tipRange = new Vector2(22.0f, 24.0f); break;
 		case ObjectiveManager.ChallengeType.DESTROY: tipRange = new Vector2(25.0f, 27.0f); break;
 		case ObjectiveManager.ChallengeType.DESTROY_SLAM: tipRange = new Vector2(28.0f, 30.0f); break;
 		case ObjectiveManager.ChallengeType.ENEMY: tipRange = new Vector2(31.0f, 33.0f); break;

@@ -174,7 +174,7 @@ public class PanelObjective : _PanelBase
 			{
 				// The remaining time is clamped at zero so it never shows negative.
 				float t = Mathf.Max(0, goal - progress);
-				labelChallengeProgressTime.text = string.Format("{0:0}:{1:00}", Mathf.Floor(t / 60.0f), (t % 60.0f));
+				labelChallengeProgressTime.text = string.Format("{0:0}:{1:00}", Mathf.Floor(t / 60.0f), Mathf.Floor(t % 60.0f));
 
 				// Reset any coroutine timers and values.
 				StopCoroutine("DelayedUpdateTimeText");
@@ -221,7 +221,7 @@ public class PanelObjective : _PanelBase
 				labelChallengeProgressTime.color = Color.white;
 				StartCoroutine("DelayedUpdateTimeText", (int)t);
 				
-				labelChallengeProgressTime.text = string.Format("{0:0}:{1:00}", Mathf.Floor(t / 60.0f), (t % 60.0f));
+				labelChallengeProgressTime.text = string.Format("{0:0}:{1:00}", Mathf.Floor(t / 60.0f), Mathf.Floor(t % 60.0f));
 
 				// Returns here, so a TIME objective never runs the completion animation.
 				return;

@@ -30,6 +30,6 @@ public class PitObject : TriggeredObject {
         }
 
         // pitCenter is a local offset. The collider stays on, so the pit can trigger again.
-        player.ActivatePit(transform.position + pitCenter);
+        player.ActivatePit(transform.TransformPoint(pitCenter));
     }
 }

@@ -2602,6 +2602,7 @@ public class PlayerPhysics : MonoBehaviour
 				if( velocity.sqrMagnitude > 0 )
 				{
 					Vector3 modX = velocity;
+					modX.y = 0f;
 					landingDistance = ( modX * _ollieTotalTime ).magnitude;
 				}
 				

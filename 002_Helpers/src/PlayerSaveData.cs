@@ -713,9 +713,12 @@ public class PlayerSaveData {
 	/// called when connection to servers are re-established, sends queued scores and metrics
 	public int UpdateQueuedStats() {
 		int numberPending = _queuedStats.Count + _queuedScores.Count; 
+		// Sent from a copy: a stat still offline is queued again into the emptied queue.
+		Dictionary<string,float> queuedStats = new Dictionary<string,float>(_queuedStats);
+		_queuedStats.Clear();
 		
-		if( _queuedStats.Count > 0 ) {
-			foreach( KeyValuePair<string,float> pair in _queuedStats ) {
+		if( queuedStats.Count > 0 ) {
+			foreach( KeyValuePair<string,float> pair in queuedStats ) {
 
 				Debug.Log("Syncing achievement: " + pair.Key + " -> " + pair.Value);
 				UpdateAchievement( pair.Key, pair.Value );
@@ -723,8 +726,8 @@ public class PlayerSaveData {
 			}
 		}
 		
-		_queuedStats.Clear();
-		
+		// A score still offline stays queued for the next sync.
+		List<int> unsentScores = new List<int>();
 		if( _queuedScores.Count > 0 )
 		{
 			int saveKey = -1; 
@@ -738,12 +741,14 @@ public class PlayerSaveData {
 
 				Debug.Log("Syncing leaderboard: " + saveKey);
 
-				AchievementManager.ReportLeaderboardScore( "levelScore", saveKey, _levelData[saveKey].HighScore);
+				if (AchievementManager.ReportLeaderboardScore( "levelScore", saveKey, _levelData[saveKey].HighScore) == AchievementManager.ReportError.OFFLINE)
+					unsentScores.Add(saveKey);
 				
 			}
 		}
 		}
 		_queuedScores.Clear();
+		_queuedScores.AddRange(unsentScores);
 		
 		return numberPending; 
 	}

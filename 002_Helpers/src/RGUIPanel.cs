@@ -85,6 +85,9 @@ public class RGUIPanel : UIPanel
 
                 transform.localPosition = onPosition;
 
+                // A hide still waiting to finish is called off, so it can't close the panel again.
+                StopAllCoroutines();
+
                 // ANIM has no tween; EnablePanel fires after introPosDuration seconds.
                 if (!instant)
                     StartCoroutine(DelayedEnable(true, introPosDuration));

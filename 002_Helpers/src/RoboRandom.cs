@@ -78,8 +78,8 @@ public static class RoboRandom
 		for (int i= 0; i < ints.Length; ++i)
 		{
 			temp = ints [i];
-			// Swapping with any index, not just the rest, gives an uneven spread of orders.
-			int randomIndex = useSeed ? Range(0, ints.Length) : UnityEngine.Random.Range (0, ints.Length);
+			// Swapping only with this index or a later one gives every order the same chance.
+			int randomIndex = useSeed ? Range(i, ints.Length) : UnityEngine.Random.Range (i, ints.Length);
 			ints[i] = ints[randomIndex];
 			ints[randomIndex] = temp;
 		}

@@ -10,10 +10,12 @@ public class SlideHazard : Hazard {
     public string hazardBottomEffect;
     
     private Vector3 meshStartPos;
+    private Quaternion meshStartRot;
 
     public override void InitializeObject() {
         // Saved because the mesh can fall as a physics body. ResetObject puts it back here.
         meshStartPos = mesh.transform.localPosition;
+        meshStartRot = mesh.transform.localRotation;
     }
 
     public override void ActivateObject(PlayerPhysics player, Vector3 normal) {
@@ -38,7 +40,7 @@ public class SlideHazard : Hazard {
         else {
             mesh.rigidbody.useGravity = true;
             mesh.rigidbody.isKinematic = false;
-            mesh.rigidbody.AddExplosionForce( 100, Random.rotation.eulerAngles, 10 );
+            mesh.rigidbody.AddExplosionForce( 100, mesh.transform.position + Random.rotation * Vector3.forward, 10 );
 
             PlayObjectAudio(objectAudioIDBottom);
         }
@@ -70,12 +72,13 @@ public class SlideHazard : Hazard {
     }
 
     /// <summary>
-    /// Reverses the falling state: the mesh returns to its start position and becomes kinematic
-    /// again.
+    /// Reverses the falling state: the mesh returns to its start position and rotation and becomes
+    /// kinematic again.
     /// </summary>
     public override void ResetObject() {
         mesh.SetActive(true);
         mesh.transform.localPosition = meshStartPos;
+        mesh.transform.localRotation = meshStartRot;
         mesh.rigidbody.useGravity = false;
         mesh.rigidbody.isKinematic = true;
         bottomMesh.SetActive(true);

@@ -151,8 +151,7 @@ public class TutorialAnimObject : MonoBehaviour
     }
 
     /// <summary>
-    /// Samples one pose at the given time into the clip. Values without a case keep the empty name
-    /// and fall through to the indexer at the end.
+    /// Samples one pose at the given time into the clip.
     /// </summary>
     public void PlayPlayerAnim(PlayerTutorialAnim newAnim)
     {
@@ -169,6 +168,7 @@ public class TutorialAnimObject : MonoBehaviour
             // SLAM at 0.25 of Ollie_Air_Slam.
             case PlayerTutorialAnim.GRIND_UP: aName = "Grind_Hang"; forward = 0.25f; break;
             case PlayerTutorialAnim.FLIP_BACK: aName = "Flip_Back_Entry"; forward = 0.25f; break;
+            case PlayerTutorialAnim.FLIP_FRONT: aName = "Flip_Front_Entry"; forward = 0.25f; break;
             case PlayerTutorialAnim.JUMP: aName = "Ollie_High_Up"; break;
             case PlayerTutorialAnim.SLAM_ENTRY: aName = "Ollie_Air_Slam"; forward = 0.125f; break;
             case PlayerTutorialAnim.SLAM: aName = "Ollie_Air_Slam"; forward = 0.25f; break;
@@ -199,6 +199,7 @@ public class TutorialAnimObject : MonoBehaviour
             case EnemyTutorialAnim.GROUND: aName = "Ground_Idle_01"; break;
             case EnemyTutorialAnim.GRIND_1: aName = "Grind_Idle_01"; forward = 0.1f; break;
             case EnemyTutorialAnim.GRIND_2: aName = "Grind_Attack_01"; forward = 0.25f; break;
+            case EnemyTutorialAnim.GRIND_UP: aName = "Grind_UpsideDown_Idle_01"; forward = 0.1f; break;
         }
 
         // The clip name must exist in animEnemy.

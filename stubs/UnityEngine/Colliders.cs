@@ -161,11 +161,30 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
-		public Vector3[] vertices = new Vector3[0];
+		Vector3[] _vertices = new Vector3[0];
+		int[] _triangles = new int[0];
 		public Vector2[] uv = new Vector2[0];
-		public int[] triangles = new int[0];
 
-		public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; }
+		// As Unity: an array that doesn't fit the other one is refused with an error, and the mesh keeps what it had
+		public Vector3[] vertices
+		{
+			get { return _vertices; }
+			set { if (Fits(_triangles, value.Length, "Mesh.vertices is too small. The supplied vertex array has less vertices than are referenced by the triangles array.")) _vertices = value; }
+		}
+
+		public int[] triangles
+		{
+			get { return _triangles; }
+			set { if (Fits(value, _vertices.Length, "Failed setting triangles. Some indices are referencing out of bounds vertices.")) _triangles = value; }
+		}
+
+		static bool Fits(int[] tris, int count, string error)
+		{
+			foreach (int i in tris) if (i >= count) { Debug.LogError(error); return false; }
+			return true;
+		}
+
+		public void Clear() { _vertices = new Vector3[0]; uv = new Vector2[0]; _triangles = new int[0]; }
 
 		// Nothing is drawn, and the bounds follow the vertices when asked for (LocalBounds)
 		public void Optimize() { }

@@ -9,10 +9,10 @@ namespace PrimitiveEngine {
 		public int DepthSegments = 1;
 		
 		/// <summary>
-		/// Segment counts of the last build. Update compares the public fields against these to
-		/// decide when to rebuild.
+		/// Segment counts of the last build, 0 before the first. Update compares the public fields
+		/// against these to decide when to rebuild.
 		/// </summary>
-		private int curWidth = 1;
+		private int curWidth = 0;
 		private int curHeight = 1;
 		private int curDepth = 1;
 		
@@ -91,7 +91,7 @@ namespace PrimitiveEngine {
 					ring.Add(count++);
 					verts.Add(pos);
 					
-					var uv = new Vector2(1.0f*i/WidthSegments, 1.0f*j/DepthSegments);
+					var uv = new Vector2(1.0f*i/HeightSegments, 1.0f*j/DepthSegments);
 					uvs.Add(uv);
 				}
 				grid.Add(ring);
@@ -127,7 +127,7 @@ namespace PrimitiveEngine {
 					ring.Add(count++);
 					verts.Add(pos);
 					
-					var uv = new Vector2(1.0f*i/WidthSegments, 1.0f*j/DepthSegments);
+					var uv = new Vector2(1.0f*i/HeightSegments, 1.0f*j/WidthSegments);
 					uvs.Add(uv);
 				}
 				grid.Add(ring);
@@ -163,7 +163,7 @@ namespace PrimitiveEngine {
 					ring.Add(count++);
 					verts.Add(pos);
 					
-					var uv = new Vector2(1.0f*i/WidthSegments, 1.0f*j/DepthSegments);
+					var uv = new Vector2(1.0f*i/HeightSegments, 1.0f*j/DepthSegments);
 					uvs.Add(uv);
 				}
 				grid.Add(ring);
@@ -199,7 +199,7 @@ namespace PrimitiveEngine {
 					ring.Add(count++);
 					verts.Add(pos);
 					
-					var uv = new Vector2(1.0f*i/WidthSegments, 1.0f*j/DepthSegments);
+					var uv = new Vector2(1.0f*i/HeightSegments, 1.0f*j/WidthSegments);
 					uvs.Add(uv);
 				}
 				grid.Add(ring);
@@ -259,8 +259,9 @@ namespace PrimitiveEngine {
 			}
 			grid.Clear();
 			
-			// Vertices are set before triangles because Unity rejects indices beyond the current
-			// vertex count.
+			// The mesh is cleared and vertices are set before triangles, because Unity rejects
+			// indices beyond the current vertex count.
+			mesh.Clear();
 			mesh.vertices = verts.ToArray();
 			mesh.uv = uvs.ToArray();
 			mesh.triangles = inds.ToArray();

@@ -11,7 +11,7 @@ namespace PrimitiveEngine{
 		public int HeightSegments = 1;
 		public int RingSegments = 12;
 		
-		private int curHeight = 1;
+		private int curHeight = 0;
 		private int curRing = 12;
 		
 		/// <summary>
@@ -124,6 +124,7 @@ namespace PrimitiveEngine{
 			}
 		
 			
+			mesh.Clear();
 			mesh.vertices = verts.ToArray();
 			mesh.uv = uvs.ToArray();
 			mesh.triangles = inds.ToArray();

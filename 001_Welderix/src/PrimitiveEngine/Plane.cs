@@ -15,7 +15,7 @@ namespace PrimitiveEngine {
 		
 		private float curWidth = 1;
 		private float curLength = 1;
-		private int curWidthSeg = 1;
+		private int curWidthSeg = 0;
 		private int curLengthSeg = 1;
 		
 		public void Generate(){

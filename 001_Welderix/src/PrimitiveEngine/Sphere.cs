@@ -11,7 +11,7 @@ namespace PrimitiveEngine {
 		public int LatitudeSegments = 6;
 		public int LongitudeSegments = 12;
 		
-		private int curLat = 6;
+		private int curLat = 0;
 		private int curLong = 12;
 		
 		public void Generate(){

@@ -13,7 +13,7 @@ namespace PrimitiveEngine{
 		public int NumSegments = 30;
 		public int NumRings = 12;
 		
-		private int curSegCount = 30;
+		private int curSegCount = 0;
 		private int curRingCount = 12;
 		
 		private float curTubeRadius = 0.1f;
@@ -78,6 +78,7 @@ namespace PrimitiveEngine{
 				}
 			}
 			
+			mesh.Clear();
 			mesh.vertices = verts.ToArray();
 			mesh.uv = uvs.ToArray();
 			mesh.triangles = inds.ToArray();

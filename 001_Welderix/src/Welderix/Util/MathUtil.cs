@@ -5,11 +5,9 @@ namespace Welderix.Util {
         //rotates a vector into the plane with normal n, keeping its length
         public static Vector3 RotateToPlane(Vector3 v, Vector3 n) {
             Vector3 proj = ProjectToPlane(v, n);
-            // When v is (nearly) parallel to n or zero, fall back to a direction built from n.
+            // When v is (nearly) parallel to n or zero, fall back to a direction across n.
             if (proj.magnitude < .00001f) {
-                proj.x = -n.x;
-                proj.y = n.y;
-                proj.z = -n.z;
+                proj = Vector3.Cross(n, Mathf.Abs(n.z) < .9f * n.magnitude ? Vector3.forward : Vector3.right);
             }
             return Vector3.Normalize(proj) * v.magnitude;
         }
