@@ -23,11 +23,9 @@ namespace PrimitiveEngine{
 			// i walks around the main ring and j around the tube. With 30 by 12 this gives 360
 			// vertices and 720 triangles, because both directions wrap and no seam vertices are
 			// repeated.
-			var NumSeg = NumSegments;
-			var segStep = 2*Mathf.PI/NumSeg;
+			var segStep = 2*Mathf.PI/NumSegments;
 			
-			var NumRng = NumRings;
-			var rngStep = 2*Mathf.PI/NumRng;
+			var rngStep = 2*Mathf.PI/NumRings;
 			
 			Mesh mesh = GetComponent<MeshFilter>().sharedMesh;
 			
@@ -41,9 +39,9 @@ namespace PrimitiveEngine{
 			
 			var count = 0;
 			
-			for(var i = 0; i < NumSeg; ++i){
+			for(var i = 0; i < NumSegments; ++i){
 				ring = new List<int>();
-				for(var j = 0; j < NumRng; ++j){
+				for(var j = 0; j < NumRings; ++j){
 					var pos = Vector3.zero;
 					pos.x = (Radius + TubeRadius*Mathf.Cos(j*rngStep))*Mathf.Cos(i*segStep);
 					pos.y = TubeRadius*Mathf.Sin(j*rngStep);
@@ -52,7 +50,7 @@ namespace PrimitiveEngine{
 					ring.Add(count++);
 					verts.Add(pos);
 					
-					var uv = new Vector2(1.0f*i/NumSeg, 1.0f*j/NumRng);
+					var uv = new Vector2(1.0f*i/NumSegments, 1.0f*j/NumRings);
 					uvs.Add(uv);
 				}
 				grid.Add(ring);
