@@ -340,31 +340,31 @@ public class PlayerPhysics : MonoBehaviour
 				switch( Owner._activeGadgetType )
 				{
 					case ItemFlags.SnowMobile:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Land_SMobile", false, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Land_SMobile", false, 1f );
 						string grindLoop = Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.GrindingUpsideDown ) ?  "Grind_SMobile_Up" : "Grind_SMobile";
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_STATE, (string)grindLoop, true, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_STATE, grindLoop, true, 1f );
 						break;
 					case ItemFlags.Magnet:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.Boosting )? (string)"Land_Boost" : (string)"Land", false, 1f );
-						AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Magnet_Ground", 0.25f, 0f, 0.4f, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.Boosting )? "Land_Boost" : "Land", false, 1f );
+						AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Magnet_Ground", 0.25f, 0f, 0.4f, 1f );
 						break;
 					case ItemFlags.FlipBooster:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Land_Spinner", false, 1f );
-						AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Spinner_Ground", 0.5f, 0.1f, 0.5f, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Land_Spinner", false, 1f );
+						AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Spinner_Ground", 0.5f, 0.1f, 0.5f, 1f );
 						break;
 					case ItemFlags.GoldBoard:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Land_Sleigh", false, 1f );
-						AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Sleigh_Ground", 0.5f, 0.1f, 0.5f, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Land_Sleigh", false, 1f );
+						AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Sleigh_Ground", 0.5f, 0.1f, 0.5f, 1f );
 						break;
 					case ItemFlags.ATV:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"ATV_Land", false, 1f );
-						AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"ATV_Ground", 0.75f, 0.25f, 0.5f, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "ATV_Land", false, 1f );
+						AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "ATV_Ground", 0.75f, 0.25f, 0.5f, 1f );
 						break;
 					case ItemFlags.GrindBooster:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_STATE, (string)"Grind_BArm", true, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_STATE, "Grind_BArm", true, 1f );
 						break;
 					default:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_STATE, (string)"Grind_On", true, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_STATE, "Grind_On", true, 1f );
 						break;
 
 				}
@@ -374,38 +374,38 @@ public class PlayerPhysics : MonoBehaviour
 				switch( Owner._activeGadgetType )
 				{
 				case ItemFlags.SnowMobile:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Land_SMobile", false, 1f );
-					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Ground_SMobile", 0.75f, 0.25f, 0.2f, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Land_SMobile", false, 1f );
+					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Ground_SMobile", 0.75f, 0.25f, 0.2f, 1f );
 					break;
 				case ItemFlags.Magnet:
 				case ItemFlags.GrindBooster:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.Boosting )? (string)"Land_Boost" : (string)"Land", false, 1f );
-					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Magnet_Ground", 0.25f, 0f, 0.4f, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.Boosting )? "Land_Boost" : "Land", false, 1f );
+					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Magnet_Ground", 0.25f, 0f, 0.4f, 1f );
 					break;
 				case ItemFlags.BailShield:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.Boosting )? (string)"Boost_Suit" : (string)"Land", false, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.Boosting )? "Boost_Suit" : "Land", false, 1f );
 					break;
 				case ItemFlags.FlipBooster:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Land_Spinner", false, 1f );
-					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Spinner_Ground", 0.5f, 0.1f, 0.5f, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Land_Spinner", false, 1f );
+					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Spinner_Ground", 0.5f, 0.1f, 0.5f, 1f );
 					break;
 				case ItemFlags.GoldBoard:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Land_Sleigh", false, 1f );
-					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Sleigh_Ground", 0.75f, 0.25f, 0.5f, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Land_Sleigh", false, 1f );
+					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Sleigh_Ground", 0.75f, 0.25f, 0.5f, 1f );
 					break;
 				case ItemFlags.ATV:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"ATV_Land", false, 1f );
-					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"ATV_Ground", 0.75f, 0.25f, 0.5f, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "ATV_Land", false, 1f );
+					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "ATV_Ground", 0.75f, 0.25f, 0.5f, 1f );
 					break;
 				default:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.Boosting )? (string)"Land_Boost" : (string)"Land", false, 1f );
-					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Ground", 0.5f, 0.25f, 0.2f, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, Owner.IsPhysicsStateFlagSet( PhysicsStateFlags.Boosting )? "Land_Boost" : "Land", false, 1f );
+					AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Ground", 0.5f, 0.25f, 0.2f, 1f );
 					break;
 				}
 			}
 			else
 			{
-				AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, (string)"Ground", 0.1f, 0f, 0.2f, 1f );
+				AudioManager.Instance.PlaySpeedBasedAudio( Owner, SourceType.PLAYER_STATE, "Ground", 0.1f, 0f, 0.2f, 1f );
 			}
 			
 			MessageRouter.Instance.SendMessage( new StateChangeMessage( Owner, States.PhysicsState_Ground, Owner._previousState ) );
@@ -496,11 +496,11 @@ public class PlayerPhysics : MonoBehaviour
 				switch( Owner._activeGadgetType )
 				{
 				case ItemFlags.GrindBooster:
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_STATE, (string)"Grind_BArm_Off", false, 1f );
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_STATE, "Grind_BArm_Off", false, 1f );
 					EffectsManager.Instance.StopEffect( true, "Electricity", true );
 					break;
 				default:
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_STATE, (string)"Grind_Off", false, 1f );
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_STATE, "Grind_Off", false, 1f );
 					EffectsManager.Instance.StopEffect( true, "Spark", true );
 					break;
 				}
@@ -657,7 +657,7 @@ public class PlayerPhysics : MonoBehaviour
 							// Friction above the average speed is measured from a fixed 15. With a
 							// gadget speed bonus, it already starts against the full excess over
 							// 15.
-							float overage = speed - 15f;
+							float overage = speed - SPEED_AVG;
 							float decel = overage * FRICTION_GROUND * Owner._deltaTime;
 							vel += vel.normalized * decel;
 						}
@@ -671,7 +671,7 @@ public class PlayerPhysics : MonoBehaviour
 					{
 						if( speed > ( SPEED_AVG + gadgetGrindSpeedIncrease) )
 						{
-							float overage = speed - 15f;
+							float overage = speed - SPEED_AVG;
 							float decel = overage * FRICTION_GRIND * Owner._deltaTime;
 							vel += vel.normalized * decel;
 						}
@@ -899,7 +899,7 @@ public class PlayerPhysics : MonoBehaviour
 							// above the ground than that becomes airborne.
 							float snapDistanceLow = delta.magnitude * Mathf.Tan( snapAngleMin );
 
-							float snapDistanceLowMin = 0.3f;
+							float snapDistanceLowMin = COLLISION_GROUND_SNAPDIST;
 							if( snapDistanceLow < snapDistanceLowMin )
 							{
 								snapDistanceLow = snapDistanceLowMin;
@@ -977,7 +977,7 @@ public class PlayerPhysics : MonoBehaviour
 
 				if( Owner._activeGadgetType == ItemFlags.Glider && !Owner._gliderOpen )
 				{
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_STATE, (string)"Fly", false, 1f);
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_STATE, "Fly", false, 1f);
 					EffectsManager.Instance.PlayEffect(true, "Glider_Trail", Owner.HipsRB.transform,new Vector3(0f,0f,0f));
 					Owner._glider.animation.Play( "Glider_Open" );
 					Owner._gliderOpen = true;
@@ -1082,7 +1082,7 @@ public class PlayerPhysics : MonoBehaviour
 			{
 				if( Owner.velocity.y < 0 && Owner.gliderTimeTracker < Owner.gliderTimeMax )
 				{
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_STATE, (string)"Fly", false, 1f);
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_STATE, "Fly", false, 1f);
 					EffectsManager.Instance.PlayEffect(true, "Glider_Trail", Owner.HipsRB.transform,new Vector3(0f,0f,0f));
 					Owner._glider.animation.Play( "Glider_Open" );
 					Owner._anim.Play_Glider( true );
@@ -1144,7 +1144,7 @@ public class PlayerPhysics : MonoBehaviour
 					if( cooldown )
 					{
 						float maxSpeedOverage = v.x - SPEED_MAX;
-						float decel = maxSpeedOverage * -1.5f * Owner._deltaTime;
+						float decel = maxSpeedOverage * FRICTION_COOLDOWN_AIR * Owner._deltaTime;
 						v.x += (v.normalized).x * decel;
 					}
 					else
@@ -1377,7 +1377,7 @@ public class PlayerPhysics : MonoBehaviour
 								// gadget modifier is reset to the no-gadget values.
 								Owner.setGadgetVariables();
 								EffectsManager.Instance.PlayEffect( true, "ItemPickUp_Smash", Owner._transform.position + new Vector3(0f, 1f, -5f) );
-								AudioManager.Instance.PlayAudio(SourceType.PLAYER_ITEM, (string)"BArm_Explode", false, 1f );
+								AudioManager.Instance.PlayAudio(SourceType.PLAYER_ITEM, "BArm_Explode", false, 1f );
 							}
 							else
 							{
@@ -1727,7 +1727,7 @@ public class PlayerPhysics : MonoBehaviour
 	/// <summary>
 	/// Before the first setup, this starts at 1.5, the same value setGadgetVariables resets it to.
 	/// </summary>
-	private static float gadgetCoinRadius = TRICK_ROTATE_PERFECT_BOOST;
+	private static float gadgetCoinRadius = 1.5f;
 
 	private static float gadgetSpeedIncrease = 0f;
 	private static float gadgetSpeedBoostDecrementDecrease = 0f;
@@ -2103,8 +2103,7 @@ public class PlayerPhysics : MonoBehaviour
 	/// </summary>
 	public void setGadgetVariables()
 	{
-		PlayerSaveData data = GameManager.SaveData;
-		int level = data.GetGadgetLevel(_activeGadgetType);
+		int level = GameManager.SaveData.GetGadgetLevel(_activeGadgetType);
 		
 		gadgetBonkSpeedReductionFactor = 0;
 		gadgetRechargeTime = GADGET_RECHARGE_TIME_DEFAULT;
@@ -2117,7 +2116,7 @@ public class PlayerPhysics : MonoBehaviour
 		gadgetRotationStartIncrease = 0;
 		gadgetRotationIncrease = 0;
 		gadgetRotationIncreaseMax = 0;
-		gadgetCoinRadius = TRICK_ROTATE_PERFECT_BOOST;
+		gadgetCoinRadius = 1.5f;
 		gemPercentage = 0;
 		gadgetOllieHeightIncrease = 0;
 		gadgetGrindBoostIncrease = 0;
@@ -2567,9 +2566,9 @@ public class PlayerPhysics : MonoBehaviour
 			// and landingHeight stay 0 and are worked out below.
 			if ( _ollieLandingPosition != Vector3.zero )
 			{
-				Vector3 landingVelocity = _ollieTakeoffPosition - _ollieLandingPosition;
-				landingVelocity.y = 0f;
-				landingDistance = landingVelocity.magnitude;
+				Vector3 landingOffset = _ollieTakeoffPosition - _ollieLandingPosition;
+				landingOffset.y = 0f;
+				landingDistance = landingOffset.magnitude;
 				landingHeight = _ollieTakeoffPosition.y - _ollieLandingPosition.y;
 			}
 			
@@ -2628,26 +2627,26 @@ public class PlayerPhysics : MonoBehaviour
 			switch( _activeGadgetType )
 			{
 				case ItemFlags.BailShield:
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, (string)"Jump_Suit", false, 1f );
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, "Jump_Suit", false, 1f );
 					break;
 				case ItemFlags.SnowMobile:
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, (string)"Jump_SMobile", false, 1f );
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, "Jump_SMobile", false, 1f );
 					break;
 				case ItemFlags.Glider:
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, (string)"Glider_Open", false, 1f );
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, "Glider_Open", false, 1f );
 					break;
 				case ItemFlags.FlipBooster:
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, (string)"Jump_Spinner", false, 1f );
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, "Jump_Spinner", false, 1f );
 					break;
 				case ItemFlags.GrindBooster:
 				case ItemFlags.GoldBoard:
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, (string)"Jump_Sleigh", false, 1f );
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, "Jump_Sleigh", false, 1f );
 					break;
 				case ItemFlags.ATV:
-					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, (string)"ATV_Jump", false, 1f );
+					AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, "ATV_Jump", false, 1f );
 					break;
 				default:
-				AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, (string)"Jump", false, 1f );
+				AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, "Jump", false, 1f );
 				break;
 			}
 			AudioManager.Instance.FadeAudio( SourceType.PLAYER_STATE, 1f );
@@ -2679,7 +2678,7 @@ public class PlayerPhysics : MonoBehaviour
 		switch(_FSM.Current.State)
 		{
 		case States.PhysicsState_Ground:
-			AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, (string)"Ground", 0.1f, 0f, 0.2f, 1f );
+			AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, "Ground", 0.1f, 0f, 0.2f, 1f );
 			break;
 		default:
 			AudioManager.Instance.StopAudio( SourceType.PLAYER_STATE );
@@ -2714,7 +2713,7 @@ public class PlayerPhysics : MonoBehaviour
 		case ItemFlags.SnowMobile:
 			BoostTrail.enabled = false;
 			boardMesh.renderer.enabled = false;
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"Equip_SMobile", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "Equip_SMobile", false, 1f );
 			
 			if( _FSM.Current.State == States.PhysicsState_Ground )
 			{
@@ -2728,7 +2727,7 @@ public class PlayerPhysics : MonoBehaviour
 				}
 				else
 				{
-					AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, (string)"Ground_SMobile", 0.5f, 0.25f, 0.2f, 1f );
+					AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, "Ground_SMobile", 0.5f, 0.25f, 0.2f, 1f );
 				}
 			}
 			EffectsManager.Instance.PlayEffect( true, "SpeedBooster_Trail", BoardRB.transform, new Vector3(0f, 0.5f, -1.8f), Quaternion.identity );
@@ -2738,31 +2737,31 @@ public class PlayerPhysics : MonoBehaviour
 			GoldBoostTrail.enabled = true;
 			BoostTrail.enabled = false;
 			boardMesh.renderer.enabled = false;
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"Sleigh_Equip", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "Sleigh_Equip", false, 1f );
 			if( _FSM.Current.State == States.PhysicsState_Ground )
 			{
-				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, (string)"Sleigh_Ground", 0.5f, 0.25f, 0.5f, 1f );
+				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, "Sleigh_Ground", 0.5f, 0.25f, 0.5f, 1f );
 			}
 			
 			if( level == 1 )
 			{
-				EffectsManager.Instance.PlayEffect( true, "GoldBoard_01", BoardRB.transform, new Vector3(0, TRICK_ROTATE_SAFE, -1f) );
+				EffectsManager.Instance.PlayEffect( true, "GoldBoard_01", BoardRB.transform, new Vector3(0, 0.45f, -1f) );
 			}
 			else if( level == 2 )
 			{
-				EffectsManager.Instance.PlayEffect( true, "GoldBoard_02", BoardRB.transform, new Vector3(0, TRICK_ROTATE_SAFE, -1f) );
+				EffectsManager.Instance.PlayEffect( true, "GoldBoard_02", BoardRB.transform, new Vector3(0, 0.45f, -1f) );
 			}
 			else
 			{
-				EffectsManager.Instance.PlayEffect( true, "GoldBoard_03", BoardRB.transform, new Vector3(0, TRICK_ROTATE_SAFE, -1f) );
+				EffectsManager.Instance.PlayEffect( true, "GoldBoard_03", BoardRB.transform, new Vector3(0, 0.45f, -1f) );
 			}
 			break;
 		case ItemFlags.Magnet:
 			boardMesh.renderer.enabled = false;
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"Magnet_Equip", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "Magnet_Equip", false, 1f );
 			if( _FSM.Current.State == States.PhysicsState_Ground )
 			{
-				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, (string)"Magnet_Ground", 0.5f, 0.1f, 0.4f, 1f );
+				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, "Magnet_Ground", 0.5f, 0.1f, 0.4f, 1f );
 			}
 			if( level == 1 )
 			{
@@ -2779,11 +2778,11 @@ public class PlayerPhysics : MonoBehaviour
 			break;
 		case ItemFlags.ATV:
 			BoostTrail.enabled = false;
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"ATV_Equip", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "ATV_Equip", false, 1f );
 			EffectsManager.Instance.StopEffect( true, "Snow_Trail", true );
 			if( _FSM.Current.State == States.PhysicsState_Ground )
 			{
-				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, (string)"ATV_Ground", 0.5f, 0.25f, 0.2f, 1f );
+				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, "ATV_Ground", 0.5f, 0.25f, 0.2f, 1f );
 				if( !IsPhysicsStateFlagSet( PhysicsStateFlags.Grinding ) )
 				{
 					EffectsManager.Instance.PlayEffect( true, "Snow_Trail", BoardRB.transform, new Vector3(0f, -0.7f, -1.1f), Quaternion.Euler( 250f, 0f, 0f ) );
@@ -2795,10 +2794,10 @@ public class PlayerPhysics : MonoBehaviour
 		case ItemFlags.FlipBooster:
 			boardMesh.renderer.enabled = false;
 			leanAnim = false;
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"Spinner_Equip", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "Spinner_Equip", false, 1f );
 			if( _FSM.Current.State == States.PhysicsState_Ground )
 			{
-				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, (string)"Spinner_Ground", 0.5f, 0.25f, 0.5f, 1f );
+				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, "Spinner_Ground", 0.5f, 0.25f, 0.5f, 1f );
 			}
 			break;
 		case ItemFlags.GrindBooster:
@@ -2808,10 +2807,10 @@ public class PlayerPhysics : MonoBehaviour
 				EffectsManager.Instance.PlayEffect( true, "GrindBooster_Trail", _transform, new Vector3(-1.41f,0.243f,-0.721f),Quaternion.identity);
 			}
 			leanAnim = false;
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"Magnet_Equip", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "Magnet_Equip", false, 1f );
 			if( _FSM.Current.State == States.PhysicsState_Ground )
 			{
-				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, (string)"Magnet_Ground", 0.5f, 0.1f, 0.4f, 1f );
+				AudioManager.Instance.PlaySpeedBasedAudio( this, SourceType.PLAYER_STATE, "Magnet_Ground", 0.5f, 0.1f, 0.4f, 1f );
 			}
 			break;
 		}
@@ -2901,11 +2900,11 @@ public class PlayerPhysics : MonoBehaviour
 	public void RoboStomp()
 	{
 		EffectsManager.Instance.PlayEffect( true, "SafetyGear_Stomp", _transform, Vector3.zero );
-		AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"Suit_Step", false, 1f );
+		AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "Suit_Step", false, 1f );
 	}
 	public void RoboStompUp()
 	{
-		AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"Suit_Servo", false, 1f );
+		AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "Suit_Servo", false, 1f );
 	}
 	/// <summary>
 	/// Scores flips on touchdown. Flips = |rotation| / 360, rounded up when more than 0.6 of the
@@ -2917,13 +2916,13 @@ public class PlayerPhysics : MonoBehaviour
 	private void AddSpeedBoost( float rot, float land, bool end = false, bool grind = false )
 	{
 		float flipCount = Mathf.Abs(rot)/360f;
-		float landingError = flipCount >= 1 ? flipCount % 1 : flipCount;
+		float flipFraction = flipCount >= 1 ? flipCount % 1 : flipCount;
 		float boostAmount = 0f;
 		
 		Vector3 p = new Vector3( position.x, position.y, position.z - 10f );
 		LandType lType = LandType.POOR;
 		
-		if( landingError > 0.6f )
+		if( flipFraction > 0.6f )
 		{
 			flipCount ++;
 		}
@@ -2958,7 +2957,7 @@ public class PlayerPhysics : MonoBehaviour
 				if( !grind && !( _activeGadgetType == ItemFlags.SlamBooster && IsPhysicsStateFlagSet( PhysicsStateFlags.Slamming ) ) )
 				{
 					MessageRouter.Instance.SendMessage( new PlayerCamera.CameraShakeMessage( CAMERA_SHAKE_BONK ) );
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_AMBIENT, (string)"Poor_Land", false, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_AMBIENT, "Poor_Land", false, 1f );
 					EffectsManager.Instance.PlayEffect( true, "Snow_Landing_Red", p );
 					LavaController.Instance.AdjustLavaSpeed( false );
 				}
@@ -3031,7 +3030,7 @@ public class PlayerPhysics : MonoBehaviour
 	}
 	public void ActivateSlamBounce( bool enemy )
 	{
-		AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"BArm_Explode", false, 1f );
+		AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "BArm_Explode", false, 1f );
 		ActivateLauncher( gadgetSlamBounceHeight );
 		if( enemy )
 		{
@@ -3054,7 +3053,7 @@ public class PlayerPhysics : MonoBehaviour
 				switch( _activeGadgetType )
 				{
 					case ItemFlags.SlamBooster:
-						AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, (string)"Slam_BArm", false, 1f );
+						AudioManager.Instance.PlayAudio(SourceType.PLAYER_ACTION, "Slam_BArm", false, 1f );
 						EffectsManager.Instance.PlayEffect( true, "Fist_Slam", _transform, new Vector3( 0f, 4f, 0f ), Quaternion.identity );
 						break;
 					default:
@@ -3479,7 +3478,7 @@ public class PlayerPhysics : MonoBehaviour
 			setGadgetVariables();
 			StartBonk();
 			EffectsManager.Instance.PlayEffect( true, "ItemPickUp_Smash", _transform.position + new Vector3(0f, 1f, -5f) );
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"BArm_Explode", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "BArm_Explode", false, 1f );
 			return true;
 		}
 		
@@ -3569,7 +3568,7 @@ public class PlayerPhysics : MonoBehaviour
 			RemoteActivateObjects( OBJECT_ACTIVATE_BAIL, true );
 			setGadgetVariables();
 			EffectsManager.Instance.PlayEffect( true, "ItemPickUp_Smash", _transform.position + new Vector3(0f, 2f, -8f) );
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"BArm_Explode", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "BArm_Explode", false, 1f );
 		}
 		else
 		{
@@ -3648,7 +3647,7 @@ public class PlayerPhysics : MonoBehaviour
 		if ( !IsDeathFlagSet( DeathFlags.Lava ) )
 		{
 			EffectsManager.Instance.PlayEffect(true, "Fist_Vortex", position, Quaternion.Euler( displayNormal ) );
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, (string)"BArm_Explode", false, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_ITEM, "BArm_Explode", false, 1f );
 		}
 		StopCoroutine("DelayedDeath");
 		StartCoroutine("DelayedDeath", IsPhysicsStateFlagSet( PhysicsStateFlags.Cave ) ? 3f : 2f );
@@ -3871,7 +3870,7 @@ public class PlayerPhysics : MonoBehaviour
 	}
 	public Vector3 GetOllieTrajectoryPositionAtTime( float time, float jumpSpeed, Vector3 jumpDirection, float requiredDistance, float timeToReachDest)
 	{
-		Vector3 zero = Vector3.zero;
+		Vector3 offset = Vector3.zero;
 		// A non-positive total time returns the zero vector, not an arc.
 		if (timeToReachDest > 0f)
 		{
@@ -3886,12 +3885,12 @@ public class PlayerPhysics : MonoBehaviour
 			// time is clamped to [0, timeToReachDest], so the horizontal part never passes
 			// requiredDistance. Example: at half the total time, it is half the distance.
 			time = Mathf.Clamp(time, 0f, timeToReachDest);
-			zero = movementDirection * (Mathf.Clamp01(time / timeToReachDest) * requiredDistance);
+			offset = movementDirection * (Mathf.Clamp01(time / timeToReachDest) * requiredDistance);
 			// The vertical term uses a fixed -25 for the half-gravity coefficient. It does not use
 			// airGravity, so this preview only matches the simulated arc when gravity is -50.
-			zero.y = jumpSpeed * time + -25f * time * time;
+			offset.y = jumpSpeed * time + -25f * time * time;
 		}
-		return zero;
+		return offset;
 	}
 	public void Kick()
 	{
@@ -3956,7 +3955,7 @@ public class PlayerPhysics : MonoBehaviour
 	/// Only the normal is tested. A surface is rideable when it is within 65° of straight up, which
 	/// means n.y ≥ cos 65° ≈ 0.423. The point argument is not used.
 	/// </summary>
-	private bool IsSkateable( Vector3 v, Vector3 n)
+	private bool IsSkateable( Vector3 point, Vector3 n)
 	{
 		return n.y >= Mathf.Cos( COLLISION_NONSKATEABLE_ANGLE * Mathf.Deg2Rad );
 	}
@@ -4077,8 +4076,8 @@ public class PlayerPhysics : MonoBehaviour
 		switch( _activeGadgetType )
 		{
 		case ItemFlags.FlipBooster:
-			AudioManager.Instance.PlayAudio( SourceType.PLAYER_STATE, (string)"Spinner_Start_Spin", false, 1f );
-			AudioManager.Instance.PlayAudioQueued( SourceType.PLAYER_STATE, (string)"Spinner_Spin_Loop", true, 1f, 0.1f, 0f, 0f, TRICK_ROTATE_OK, 1f );
+			AudioManager.Instance.PlayAudio( SourceType.PLAYER_STATE, "Spinner_Start_Spin", false, 1f );
+			AudioManager.Instance.PlayAudioQueued( SourceType.PLAYER_STATE, "Spinner_Spin_Loop", true, 1f, 0.1f, 0f, 0f, TRICK_ROTATE_OK, 1f );
 			break;
 		}
 		
@@ -4175,31 +4174,31 @@ public class PlayerPhysics : MonoBehaviour
 				switch( _activeGadgetType )
 				{
 					case ItemFlags.SnowMobile:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Slide_SMobile", false, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Slide_SMobile", false, 1f );
 						break;
 					case ItemFlags.SlamBooster:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Slide_BArm", false, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Slide_BArm", false, 1f );
 						break;
 					case ItemFlags.FlipBooster:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Slide_Spinner", false, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Slide_Spinner", false, 1f );
 						break;
 					case ItemFlags.GoldBoard:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Slide_Sleigh", false, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Slide_Sleigh", false, 1f );
 						break;
 					case ItemFlags.ATV:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Machine_Gun_Loop", true, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Machine_Gun_Loop", true, 1f );
 						_activeGadget.PlayEffect( true );
 						break;
 					case ItemFlags.Magnet:
 					case ItemFlags.GrindBooster:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Slide_Magnet", false, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Slide_Magnet", false, 1f );
 						break;
 					case ItemFlags.BailShield:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Slide_Suit", false, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Slide_Suit", false, 1f );
 						EffectsManager.Instance.PlayEffect( true, "SafetyGear_Snow_Trail", BoardRB.transform, Vector3.zero, Quaternion.Euler( 250f, 0f, 0f ) );
 						break;
 					default:
-						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Slide", false, 1f );
+						AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Slide", false, 1f );
 						break;
 				}
 				SetPhysicsStateFlag( PhysicsStateFlags.Sliding, true );
@@ -4218,7 +4217,7 @@ public class PlayerPhysics : MonoBehaviour
 					EffectsManager.Instance.StopEffect( true, "SafetyGear_Snow_Trail", true );
 					break;
 				case ItemFlags.ATV:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Machine_Gun_Off", false, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Machine_Gun_Off", false, 1f );
 					_activeGadget.PlayEffect( false );
 					StartCoroutine( "SlideDelay", 0.25f );
 					break;
@@ -4243,7 +4242,7 @@ public class PlayerPhysics : MonoBehaviour
 					EffectsManager.Instance.StopEffect( true, "SafetyGear_Snow_Trail", true );
 					break;
 				case ItemFlags.ATV:
-					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, (string)"Machine_Gun_Off", false, 1f );
+					AudioManager.Instance.PlayAudio( SourceType.PLAYER_ACTION, "Machine_Gun_Off", false, 1f );
 					_activeGadget.PlayEffect( false );
 					StartCoroutine( "SlideDelay", 0.25f );
 					break;
