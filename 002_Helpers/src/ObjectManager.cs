@@ -420,7 +420,7 @@ public class ObjectManager : MonoBehaviour {
         // Declarations
         var spawnItems = new List<object>();
         var spawnObjs = new Dictionary<string, object>();
-        GameObject obj;
+        GameObject prefab;
         LevelObject objSpawner;
 
         Vector3 pos = transform.position;        
@@ -446,9 +446,9 @@ public class ObjectManager : MonoBehaviour {
                 continue;
             }
 
-            obj = Resources.Load(path + name, typeof(GameObject)) as GameObject;
+            prefab = Resources.Load(path + name, typeof(GameObject)) as GameObject;
             for(int ii = 0; ii < l; ii ++) {
-                objSpawner = (Instantiate(obj, pos, Quaternion.identity) as GameObject).GetComponent<LevelObject>();
+                objSpawner = (Instantiate(prefab, pos, Quaternion.identity) as GameObject).GetComponent<LevelObject>();
                 objSpawner.name = name + "_" + ii;
                 objSpawner.transform.parent = transform;
                 objs.Add(objSpawner.GetComponent<LevelObject>());
@@ -520,12 +520,12 @@ public class ObjectManager : MonoBehaviour {
         if(backgroundFX != string.Empty) {
             GameObject effectObj = Resources.Load("Prefabs/VFX/Shared/" + backgroundFX) as GameObject;
             if(effectObj != null) {
-                GameObject obj = Instantiate(
+                GameObject effectInstance = Instantiate(
                     effectObj,
                     effectObj.transform.position,
                     effectObj.transform.rotation
                 ) as GameObject;
-                BackgroundManager.Instance.InitializeBackground(obj, obj.transform.position);
+                BackgroundManager.Instance.InitializeBackground(effectInstance, effectInstance.transform.position);
             } else {
                 BackgroundManager.Instance.InitializeBackground();
             }
@@ -730,11 +730,11 @@ public class ObjectManager : MonoBehaviour {
             tempData = objInfo["objectChances"] as List<object>;
             objectChances = new float[tempData.Count][];
             for(int j = 0; j < objectChances.Length; j ++) {
-                List<object> tempData2 = tempData[j] as List<object>;
+                List<object> chanceRow = tempData[j] as List<object>;
 
-                objectChances[j] = new float[tempData2.Count];
-                for(int k = 0; k < tempData2.Count; k ++) {
-                    objectChances[j][k] = (float)(double)tempData2[k];
+                objectChances[j] = new float[chanceRow.Count];
+                for(int k = 0; k < chanceRow.Count; k ++) {
+                    objectChances[j][k] = (float)(double)chanceRow[k];
                 }
             }
             info.objectChances = objectChances;
@@ -962,9 +962,9 @@ public class ObjectManager : MonoBehaviour {
     private void AttemptSpawnFoliage(List<Vector3> verts) {
         // One foliage object per 2.5 × spacing vertices. Example: 100 verts with spacing 2 gives
         // 100/5 = 20 pieces.
-        int num = (int)(verts.Count / (objFoliage.spacing * 2.5f));
-        if(num > 0) {
-            SpawnObjects(objFoliage, num, verts, false);
+        int foliageCount = (int)(verts.Count / (objFoliage.spacing * 2.5f));
+        if(foliageCount > 0) {
+            SpawnObjects(objFoliage, foliageCount, verts, false);
         }
     }
 
@@ -975,7 +975,7 @@ public class ObjectManager : MonoBehaviour {
         var verts = new List<Vector3>();
 
         startPos.x += OFFSET_SPAWN_ARC_X;
-        startPos.y += 1.0f;
+        startPos.y += OFFSET_SPAWN_ARC_Y;
         
         if(coinNum > -1) {
             float vZ, vX, g;
@@ -1000,7 +1000,7 @@ public class ObjectManager : MonoBehaviour {
 		        // Points are sampled at every 0.1 time step along the trajectory, using the
 		        // low-cloud Y offset and the fixed height values set above.
 		        verts.Add(startPos + pp.GetOllieTrajectoryPositionAtTime(t, vZ + 1.0f, Vector3.zero,
-                          (float)OFFSET_CLOUD_LOW_Y, terrainHeight));
+                          OFFSET_CLOUD_LOW_Y, terrainHeight));
 		        t += incrementFactor;
 	        }
         }
@@ -1090,7 +1090,7 @@ public class ObjectManager : MonoBehaviour {
         // across segment joins.
         while (cloudVertTrackerLow < verts.Count - 1) {
 
-        SpawnCloudPosition(objCloudsLow, verts[cloudVertTrackerLow], (float)OFFSET_CLOUD_LOW_X, (float)OFFSET_CLOUD_LOW_Y);
+        SpawnCloudPosition(objCloudsLow, verts[cloudVertTrackerLow], OFFSET_CLOUD_LOW_X, OFFSET_CLOUD_LOW_Y);
             count++;
 
             if (count % COUNT_YIELD == 0) {
@@ -1112,7 +1112,7 @@ public class ObjectManager : MonoBehaviour {
         if (cloudVertTrackerLow <= 0) { cloudVertTrackerLow = 1; }
 
         while (cloudVertTrackerMid < verts.Count - 1) {
-            SpawnCloudPosition(objCloudsMid, verts[cloudVertTrackerMid], (float)OFFSET_CLOUD_MID_X, (float)OFFSET_CLOUD_MID_Y);
+            SpawnCloudPosition(objCloudsMid, verts[cloudVertTrackerMid], OFFSET_CLOUD_MID_X, OFFSET_CLOUD_MID_Y);
 
             count++;
 
@@ -1130,7 +1130,7 @@ public class ObjectManager : MonoBehaviour {
         if (cloudVertTrackerMid <= 0) { cloudVertTrackerMid = 1; }
 
         while (cloudVertTrackerHigh < verts.Count - 1) {
-            SpawnCloudPosition(objCloudsHigh, verts[cloudVertTrackerHigh], (float)OFFSET_CLOUD_HIGH_X, (float)OFFSET_CLOUD_HIGH_Y);
+            SpawnCloudPosition(objCloudsHigh, verts[cloudVertTrackerHigh], OFFSET_CLOUD_HIGH_X, OFFSET_CLOUD_HIGH_Y);
 
             count++;
 
@@ -1150,7 +1150,7 @@ public class ObjectManager : MonoBehaviour {
         if (cloudVertTrackerHigh <= 0) { cloudVertTrackerHigh = 1; }
 
         while (cloudVertTrackerSuperHigh < verts.Count - 1) {
-            SpawnCloudPosition(objCloudsSuperHigh, verts[cloudVertTrackerSuperHigh], (float)OFFSET_CLOUD_SUPERHIGH_X, (float)OFFSET_CLOUD_SUPERHIGH_Y);
+            SpawnCloudPosition(objCloudsSuperHigh, verts[cloudVertTrackerSuperHigh], OFFSET_CLOUD_SUPERHIGH_X, OFFSET_CLOUD_SUPERHIGH_Y);
 
             count++;
             if (count % COUNT_YIELD == 0) {
@@ -1244,8 +1244,8 @@ public class ObjectManager : MonoBehaviour {
 
         for(int i = 0; i < objCaves.objs.Count; i ++) {
             if(!objCaves.objs[i].Active) {                
-                var ro = objCaves.objs[i].GetComponent<CaveObject>();
-                ro.Spawn(tempVerts,  new List<Vector3>(verts), new List<Vector3>(TerrainManager.Instance.TerrainKeypoints));
+                var cave = objCaves.objs[i].GetComponent<CaveObject>();
+                cave.Spawn(tempVerts,  new List<Vector3>(verts), new List<Vector3>(TerrainManager.Instance.TerrainKeypoints));
                 return;
             }
         }
@@ -1283,8 +1283,8 @@ public class ObjectManager : MonoBehaviour {
 
         for(i = 0; i < objGrinds.objs.Count; i ++) {
             if(!objGrinds.objs[i].Active) {
-                var go = objGrinds.objs[i].GetComponent<GrindObject>();
-                go.Spawn(tempVerts, verts);
+                var grind = objGrinds.objs[i].GetComponent<GrindObject>();
+                grind.Spawn(tempVerts, verts);
                 return;
             }
         }
