@@ -72,8 +72,7 @@ public class MapWaypoint : MonoBehaviour
                 }
                 else
                 {
-                    Color col = worldColor;
-                    return col;
+                    return worldColor;
                 }
             case WaypointState.AVAILABLE:
                 if (badge)

@@ -240,7 +240,7 @@ public class PanelGadget : _PanelBase {
 		// example, a 1280 width gives (1280-565)/210 = 3.4, truncated to 3, so the info background
 		// is 600 wide.
 		int amount = (int)Mathf.Max((widthA/WIDTH_GADGET), 2f);
-		spriteInfoBkg.width = (int)200 * amount;
+		spriteInfoBkg.width = 200 * amount;
 
 		Vector4 region = dragPanel.baseClipRegion;
 		// In game the clip width is width-300. Otherwise the drag panel is shifted 75 right and
@@ -410,7 +410,7 @@ public class PanelGadget : _PanelBase {
 			}
 			if (unlockedGadgets.Count > 0) {
 				//tutorial
-				yield return (object)0;
+				yield return 0;
 				// After the reveals, the last unlocked gadget in the list is selected. Its tile's
 				// reveal can end a frame later than this, so the tile is set to its unlocked level first.
 				gadgetObjects[(int)unlockedGadgets[unlockedGadgets.Count-1]].UpdateGadget(1, GadgetObject.GadgetState.AVAILABLE);
@@ -420,7 +420,7 @@ public class PanelGadget : _PanelBase {
 				GameManager.SaveData.Save();
 			}
 
-			yield return (object)0;
+			yield return 0;
 			tutorialBlock.SetActive(false);
 		}
 	}
@@ -453,7 +453,7 @@ public class PanelGadget : _PanelBase {
 		// ShowGadget to finish the scroll before going on.
 		unlockProgress = false;
 		while (!unlockProgress)
-			yield return (object)0;
+			yield return 0;
 	}
 
 	private void OnSpringFinished() {
@@ -594,7 +594,7 @@ public class PanelGadget : _PanelBase {
 		// The coroutine polls each frame until OnButton_TutorialProgress sets the flag, which
 		// happens when the highlighted target is tapped.
 		while (!tutorialProgress)
-			yield return (object)0;
+			yield return 0;
 	}
 
 	private IEnumerator TutorialSelect() {
@@ -653,7 +653,7 @@ public class PanelGadget : _PanelBase {
 		tutorialCollider.transform.position = grid.transform.position;
 		box.size = new Vector3(180f, PanelGadget.WIDTH_CORNERS, 1f);
 
-		yield return (object)0;
+		yield return 0;
 
 		TweenScale scaleTween = TweenScale.Begin(gadgetObjects[0].gameObject, 0.75f, Vector3.one * 1.025f);
 		scaleTween.style = UITweener.Style.PingPong;
@@ -682,7 +682,7 @@ public class PanelGadget : _PanelBase {
 
 		UIManager.Instance.ShowPopup(PanelPopup.PopupType.GADGET, "TutorialGadgetSelectTitle", "TutorialGadgetSelect2", null);
 
-		yield return (object)0;
+		yield return 0;
 
 		tutorialVFX.Play();
 
@@ -711,7 +711,7 @@ public class PanelGadget : _PanelBase {
 			tutorialCollider.transform.position = grid.transform.position;
 			box.size = new Vector3(180f, PanelGadget.WIDTH_CORNERS, 1f);
 
-			yield return (object)0;
+			yield return 0;
 
 			scaleTween = TweenScale.Begin(gadgetObjects[gadgetToUpgrade].gameObject, 0.75f, Vector3.one * 1.025f);
 			scaleTween.style = UITweener.Style.PingPong;
@@ -738,7 +738,7 @@ public class PanelGadget : _PanelBase {
 
 		UIManager.Instance.ShowPopup(PanelPopup.PopupType.GADGET, "TutorialGadgetUpgradeTitle", "TutorialGadgetUpgrade3", null);
 
-		yield return (object)0;
+		yield return 0;
 
 		tutorialVFX.Play();
 
@@ -791,7 +791,7 @@ public class PanelGadget : _PanelBase {
 				UIManager.Instance.ShowPopup(PanelPopup.PopupType.GADGET, "TutorialGadgetUpgradeTitle", "TutorialGadgetUpgradeTimer", null);
 				PlayerPrefs.SetInt("tutorialGadgetTimer", 1);
 				PlayerPrefs.Save();
-				yield return (object)0;
+				yield return 0;
 			}
 		} else {
 			upgradeVFX.Play();
@@ -1000,7 +1000,7 @@ public class PanelGadget : _PanelBase {
 
 	private IEnumerator DelayedCraftComplete(PlayerPhysics.ItemFlags type) {
 		// The coroutine waits one frame so the save data has settled before it is read.
-		yield return (object)0;
+		yield return 0;
 		RefreshGadget(type);
 		
 		if (selectedGadget.GadgetType == type) {

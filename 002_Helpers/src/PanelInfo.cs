@@ -27,23 +27,23 @@ public class PanelInfo : _PanelBase
 	{
 		int[] scores = new int[3];
 		int score = 0;
-		int goal = 0;
+		int progress = 0;
 		// Filled by the third out parameter and then shown as the goal amount.
-		int time = 0;
+		int goal = 0;
 		
-		ObjectiveManager.Instance.GetObjectives(out _challenge, out goal, out time);
+		ObjectiveManager.Instance.GetObjectives(out _challenge, out progress, out goal);
 		ObjectiveManager.Instance.GetResults(ref scores, ref score);
 		
 		// labelScores must hold at least three labels, one for each score slot.
-		for (int max = 0; max < 3; max++)
+		for (int i = 0; i < 3; i++)
 		{
-			labelScores[max].text = string.Format("{0:n0}", scores[max]);
+			labelScores[i].text = string.Format("{0:n0}", scores[i]);
 		}
 		
 		labelChallengeDesc.text = PanelObjective.GetObjectiveDescription(_challenge, false);
 		labelChallengeTitle.text = PanelObjective.GetObjectiveTitle(_challenge, false);
 		// Progress of -1 is never shown here, since results is false.
-		labelChallengeAmount.text = PanelObjective.GetObjectiveGoal(_challenge, -1, time, false);
+		labelChallengeAmount.text = PanelObjective.GetObjectiveGoal(_challenge, -1, goal, false);
 
 		// Determine entry type.
 		if (!instant) panelAnim.Play("PanelInfo_Entry");

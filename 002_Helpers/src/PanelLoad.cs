@@ -82,7 +82,7 @@ public class PanelLoad : _PanelBase
 		case ObjectiveManager.ChallengeType.COLLECT_COIN: tipRange = new Vector2(47.0f, 49.0f); break;
 		// Matches TIP_GENERIC_MIN..TIP_GENERIC_MAX, so unlisted challenge types fall back to the
 		// generic tip pool.
-		default: tipRange = new Vector2(50.0f, 86.0f); break;
+		default: tipRange = new Vector2(TIP_GENERIC_MIN, TIP_GENERIC_MAX); break;
 		}
 		
 		// Random.Range with floats is max-inclusive, so the +1 widens the range and the int cast
@@ -96,7 +96,7 @@ public class PanelLoad : _PanelBase
 	{
 		// The int overload of Random.Range excludes its max, so the +1 makes TIP_GENERIC_MAX
 		// reachable: keys LoadTip50 through LoadTip86.
-		int index = (int)UnityEngine.Random.Range(TIP_GENERIC_MIN, TIP_GENERIC_MAX+1);
+		int index = UnityEngine.Random.Range(TIP_GENERIC_MIN, TIP_GENERIC_MAX+1);
 		return Localization.Get("LoadTip"+index);
 	}
 	// Public Methods
@@ -105,10 +105,10 @@ public class PanelLoad : _PanelBase
 		float width  = (int)UIManager.RelativeSize.x;
 		float height = (int)UIManager.RelativeSize.y;
 		
-		// The background is oversized by TIP_GENERIC_MIN (50) pixels in each direction to cover
+		// The background is oversized by 50 pixels in each direction to cover
 		// the screen edges.
-		spriteBackground.width  = (int)width+TIP_GENERIC_MIN;
-		spriteBackground.height = (int)height+TIP_GENERIC_MIN;
+		spriteBackground.width  = (int)width+50;
+		spriteBackground.height = (int)height+50;
 		
 		labelTitle.text = Localization.Get("LoadMain");
 		labelTitle.cachedTransform.localPosition = new Vector3((width/2.0f)-20.0f,(-height/2.0f)+65.0f,0.0f);

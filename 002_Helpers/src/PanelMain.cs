@@ -40,11 +40,11 @@ public class PanelMain : _PanelBase
 	{
 		float width  = UIManager.RelativeSize.x;
 		// Only 60% of the width holds the four sections; the rest is kept for the corners.
-		float width2 = width - width*WIDTH_EDGES;
+		float innerWidth = width - width*WIDTH_EDGES;
 		// The offset starts at the left edge of that inner area, and each section is centred on
 		// its own slice. For a width of 1000: inner width 600, notifications centred at -300+87.5
 		// = -212.5.
-		float offset = -width2/2.0f;
+		float offset = -innerWidth/2.0f;
 		float section;
 		
 		spriteBackground.width = (int)width;
@@ -100,14 +100,14 @@ public class PanelMain : _PanelBase
 		
 		// Values above 9,999,999 are shown as "9,999,999+" with group separators, which keeps the
 		// label width bounded.
-		labelCurrencySoft.text = currencySoft > 9999999 ? String.Format("{0:n0}",9999999)+"+" : String.Format("{0:n0}",currencySoft);
+		labelCurrencySoft.text = currencySoft > PanelCurrency.DISPLAY_MAX ? String.Format("{0:n0}",PanelCurrency.DISPLAY_MAX)+"+" : String.Format("{0:n0}",currencySoft);
 	}
 	
 	public void UpdateEnergy()
 	{
 		int energy = GameManager.SaveData.Energy;
 		// The display is capped at "999+".
-		labelEnergy.text = energy > 999 ? 999.ToString()+"+" : energy.ToString();
+		labelEnergy.text = energy > PanelEnergy.DISPLAY_MAX ? PanelEnergy.DISPLAY_MAX.ToString()+"+" : energy.ToString();
 	}
 	
 	public void UpdateNotifications()

@@ -9,11 +9,11 @@ public class PanelMap : _PanelBase
 	public override void EnablePanel()
 	{
 		//Setup scaling for 16:9
-		Vector2 yep = UIManager.RelativeSize;
+		Vector2 relativeSize = UIManager.RelativeSize;
 		// Half-extents are used so the two corner markers sit at the screen corners around the
 		// panel's centre.
-		float width = yep.x/2.0f;
-		float height = yep.y/2.0f;
+		float width = relativeSize.x/2.0f;
+		float height = relativeSize.y/2.0f;
 		
 		topLeft.localPosition = new Vector3(-width,height,0.0f);
 		bottomRight.localPosition = new Vector3(width,-height,0.0f);

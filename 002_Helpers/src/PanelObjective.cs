@@ -156,8 +156,7 @@ public class PanelObjective : _PanelBase
 	{
 		ObjectiveManager.ChallengeType type;
 		int goal, progress;
-		// The out order here is progress then goal; PanelInfo reads the same call's slots as goal
-		// and time.
+		// The out order here is progress then goal.
 		ObjectiveManager.Instance.GetObjectives(out type, out progress, out goal);
 
 		_displayType = GetDisplayType(type);

@@ -32,9 +32,9 @@ public class PanelPause : _PanelBase
 
 		ObjectiveManager.Instance.GetResults(ref scores, ref score);
 
-		for (int max = 0; max < 3; max++)
+		for (int i = 0; i < 3; i++)
 		{
-			labelScores[max].text = string.Format("{0:n0}", scores[max]);
+			labelScores[i].text = string.Format("{0:n0}", scores[i]);
 		}
 		
 		// Builds the same "LevelName" + world + level key as PanelInfoLevel.

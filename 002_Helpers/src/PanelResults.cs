@@ -328,13 +328,13 @@ public class PanelResults : _PanelBase
 				switch (index)
 				{
 				case 0:
-					currency = 200;
+					currency = BADGE_CURRENCY_1;
 					break;
 				case 1:
-					currency = 250;
+					currency = BADGE_CURRENCY_2;
 					break;
 				case 2:
-					currency = 300;
+					currency = BADGE_CURRENCY_3;
 					break;
 				}
 				labelCoins[index].enabled = true;
@@ -385,17 +385,17 @@ public class PanelResults : _PanelBase
 			if (thresholdIndex == 0)
 			{
 				labelCoins[thresholdIndex].text = "200";
-				PanelCurrency.OnSoftCurrencyAdded(200, false, false);
+				PanelCurrency.OnSoftCurrencyAdded(BADGE_CURRENCY_1, false, false);
 			}
 			else if (thresholdIndex == 1)
 			{
 				labelCoins[thresholdIndex].text = "250";
-				PanelCurrency.OnSoftCurrencyAdded(250, false, false);
+				PanelCurrency.OnSoftCurrencyAdded(BADGE_CURRENCY_2, false, false);
 			}
 			else
 			{
 				labelCoins[thresholdIndex].text = "300";
-				PanelCurrency.OnSoftCurrencyAdded(300, false, false);
+				PanelCurrency.OnSoftCurrencyAdded(BADGE_CURRENCY_3, false, false);
 			}
 		}
 		AudioManager.Instance.PlayAudio(AudioManager.SourceType.USERINTERFACE, "Bonus_" + (thresholdIndex + 1));

@@ -14,8 +14,7 @@ public class PanelScore : _PanelBase
 
 	public override void PrepareEnablePanel(bool instant)
 	{
-		string text = $"{ScoreManager.Instance.Score:n0}";
-		labelScoreTotal.text = text;
+		labelScoreTotal.text = $"{ScoreManager.Instance.Score:n0}";
 		labelScoreMultiplier.text = "x" + ScoreManager.Instance.Multiplier;
 	}
 

@@ -108,21 +108,20 @@ public class PanelScoreInfo : _PanelBase
 	{
 		// The label stays fully visible for 1.5 seconds, then fades over 0.25 seconds at a rate of
 		// 4 alpha per second.
-		float labelTimer = 1.5f;
+		float labelTimer = TIME_SCORE_ADD;
 		labelInfo.alpha = 1f;
+		while (labelTimer > 0f)
+		{
+			labelTimer -= Time.deltaTime;
+			yield return 0;
+		}
+		labelTimer = TIME_SCORE_FADE;
+		float alphaRate = 1f / labelTimer;
 		while (labelTimer > 0f)
 		{
 			float deltaTime = Time.deltaTime;
 			labelTimer -= deltaTime;
-			yield return 0;
-		}
-		labelTimer = 0.25f;
-		float alphaRate = 1f / labelTimer;
-		while (labelTimer > 0f)
-		{
-			float deltaTime2 = Time.deltaTime;
-			labelTimer -= deltaTime2;
-			labelInfo.alpha -= alphaRate * deltaTime2;
+			labelInfo.alpha -= alphaRate * deltaTime;
 			yield return 0;
 		}
 	}

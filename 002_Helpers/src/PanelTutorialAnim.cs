@@ -39,7 +39,7 @@ public class PanelTutorialAnim : _PanelBase
 		{
 			// Centres the dot row on zero. For 3 pages: -75*(1-0) = -75, giving dots at -75, 0,
 			// 75. For 4 pages: -75*(2-0.5) = -112.5, giving -112.5 to 112.5.
-			float	dotX = -PanelTutorialAnim.WIDTH_DOT*((int)(animCount/2)-(animCount%2==0 ? 0.5f : 0));
+			float	dotX = -PanelTutorialAnim.WIDTH_DOT*(animCount/2-(animCount%2==0 ? 0.5f : 0));
 			// Dots past the page count are hidden. Pages beyond the dot array have no dot and
 			// would index out of range in UpdateCurrentAnim.
 			for (int i=0;i<spriteDots.Length;i++)

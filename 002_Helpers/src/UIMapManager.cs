@@ -205,7 +205,7 @@ public class UIMapManager : MonoBehaviour
 		
 		// Earlier worlds get a higher depth (world 0 gets 50 + count) so each panel draws over the
 		// one to its right.
-		int _depth = 50+_worldCount;
+		int _depth = DEPTH_WORLD_START+_worldCount;
 		
 		GameObject _obj;
 
