@@ -70,11 +70,9 @@ public class ATVMissile : MonoBehaviour
 				distance = Vector3.Distance(t.position,target + targetOffset);
 
 				if (!clearTarget) {
-					Vector3 TPOS = t.position;
-
 					// Flies straight right until the path to 2 units above the target clears layer
 					// 9, then starts homing.
-					if (!Physics.Raycast(TPOS, (target +targetOffset - t.position).normalized, distance, 1<<9)) {
+					if (!Physics.Raycast(t.position, (target +targetOffset - t.position).normalized, distance, 1<<9)) {
 						clearTarget = true;
 						target = targetObj.transform.position;
 						prevPos = target;

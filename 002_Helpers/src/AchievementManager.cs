@@ -244,20 +244,20 @@ public class AchievementManager : MonoBehaviour
 	/// <returns><c>true</c>, if user authenticated returns true, <c>false</c> otherwise.</returns>
 	public static bool IsUserAuthenticated(string reason)
 	{
-		bool test = false;
+		bool signedIn = false;
 		// Any exception from the service counts as signed out, so callers only ever see true or
 		// false.
 		try
 		{
-			test = PlayGameServices.isSignedIn();
+			signedIn = PlayGameServices.isSignedIn();
 		}
 		catch (System.Exception e)
 		{
 			Debug.LogWarning("IsUserAuthenticated isSignedIn exception: " + e.ToString());
-			test = false;
+			signedIn = false;
 		}
 			
-		return test;
+		return signedIn;
 	}
 
 	/// <summary>

@@ -57,8 +57,8 @@ public static class CheatManager
             List<CheatType> ret = new List<CheatType>();
             // The loop casts 0..count-1 straight to CheatType, which relies on the enum values
             // running 0, 1, 2... with no gaps, as they do now.
-            var names = System.Enum.GetValues( typeof( CheatType ) );
-            var count = names.Length;
+            var values = System.Enum.GetValues( typeof( CheatType ) );
+            var count = values.Length;
             for( int i = 0; i < count; i++ )
             {
                 CheatType flag = (CheatType)i;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
-using UnityEngine;
 
 using MiniJSON;
 
@@ -307,7 +306,7 @@ public class LevelManager : MonoBehaviour
 		// OMNITURE
         AnalyticsManager.RecordEvent(true, "Level Continue",
 			"Level Num", GameManager.PersistentData.GetLevelNum(GameManager.PersistentData.CurrentWorldIndex, GameManager.PersistentData.CurrentLevelIndex).ToString(),
-			"Fail Reason", failReason.ToString(),
+			"Fail Reason", failReason,
 			"Continues", (PlayerController.Instance.playerPhysics.CurrentContinue+1).ToString());
 		
 		// Continue session and restart after pause
@@ -370,12 +369,12 @@ public class LevelManager : MonoBehaviour
 		int levelId = GameManager.PersistentData.GetLevelNum(GameManager.PersistentData.CurrentWorldIndex, GameManager.PersistentData.CurrentLevelIndex);
 		AnalyticsManager.RecordEvent(true, "Level Failure",
 			"Level Num", levelId.ToString(),
-			"Fail Reason", failReason.ToString(),
+			"Fail Reason", failReason,
 			"Continues", PlayerController.Instance.playerPhysics.CurrentContinue.ToString());
 		
         // Level ids below 10 get a leading zero, so 7 becomes "Level 07 Failure".
         AnalyticsManager.RecordEvent(true, "Level " + (levelId < 10 ? "0"+levelId : levelId.ToString()) + " Failure",
-			"Fail Reason", failReason.ToString(),
+			"Fail Reason", failReason,
 			"Continues", PlayerController.Instance.playerPhysics.CurrentContinue.ToString(),
 			"Gadget", GameManager.PersistentData.CurrentGadget.ToString(),
             "Gadget Level", GameManager.SaveData.GetGadgetLevel(GameManager.PersistentData.CurrentGadget).ToString());

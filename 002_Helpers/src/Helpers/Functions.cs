@@ -89,8 +89,7 @@ namespace Helpers
 		public static System.Collections.Generic.List<T> GetEnumList<T>()
 		{
 			System.Array arr = System.Enum.GetValues(typeof(T));
-			System.Collections.Generic.List<T> list = new System.Collections.Generic.List<T>((T[])arr);
-			return list;
+			return new System.Collections.Generic.List<T>((T[])arr);
 		}
 		
 		public static T GetRandomEnum<T>()
